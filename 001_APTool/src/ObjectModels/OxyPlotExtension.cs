@@ -1,0 +1,10 @@
+namespace AP_Tool.ObjectModels
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class OxyPlotExtension 
+    {
+
+    }
+}
