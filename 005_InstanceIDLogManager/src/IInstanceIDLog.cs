@@ -1,4 +1,5 @@
 using System;
+using log4net;
 using log4net.Core;
 
 namespace InstanceIDLogManager;

@@ -115,7 +115,7 @@ class IniFile {
                 return def;
         }
 
-        public String ReadKey(String key, string preferredLanguage, Boolean optional)
+        public String ReadKey(String key, string preferredLanguage = null, Boolean optional = true)
         {
             key = key.ToLower();
 
