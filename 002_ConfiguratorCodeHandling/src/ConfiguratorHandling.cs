@@ -15,6 +15,11 @@ namespace ConfiguratorCode_Handling
 	public class ConfiguratorHandling
 	{
         /// <summary>
+        /// Address of the configurator service that decrypts the codes
+        /// </summary>
+        public static string ServiceAddress { get; set; } = "http://configurator.example/ConfiguratorService/ConfiguratorService";
+
+        /// <summary>
         /// Decrypt configurator code to system data using Zallevia service call
         /// </summary>
         /// <param name="code">Configurator code - ex. AOINGDBBH3A01SSTI</param>
@@ -28,7 +33,7 @@ namespace ConfiguratorCode_Handling
 
 			try
 			{
-				string adress = "http://configurator.example/ConfiguratorService/ConfiguratorService";
+				string adress = ServiceAddress;
 				HttpWebRequest webRequest = (HttpWebRequest) WebRequest.Create(adress);
 
 				// Request
