@@ -10,7 +10,6 @@ using Zallevia.CPX.IniParser;
 using Zallevia.CustomWindow.BackstageViewModels;
 using Zallevia.DHCPServer;
 using InstanceIDLogManager;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using SLMP_Client;
 using System;

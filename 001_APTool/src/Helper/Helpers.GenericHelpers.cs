@@ -9,7 +9,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using Zallevia.CustomWindow.Settings;
 using System.Xml;
 using AP_Tool.Properties;
 using System.Runtime.CompilerServices;

@@ -1,5 +1,4 @@
 using AP_Tool.ViewModels;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Buffers.Binary;
 
 namespace AP_Tool.ObjectModels

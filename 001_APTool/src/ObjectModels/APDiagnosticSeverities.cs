@@ -1,4 +1,3 @@
-using AP_Tool.Assembly;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 

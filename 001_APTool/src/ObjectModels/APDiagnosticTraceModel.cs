@@ -1,4 +1,3 @@
-using AP_Tool.Assembly;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,9 +1,6 @@
 using System;
-using AP_Tool.Assembly;
-using AP_Tool.GlobalData;
 using AP_Tool.ObjectModels;
 using AP_Tool.ViewModels;
-using Zallevia.CustomControls.MessageBox;
 using Json_Handling;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;

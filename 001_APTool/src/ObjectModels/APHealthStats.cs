@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using AP_Tool.Assembly;
-using AP_Tool.GlobalData;
 using AP_Tool.ObjectModels;
 using AP_Tool.ViewModels;
-using Zallevia.CustomControls.MessageBox;
 using Json_Handling;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Schema;

@@ -1,6 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Config_IOLinkMaster.Classes;
-using ENGPv2_Handling;
 using IODD_Parser;
 using System;
 using System.Collections.Generic;
@@ -9,11 +7,6 @@ using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using System.Windows.Media;
 using AP_Tool.Helper;
-using AP_Tool.Handling.Firmware;
-using AP_Tool.Handling.Simulation;
-using DHCPServer;
-using AP_Tool.Services;
-using IO_Link_Standards.Device_File_Content.Menues;
 using System.Windows;
 
 namespace AP_Tool.ObjectModels

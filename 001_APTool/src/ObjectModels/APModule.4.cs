@@ -16,7 +16,6 @@ using System.Threading.Channels;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using static AP_Tool.ObjectModels.APModule;
-using static AP_Tool.ObjectModels.Port;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TaskbarClock;
 
 namespace AP_Tool.ObjectModels

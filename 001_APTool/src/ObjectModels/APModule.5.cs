@@ -1,7 +1,6 @@
 using AP_Tool.Helper;
 using AP_Tool.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ENGPv2_Handling;
 using InstanceIDLogManager;
 using IODD_Parser;
 using Json_Handling;
@@ -12,8 +11,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Threading;
-using static AP_Tool.ObjectModels.License_Models;
-using static SMITCP_Handling.FilterNetClient;
 
 namespace AP_Tool.ObjectModels
 {

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ENGPv2_Handling;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,12 +1,9 @@
-using ENGPv2_Handling;
 using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using TCI_Handling;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System.Collections.Concurrent;
 using CommunityToolkit.Mvvm.ComponentModel;
 using AP_Tool.ViewModels;

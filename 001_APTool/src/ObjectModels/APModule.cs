@@ -1,5 +1,3 @@
-using AnotherPortConfigurator;
-using AP_Tool.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 
-using AP_Handling;
 
 namespace AP_Tool.ObjectModels
 {

@@ -1,4 +1,3 @@
-using AP_Tool.Tools.eFDO;
 using AP_Tool.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System;

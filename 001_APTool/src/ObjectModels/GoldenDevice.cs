@@ -1,4 +1,3 @@
-using AP_Tool.Misc;
 using AP_Tool.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -13,7 +12,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
-using SMITCP;
 
 namespace AP_Tool.ObjectModels
 {

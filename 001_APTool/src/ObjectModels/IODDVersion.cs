@@ -1,7 +1,4 @@
 using AP_Tool.ViewModels;
-using IODD.ViewModels;
-using Microsoft.WindowsAPICodePack.Shell;
-using IOLink_Device.Views;
 using static System.Net.Mime.MediaTypeNames;
 namespace AP_Tool.ObjectModels
 {

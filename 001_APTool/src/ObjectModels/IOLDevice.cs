@@ -1,5 +1,4 @@
 using AP_Tool.Helper;
-using AP_Tool.Helper.IOLink;
 using AP_Tool.IOLink;
 using AP_Tool.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;

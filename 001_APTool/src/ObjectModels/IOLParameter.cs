@@ -2,7 +2,6 @@
 using AP_Tool.Helper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Zallevia.CPX.SMI;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using AP_Tool.Helper;
-using AP_Tool.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 using IODD_Parser.IODD_Common;
 using System;

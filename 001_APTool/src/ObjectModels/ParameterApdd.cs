@@ -1,8 +1,6 @@
 using AP_Tool.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EngpCommonFunctions;
-using ENGPv2_Handling;
 using System;
 using System.Collections.ObjectModel;
 using System.Data;

@@ -1,4 +1,3 @@
-using AP_Tool.Reader.APDD;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.Collections.ObjectModel;

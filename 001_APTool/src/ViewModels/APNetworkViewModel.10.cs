@@ -1,11 +1,9 @@
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
 using AP_Tool.ObjectModels.APTL;
-using AP_Tool.Views.Dialogs;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zallevia.CustomWindow;
 using Zallevia.DialogService;
-using Zallevia.Parameter.ViewModels;
 using Zallevia.Parameter.Views;
 using Zallevia.Theme;
 using InstanceIDLogManager;

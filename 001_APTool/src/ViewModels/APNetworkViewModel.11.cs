@@ -1,9 +1,6 @@
-using AP_Tool.Enums;
-using AP_Tool.Helpers;
 using AP_Tool.ObjectModels;
 using AP_Tool.ObjectModels.APTL;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ENGPv2_Handling;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -12,13 +9,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using static AP_Tool.Helper.APHelpers;
-using static AP_Tool.ObjectModels.APConfigurationData;
-using static AP_Tool.ViewModels.MainWindowViewModel;
 using System.Collections.ObjectModel;
 using OxyPlot;
 using OxyPlot.Series;
-using SoundPlayerService;
-using AP_Tool.Services;
 
 
 namespace AP_Tool.ViewModels

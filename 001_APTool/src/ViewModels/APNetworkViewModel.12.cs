@@ -1,22 +1,14 @@
-using AP_Tool.Commands;
-using AP_Tool.Controls;
-using AP_Tool.Dialogs;
-using AP_Tool.Filters;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
 using AP_Tool.ObjectModels.APTL;
-using AP_Tool.Resources;
-using AP_Tool.Resources.LocalizationLanguageResources;
 using AP_Tool.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ENGPv2_Handling;
 using Zallevia.CustomWindow;
 using Zallevia.DialogService;
 using log4net;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
 
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -37,7 +29,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static AP_Tool.ObjectModels.SMIObject;
 using Timer = System.Windows.Forms.Timer;
 
 namespace AP_Tool.ViewModels

@@ -14,7 +14,6 @@ using Zallevia.CPX.IniParser;
 using IODD_Parser;
 using Newtonsoft.Json;
 using Timer = System.Timers.Timer;
-using libFFWP;
 using System.Threading;
 using log4net;
 using log4net.Appender;
@@ -24,7 +23,6 @@ using Zallevia.CustomWindow;
 using Zallevia.DialogService;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ENGPv2_Handling;
 
 namespace AP_Tool.ViewModels
 {

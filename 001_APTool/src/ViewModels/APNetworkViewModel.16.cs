@@ -17,7 +17,6 @@ using AP_Tool;
 using AP_Tool.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ENGPv2_Handling;
 using Zallevia.CustomWindow;
 using Zallevia.DialogService;
 using Zallevia.Theme;
@@ -33,7 +32,6 @@ using OxyPlot.Axes;
 using OxyPlot.Legends;
 using OxyPlot.Series;
 using SLMP_Client;
-using libFFWP;
 using static System.Net.Mime.MediaTypeNames;
 using Application = System.Windows.Application;
 using Binding = System.Windows.Data.Binding;
@@ -45,7 +43,6 @@ using Image = System.Windows.Controls.Image;
 using IPAddress = System.Net.IPAddress;
 using LineSeries = OxyPlot.Series.LineSeries;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
-using ThemeManager = Zallevia.Theme.ThemeManager;
 using RichTextBox = System.Windows.Controls.RichTextBox;
 
 namespace AP_Tool.ViewModels

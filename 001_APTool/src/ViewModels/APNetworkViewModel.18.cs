@@ -8,22 +8,13 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
-using ENGPv2_Handling;
 using System.Windows;
 using System.Net.NetworkInformation;
 using static System.Collections.Specialized.BitVector32;
-using Zallevia.DialogService.Services;
 using CommunityToolkit.Mvvm.Messaging;
 using SMITCP_Handling;
-using InstaIDgen;
 using AP_Tool.Views;
-using Zallevia.DialogService.Popover.Views;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using Zallevia.CustomControls;
-using AP_Tool.Service.NewFileExchangeAPI;
-using Microsoft.WindowsAPICodePack.DialogControls;
-using Zallevia.Parameter.Services;
 
 namespace AP_Tool.ViewModels
 {

@@ -24,32 +24,23 @@ using Json_Handling;
 using AP_Tool.ObjectModels;
 using System.Windows.Shapes;
 using System.Windows.Forms;
-using libFFWP;
 using System.Reflection;
 using System.Windows.Media.Imaging;
 using System.Security.AccessControl;
-using static Annotations;
 using System.Windows.Resources;
 using Path = System.IO.Path;
 using Zallevia.Theme;
-using ImageTag;
 using System.Security.Policy;
-using AP_Tool.Dialogs;
 using Zallevia.Parameter.Views;
-using static AP_Tool.EnumsAndStructs;
 using static System.Net.Mime.MediaTypeNames;
-using AP_Tool.Resources.Dialogs;
 using Microsoft.Win32;
 using System.Windows.Media.Animation;
-using TCI_Handling;
 using System.IO.Compression;
 using static Json_Handling.APDD_Basic;
 using System.Runtime.InteropServices;
-using Zallevia.Common.Logging;
 using System.Net.NetworkInformation;
 using System.Net.Http;
 using System.Windows.Media.Effects;
-using Zallevia.Bode.Views;
 
 namespace AP_Tool.ViewModels
 {

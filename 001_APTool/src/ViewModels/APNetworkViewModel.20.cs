@@ -1,14 +1,10 @@
-using AP_Tool.Adapters;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
-using AP_Tool.TIA_Interaction;
 using AP_Tool.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ENGPv2_Handling;
 using Zallevia.CPX.IniParser;
 using Zallevia.CustomControls;
-using Zallevia.CustomWindow.Views;
 using Zallevia.Theme;
 using Json_Handling;
 using log4net;

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ENGPv2_Handling;
 using Zallevia.CPX.IniParser;
 using Json_Handling;
 using Microsoft.Win32;
@@ -21,7 +20,6 @@ using System.Net;
 using System.Reflection.PortableExecutable;
 using System.Runtime.Intrinsics.X86;
 using CommunityToolkit.Mvvm.Input;
-using AP_Tool.ViewModels.DiagPages;
 using Zallevia.CustomWindow;
 using static System.Net.Mime.MediaTypeNames;
 using Zallevia.DialogService;

@@ -11,7 +11,6 @@ using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.IO;
-using ENGPv2_Handling;
 
 namespace AP_Tool.ViewModels
 {

@@ -1,4 +1,3 @@
-using ENGPv2_Handling;
 using InstanceIDLogManager;
 using System;
 using System.Collections.Concurrent;
@@ -18,23 +17,17 @@ using Microsoft.Win32;
 using SLMP_Client;
 using System.Threading;
 using System.Windows;
-using AP_Tool.ObjectModels.ProductLibrary.ProductDetail;
 using Json_Handling;
 using APDD_Basic = Json_Handling.APDD_Basic;
-using Json_Handling.Helper;
-using AP_Tool.ViewModels.ProductLibrary;
 using ICSharpCode.AvalonEdit.Document;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using Zallevia.CustomControls;
 using System.Net.Sockets;
-using AP_Tool.CustomControls;
 using System.Windows.Forms;
 using Border = System.Windows.Controls.Border;
 using System.ComponentModel;
-using TCI_Handling;
-using AP_Tool.CustomControls.ViewModels;
 
 namespace AP_Tool.ViewModels
 {

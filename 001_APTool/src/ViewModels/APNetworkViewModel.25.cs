@@ -19,6 +19,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Documents;
 using System.Windows.Forms;
+using DialogResult = System.Windows.Forms.DialogResult;
 using System.Windows.Media;
 
 

@@ -3,12 +3,8 @@ using Zallevia.DialogService;
 using System.Windows;
 using AP_Tool.ObjectModels;
 using Json_Handling.APDD_Basic;
-using TCI_Handling;
 using System.Text.Json.Nodes;
 using static AP_Tool.Helper.APHelpers;
-using static TCI_Handling.ConfiguratorCode_Handling;
-using static AP_Tool.Helper.Log;
-using static AP_Tool.ViewModels.DATConfiguratorViewModel;
 using AP_Tool.Helper;
 using AP_Tool.Properties;
 using AP_Tool.Views;
@@ -17,13 +13,9 @@ using OxyPlot;
 using OxyPlot.Series;
 using OxyPlot.Axes;
 using OxyPlot.Annotations;
-using OxyPlot.Wpf;
 using CommunityToolkit.Mvvm.ComponentModel;
 
-using DialogViewModel = AP_Tool.ViewModels.DialogService.DialogViewModel;
-using Zallevia.CustomControls.ToolWindows;
 using System.Net.NetworkInformation;
-using AP_Tool.Controls;
 
 namespace AP_Tool.ViewModels
 {

@@ -14,18 +14,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Documents;
-using AP_Tool.Commands.DialogBox;
-using AP_Tool.Commands.MainWindow;
-using AP_Tool.Commands.ViewModel;
 using AP_Tool.Helper;
-using AP_Tool.Models;
 using AP_Tool.ObjectModels;
-using AP_Tool.Services;
-using AP_Tool.ViewModels.Helper;
-using Zallevia.Resources.kNowIP;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ENGPv2_Handling;
-using Zallevia.Parameter.Views.Controls;
 using IODD_Parser;
 using Json_Handling;
 

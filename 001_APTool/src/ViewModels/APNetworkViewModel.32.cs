@@ -1,14 +1,8 @@
-using AP_Tool.AppDataHandling;
-using AP_Tool.Constants;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
-using AP_Tool.ObjectModels.Data;
 using AP_Tool.Views;
-using AP_Tool.Views.Apps;
-using AP_Tool.Views.Wizards;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ENGPv2_Handling;
 using Zallevia.CustomWindow;
 using Zallevia.DialogService;
 using libFFWP.Image;
@@ -25,7 +19,6 @@ using System.Reflection.Emit;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using TCI_Handling;
 
 namespace AP_Tool.ViewModels
 {

@@ -1,4 +1,3 @@
-using AP_Tool.Controllers;
 using AP_Tool.ObjectModels;
 using AP_Tool.Views;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -1,10 +1,6 @@
 using AP_Tool.Helper;
-using AP_Tool.Networking.DHCP;
-using AP_Tool.Networking.SLMP;
 using AP_Tool.ObjectModels;
-using AP_Tool.ParameterImportExport;
 using AP_Tool.Properties;
-using AP_Tool.ViewModels.Commands;
 using AP_Tool.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zallevia.DialogService;
@@ -29,8 +25,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using static AP_Tool.ObjectModels.IOLED;
-using static AP_Tool.ObjectModels.LogEntryViewModel;
 
 namespace AP_Tool.ViewModels
 {

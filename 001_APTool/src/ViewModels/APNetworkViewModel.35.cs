@@ -6,10 +6,8 @@ using ENGPv2_Handling;
 using ICSharpCode.AvalonEdit.Document;
 using log4net;
 using log4net.Repository.Hierarchy;
-using MWSCONFIG_Library;
 using Newtonsoft.Json;
 using SLMP_Client;
-using SLMP_ClientDialog.ViewModels;
 using SMITCP_Handling;
 using System;
 using System.Buffers.Text;
@@ -31,11 +29,7 @@ using System.Windows.Controls;
 
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
-using static AP_Tool.ObjectModels.CIPDiagnostic;
-using static ENGPv2_Handling.ENGP_Enums;
 using static OxyPlot.Axes.CategoryAxis;
-using static OxyPlot.Axes.MinorGridLineMode;
-using static SLMP_Client.SLMP_Enum;
 
 namespace AP_Tool.ViewModels
 {

@@ -4,14 +4,8 @@ using AP_Tool.Models;
 using AP_Tool.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zallevia.CustomWindow;
-using Zallevia.CustomWindow.Helper;
 using Json_Handling;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using Newtonsoft.Json;
-using SLMP;
-using SMI;
-using SMI.Models;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -31,11 +25,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Xaml;
 using static AP_Tool.Helper.APHelpers;
-using static AP_Tool.Helper.IPHelpers;
-using static IODD_Parser.Services.IPAddressUpdate;
-using MessageBox = Zallevia.CustomWindow.MessageBox;
-using MessageBoxButton = Zallevia.CustomWindow.MessageBoxButton;
-using MessageBoxResult = Zallevia.CustomWindow.MessageBoxResult;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 
 namespace AP_Tool.ViewModels

@@ -10,14 +10,11 @@ using System.Windows;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DHCPServer;
 using ENGPv2_Handling;
 using IODD_Parser;
 using Json_Handling;
 using Microsoft.Win32;
 using SMITCP_Handling;
-using static Zallevia.DialogService.DialogServices;
-using static IODD_Parser.data_layer;
 
 namespace AP_Tool.ViewModels
 {

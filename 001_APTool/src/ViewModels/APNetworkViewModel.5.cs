@@ -1,16 +1,7 @@
-using AP_Tool.Constants;
-using AP_Tool.Controls.APDiagnosis;
-using AP_Tool.Controls.APModules;
 using AP_Tool.Helper;
-using AP_Tool.Models.Global.Plot;
 using AP_Tool.ObjectModels;
-using AP_Tool.ObjectModels.APD;
-using ApddWriter.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ENGPv2_Handling.Objects;
 using InstanceIDLogManager;
-using Json_Handling.Objects;
-using Json_Handling.Objects.ParameterModel;
 using Microsoft.Win32;
 using OxyPlot;
 using OxyPlot.Axes;

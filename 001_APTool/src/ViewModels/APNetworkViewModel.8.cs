@@ -1,11 +1,6 @@
-using AP_Tool.Constants;
 using AP_Tool.Helper;
-using AP_Tool.Models;
-using AP_Tool.MVVMBase;
 using AP_Tool.ObjectModels;
 using AP_Tool.ObjectModels.APTL;
-using AP_Tool.View;
-using AP_Tool.View.Pages;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ENGPv2_Handling;

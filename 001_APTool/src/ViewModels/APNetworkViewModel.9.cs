@@ -8,15 +8,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AP_Tool.Views;
-using AP_Tool.Views.Windows;
-using Zallevia.Parameter.Views.Windows;
 using System.Windows;
 using System.Net.NetworkInformation;
 using SMITCP_Handling;
-using SMITCP_Handling.APCommunication;
-using TCI_Handling;
-using TCI_Handling.Base;
-using TCI_Handling.Functional_Profile;
 
 namespace AP_Tool.ViewModels
 {

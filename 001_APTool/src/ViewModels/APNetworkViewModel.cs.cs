@@ -20,8 +20,6 @@ using OxyPlot;
 using OxyPlot.Legends;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using TodosApp.CommunityToolkit.MVVM.ViewModels;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace AP_Tool.ViewModels
 {

@@ -1,4 +1,3 @@
-using AP_Tool.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace AP_Tool.ViewModels

@@ -1,4 +1,3 @@
-using AP_Tool.Services;
 using AP_Tool.ObjectModels.APIODD;
 using Zallevia.CustomWindow.BackstageViewModels;
 using System.Collections.ObjectModel;

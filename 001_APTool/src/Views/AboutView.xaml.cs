@@ -1,6 +1,4 @@
-using AP_Tool.Controls;
 using AP_Tool.Helper;
-using AP_Tool.Services;
 using AP_Tool.ViewModels;
 using System;
 using System.Reflection;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using AP_Tool.Communication.Interface.ConfiguratorCode_Handling;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
 using System.Windows;

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
-using AP_Tool.Communication.Interface.ConfiguratorCode_Handling;
 using AP_Tool.ObjectModels;
 using System.Windows;
 using System.Windows.Controls;

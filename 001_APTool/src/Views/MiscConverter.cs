@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
-using AP_Tool.Communication.Interface.ConfiguratorCode_Handling;
 using AP_Tool.ObjectModels;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,3 @@
-using AP_Tool.Converters;
-using AP_Tool.Models;
-using AP_Tool.Services;
 
 namespace AP_Tool.Views
 {

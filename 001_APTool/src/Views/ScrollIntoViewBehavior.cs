@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using AP_Tool.Communication.Interface.ConfiguratorCode_Handling;
 using AP_Tool.ObjectModels;
 using System.Windows;
 using System.Windows.Controls;

@@ -7,9 +7,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
-using Json_Handling.OPDT;
 using Microsoft.Win32;
-using ImageConverter = AP_Tool.ObjectModels.ImageConverter;
 
 namespace AP_Tool.Views
 {
