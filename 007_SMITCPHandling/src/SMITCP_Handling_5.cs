@@ -95,4 +95,42 @@ public struct SMI_Standard_Port_Configuration {
     public uint DeviceID;
 };
 
+/// <summary>
+/// The first seven bytes of an IO-Link device's direct parameter page 1, in page order. Pack = 1
+/// keeps them unpadded, so the struct is the page bytes as read.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+public struct Direct_Parameter_Page {
+    public byte MasterCommand;
+    public byte MasterCycleTime;
+    public byte MinCycleTime;
+    public byte MSequenceCapability;
+    public byte RevisionID;
+    public byte PDIn;
+    public byte PDOut;
+};
+
+/// <summary>
+/// Values of SMI_Standard_Port_Configuration.ValidationBackup: which device check the port does
+/// and whether it backs up and restores the device's data storage.
+/// </summary>
+public enum IOLValidationBackup {
+    NO_CHECK = 0x00,
+    VALIDATION_TYPE_COMPATIBLE = 0x01,
+    VALIDATION_TYPE_IDENTICAL = 0x02,
+    BACKUP_TYPE_COMPATIBLE = 0x03,
+    BACKUP_TYPE_IDENTICAL = 0x04,
+};
+
+/// <summary>
+/// Values of SMI_Standard_Port_Configuration.IQBehavior, the use of the port's I/Q line; 0 means
+/// the line is not used.
+/// </summary>
+public enum IQBehavior {
+    NO_SENSOR = 0x00,
+    DI = 0x01,
+    DO = 0x02,
+    I_AND_Q_BEHAVIOR = 0x03,
+};
+
 }

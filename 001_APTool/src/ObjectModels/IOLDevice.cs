@@ -2538,7 +2538,7 @@ namespace AP_Tool.ObjectModels
 
                         string error = "";
 
-                        if (APModuleRef.ApNetworkModelRef.SMIClient.Init(ref error) != 0)
+                        if (APModuleRef.ApNetworkModelRef.SMIClient.Init(false, out error) != 0)
                         {
                             APModuleRef.CreateLogEntry(LogLevel.Error, "Failed to go online with SMI client: " + error);
                             online = false;
@@ -2623,7 +2623,7 @@ namespace AP_Tool.ObjectModels
                 {
                     error = "";
 
-                    if (APModuleRef.ApNetworkModelRef.SMIClient.Init(ref error) == 0)
+                    if (APModuleRef.ApNetworkModelRef.SMIClient.Init(false, out error) == 0)
                     {
                         if (APModuleRef.ApNetworkModelRef.SMIClient.ReadISDU(APModuleRef.APIndex, 0, 0x400F, (byte)Port, ref tmpData, ref error) == 0)
                         {
