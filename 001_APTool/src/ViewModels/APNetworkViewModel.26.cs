@@ -51,9 +51,8 @@ namespace AP_Tool.ViewModels
                     if (SMIClient.ReadDirectParameterPage(apindex, (byte)(apSlot + 1), ref dpPage, ref sResponse) != 0)
                         CreateLogEntry(LogLevel.Error, "Failed to read direct parameter page of APModule/IOLDevice: " + apindex + "/" + (apSlot + 1) + "." + sResponse);
 
-                    // The same page object is reused for every port. Because of that, all ports
-                    // that are read end up sharing one instance, and a failed read still assigns
-                    // it.
+                    // The same page variable is reused for every port, so a failed read still
+                    // assigns it, holding the page of the port read before.
                     module.IOLDeviceList[apSlot].DPPage = dpPage;
                     // A failed ISDU read leaves the earlier string in place, for example the "n/a"
                     // default.
