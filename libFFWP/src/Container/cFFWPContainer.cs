@@ -107,7 +107,7 @@ namespace libFFWP.Container
             meta.strHistory = r.Str();
             meta.iReleaseTimestamp = r.U64();
             byte[] signature = r.Bytes(r.U16());
-            meta.pSignature = signature.Length > 0 ? signature : null;
+            meta.pSignature = signature.Length > 0 ? Convert.ToHexStringLower(signature) : null;
             meta.iImagesCount = r.U32();
             meta.pTLV_Values = ReadTLVs(r);
             return md5;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace libFFWP.Container
 {
     /// <summary>
-    /// The container's own header; strMD5 is the stored hash of the images in lower-case hex,
-    /// pSignature is null when the package is not signed.
+    /// The container's own header; strMD5 is the stored hash of the images and pSignature the
+    /// stored signature, both in lower-case hex; pSignature is null when the package is not signed.
     /// </summary>
     public class cFFWPContainerMeta
     {
@@ -28,7 +28,7 @@ namespace libFFWP.Container
 
         public ulong iReleaseTimestamp { get; set; }
 
-        public byte[] pSignature { get; set; }
+        public string pSignature { get; set; }
 
         public uint iImagesCount { get; set; }
 
