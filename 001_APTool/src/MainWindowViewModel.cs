@@ -1616,7 +1616,7 @@ namespace AP_Tool
                 for (ushort i = 0; i < slmp_client.GetNodeCount(); i++)
                 {
                     SLMPServer srv = new SLMPServer();
-                    slmp_client.GetNode(i, ref srv);
+                    slmp_client.GetNode(i, out srv);
                     slmpServers.Add(srv);
                 }
                 SLMPServerCollection = new ObservableCollection<SLMPServer>(slmpServers);
