@@ -136,8 +136,8 @@ namespace Zallevia.DHCPServer
                     return;
                 }
                 bindings[mac] = (free.Value, now + OfferExpirationTime);
-                Reply(udp, packet, Offer, free.Value);
                 Trace($"OFFER {ToAddress(free.Value)} to {mac}");
+                Reply(udp, packet, Offer, free.Value);
             }
             else if (type[0] == Request)
             {
@@ -150,14 +150,14 @@ namespace Zallevia.DHCPServer
                 uint requested = options.TryGetValue(50, out byte[] wanted) ? BinaryPrimitives.ReadUInt32BigEndian(wanted) : BinaryPrimitives.ReadUInt32BigEndian(packet.AsSpan(12));
                 if (requested < ToUInt(PoolStart) || requested > ToUInt(PoolEnd) || Taken(requested, mac, now))
                 {
-                    Reply(udp, packet, Nak, 0);
                     Trace($"NAK {ToAddress(requested)} to {mac}");
+                    Reply(udp, packet, Nak, 0);
                     return;
                 }
                 bindings[mac] = (requested, now + LeaseTime);
                 SaveBindings();
-                Reply(udp, packet, Ack, requested);
                 Trace($"ACK {ToAddress(requested)} to {mac}, lease {LeaseTime}");
+                Reply(udp, packet, Ack, requested);
             }
         }
 

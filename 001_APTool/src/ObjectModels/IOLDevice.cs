@@ -1401,6 +1401,11 @@ namespace AP_Tool.ObjectModels
             else IOLSpecialistData = null;
         }
 
+        /// <summary>
+        /// Address of the IODD finder service that FindIODD downloads IODD archives from
+        /// </summary>
+        public static string IODDFinderAddress { get; set; } = "https://ioddfinder.io-link.com/api/ioddarchive";
+
         [RelayCommand]
         private void FindIODD()
         {
@@ -1409,7 +1414,7 @@ namespace AP_Tool.ObjectModels
                 bool use_iodd_version_1_0_1 = false;
                 byte[] result;
 
-                WebHelpers.HttpRequest("https://ioddfinder.io-link.com/api/ioddarchive", "GET", out result, new Tuple<string, string>[] { new Tuple<string, string>("vendorId", VendorId.ToString()),
+                WebHelpers.HttpRequest(IODDFinderAddress, "GET", out result, new Tuple<string, string>[] { new Tuple<string, string>("vendorId", VendorId.ToString()),
                                                                                      new Tuple<string, string>("deviceId", DeviceId.ToString()),
                                                                                      new Tuple<string, string>("ioLinkRev", "1.1") }
                                                                                     , new string[] { "X-API-KEY:YOUR_API_KEY" }
@@ -1423,7 +1428,7 @@ namespace AP_Tool.ObjectModels
                 }
                 else//try to find iodd file v1.0
                 {
-                    WebHelpers.HttpRequest("https://ioddfinder.io-link.com/api/ioddarchive", "GET", out result, new Tuple<string, string>[] { new Tuple<string, string>("vendorId", VendorId.ToString()),
+                    WebHelpers.HttpRequest(IODDFinderAddress, "GET", out result, new Tuple<string, string>[] { new Tuple<string, string>("vendorId", VendorId.ToString()),
                                                                                      new Tuple<string, string>("deviceId", DeviceId.ToString()),
                                                                                      new Tuple<string, string>("ioLinkRev", "1.0") }
                                                                                     , new string[] { "X-API-KEY:YOUR_API_KEY" }
