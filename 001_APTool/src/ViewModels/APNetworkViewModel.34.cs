@@ -8,7 +8,6 @@ using Json_Handling;
 using log4net;
 using log4net.Core;
 using ENGPv2_Handling;
-using ENGPv2_Handling.Helper;
 using SMITCP_Handling;
 using System;
 using System.Collections.Concurrent;
@@ -151,7 +150,7 @@ namespace AP_Tool.ViewModels
                     // The raw bytes are mapped onto the APBasicInformation layout. If data is
                     // null, every identification field, including ModuleCode, keeps its default
                     // and no error is logged.
-                    APInfo = (APBasicInformation.APBasicInformation)resp.data.ByteArrayToStructure(APInfo);
+                    APInfo = (APBasicInformation.APBasicInformation)GenHelpers.ByteArrayToStructure(resp.data, APInfo);
 
                     module.ProductKey = APInfo.moduleIdentification.revisionData.product_key;
                     module.SerialNumber = APInfo.moduleIdentification.revisionData.fieldbus_serial_number;
