@@ -232,7 +232,7 @@ namespace AP_Tool.ExportImport
                                 else
                                 {
                                     //Read syslog
-                                    if (APNetworkModel.ENGPClient.ReadAPFile(APNetworkModel.APIndexMaster, 99, ref syslog, ref errorDescription, false, default) == 0)
+                                    if (APNetworkModel.ENGPClient.ReadAPFile(APNetworkModel.APIndexMaster, 99, out syslog, out errorDescription, false, default) == 0)
                                     {
                                         if (syslog != null && syslog.Length > 0)
                                         {
@@ -280,7 +280,7 @@ namespace AP_Tool.ExportImport
                             else
                             {
                                 //Read syslog
-                                if (APNetworkModel.ENGPClient.ReadAPFile(0, 99, ref syslogXG, ref errorDescriptionXG, false, default) == 0)
+                                if (APNetworkModel.ENGPClient.ReadAPFile(0, 99, out syslogXG, out errorDescriptionXG, false, default) == 0)
                                 {
                                     if (syslogXG != null && syslogXG.Length > 0)
                                     {

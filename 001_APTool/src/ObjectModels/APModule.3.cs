@@ -738,7 +738,7 @@ namespace AP_Tool.ObjectModels
                                         // The write goes to the same 4 sub-indices in the same
                                         // order they were read, so resultBytes[i] ends up on
                                         // sub-index i.
-                                        this._engx_client.WriteAPParameter(this.APIndex, 20081, i, resultBytes[i], ref ENGP_error);
+                                        this._engx_client.WriteAPParameter(this.APIndex, 20081, i, resultBytes[i], out ENGP_error);
                                     }
                                 }
                                 else
@@ -761,7 +761,7 @@ namespace AP_Tool.ObjectModels
                                             resultByte[i] = 0;
                                         }
                                     }
-                                    this._engx_client.WriteAPParameter(this.APIndex, 20081, 0, resultByte, ref ENGP_error);
+                                    this._engx_client.WriteAPParameter(this.APIndex, 20081, 0, resultByte, out ENGP_error);
                                 }
 
                             }

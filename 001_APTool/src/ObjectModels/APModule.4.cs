@@ -324,7 +324,7 @@ namespace AP_Tool.ObjectModels
 
           // Init must succeed before any parameter read; a non-zero result means the connection
           // failed.
-          if (_engx_client.Init(apNetworkModelRef.DevMode, out server_error, apNetworkModelRef.ENGTOption, out certinfo) != 0)
+          if (_engx_client.Init(apNetworkModelRef.DevMode, ref server_error, apNetworkModelRef.ENGTOption, ref certinfo) != 0)
           {
             CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + server_error);
           }
@@ -333,7 +333,7 @@ namespace AP_Tool.ObjectModels
             byte[] data = null;
             // Parameter 20098 is read from the master at APIndexMaster with this module's APIndex
             // as sub-address; a failed read leaves the inputs unchanged and is not logged.
-            if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20098, APIndex, out data, out server_error) == 0)
+            if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20098, APIndex, ref data, ref server_error) == 0)
             {
               UpdateInputs(data);
             }
@@ -384,7 +384,7 @@ namespace AP_Tool.ObjectModels
           string server_error = "";
           CertificationInfo certinfo = new CertificationInfo();
 
-          if (_engx_client.Init(apNetworkModelRef.DevMode, out server_error, apNetworkModelRef.ENGTOption, out certinfo) != 0)
+          if (_engx_client.Init(apNetworkModelRef.DevMode, ref server_error, apNetworkModelRef.ENGTOption, ref certinfo) != 0)
           {
             FullDiagText = "Read failed. See log for further informations.";
             CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + server_error);

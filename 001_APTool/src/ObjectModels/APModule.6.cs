@@ -31,7 +31,7 @@ namespace AP_Tool.ObjectModels
                 // Every command opens the adapter connection itself and closes it at the end, so
                 // no connection stays open between commands. A non-zero result means the
                 // connection failed and error holds the reason.
-                if (_engx_client.Init(apNetworkModelRef.DevMode, out error, apNetworkModelRef.ENGTOption, out certInfo) != 0)
+                if (_engx_client.Init(apNetworkModelRef.DevMode, ref error, apNetworkModelRef.ENGTOption, ref certInfo) != 0)
                 {
                     CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + error);
                     return;
@@ -73,7 +73,7 @@ namespace AP_Tool.ObjectModels
             try
             {
                 string error = "";
-                if (_engx_client == null || _engx_client.Init(apNetworkModelRef.DevMode, out error, apNetworkModelRef.ENGTOption, out certInfo) != 0)
+                if (_engx_client == null || _engx_client.Init(apNetworkModelRef.DevMode, ref error, apNetworkModelRef.ENGTOption, ref certInfo) != 0)
                 {
                     CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + error);
                     return;
@@ -93,8 +93,8 @@ namespace AP_Tool.ObjectModels
                         // Parameter 20081 is the per-instance force mask and 20082 holds the
                         // forced values. Read errors are not checked, so a failed read leaves a
                         // null entry in the list.
-                        _engx_client.ReadAPParameter(APIndex, 20081, i, out tmpOutInstance, out error);
-                        _engx_client.ReadAPParameter(APIndex, 20082, i, out tmpINInstance, out error);
+                        _engx_client.ReadAPParameter(APIndex, 20081, i, ref tmpOutInstance, ref error);
+                        _engx_client.ReadAPParameter(APIndex, 20082, i, ref tmpINInstance, ref error);
                         outData.Add(tmpOutInstance);
                         INData.Add(tmpINInstance);
                     }
@@ -131,8 +131,8 @@ namespace AP_Tool.ObjectModels
                     {
                         byte[] tmpOutInstance = null;
                         byte[] tmpInInstance = null;
-                        _engx_client.ReadAPParameter(APIndex, 20081, i, out tmpOutInstance, out error);
-                        _engx_client.ReadAPParameter(APIndex, 20082, i, out tmpInInstance, out error);
+                        _engx_client.ReadAPParameter(APIndex, 20081, i, ref tmpOutInstance, ref error);
+                        _engx_client.ReadAPParameter(APIndex, 20082, i, ref tmpInInstance, ref error);
                         outData.Add(tmpOutInstance);
                         inData.Add(tmpInInstance);
                     }
@@ -164,8 +164,8 @@ namespace AP_Tool.ObjectModels
                     // so force mode is switched on or off for every output at once.
                     byte[] forceOut = null;
                     byte[] procDataIn = null;
-                    _engx_client.ReadAPParameter(APIndex, 20081, 0, out forceOut, out error);
-                    _engx_client.ReadAPParameter(APIndex, 20082, 0, out procDataIn, out error);
+                    _engx_client.ReadAPParameter(APIndex, 20081, 0, ref forceOut, ref error);
+                    _engx_client.ReadAPParameter(APIndex, 20082, 0, ref procDataIn, ref error);
 
                     for (int i = 0; i < forceOut.Length; i++)
                         if (EnableForceMode) forceOut[i] = 0xFF;
@@ -413,7 +413,7 @@ namespace AP_Tool.ObjectModels
 				error = "";
 				// When apNetworkModelRef is null, Init is skipped, but the read that follows still
 				// uses it.
-				if (apNetworkModelRef != null && _engx_client.Init(apNetworkModelRef.DevMode, out error, apNetworkModelRef.ENGTOption, out certInfo) != 0)
+				if (apNetworkModelRef != null && _engx_client.Init(apNetworkModelRef.DevMode, ref error, apNetworkModelRef.ENGTOption, ref certInfo) != 0)
 				{
 					CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + error);
 					return;
@@ -421,7 +421,7 @@ namespace AP_Tool.ObjectModels
 				byte[] outdata = null;
 				// Parameter 20096 is read from the master at the module's index and holds the
 				// module's output image.
-				if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20096, APIndex, out outdata, out error) == 0)
+				if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20096, APIndex, ref outdata, ref error) == 0)
 					UpdateOutputs(outdata);
 			}
 			catch { }
@@ -507,11 +507,11 @@ namespace AP_Tool.ObjectModels
 			{
 				// This Init call takes no dev mode argument, and a failed connection returns
 				// quietly because this runs on every poll.
-				if (_engx_client.Init(out error, ApNetworkModelRef.ENGTOption, out certInfo) != 0) return;
+				if (_engx_client.Init(ref error, ApNetworkModelRef.ENGTOption, ref certInfo) != 0) return;
 				// The state is compared only after a successful read. A state below 3 means no
 				// process data exchange is possible.
 				ushort systemState = 3;
-				if (_engx_client.GetAPSystemState(0, out systemState, out error) != 0)
+				if (_engx_client.GetAPSystemState(0, ref systemState, ref error) != 0)
 				{
 					CreateLogEntry(LogLevel.Error, "Failed to get system state: " + error);
 				}
@@ -519,7 +519,7 @@ namespace AP_Tool.ObjectModels
 				{
 					// Parameter 20098 on the master, at the module's index, holds the module's
 					// input image.
-					if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20098, APIndex, out value, out error) != 0)
+					if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20098, APIndex, ref value, ref error) != 0)
 					{
 						CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20098: " + error);
 					}
@@ -532,7 +532,7 @@ namespace AP_Tool.ObjectModels
 						ProcessDataIn = procData;
 						UpdateInputs(procData);
 					}
-					if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20096, APIndex, out value, out error) != 0)
+					if (_engx_client.ReadAPParameter(apNetworkModelRef.APIndexMaster, 20096, APIndex, ref value, ref error) != 0)
 					{
 						CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20096: " + error);
 					}

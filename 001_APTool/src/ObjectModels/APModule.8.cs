@@ -44,18 +44,18 @@ namespace AP_Tool.ObjectModels
                     // Cleared before each group of reads so an earlier parameter's bytes are never
                     // seen as the result of this read.
                     outputData = null;
-                    ENGPv2_Handling.CertificationInfo certInfo;
+                    ENGPv2_Handling.CertificationInfo certInfo = new ENGPv2_Handling.CertificationInfo();
 
                     // Init returning any non-zero value counts as a failed connection, and no
                     // parameters are read after it.
-                    if (this._engx_client.Init(this.apNetworkModelRef.DevMode, out errorMsg, ApNetworkModelRef.ENGTOption, out certInfo) != 0)
+                    if (this._engx_client.Init(this.apNetworkModelRef.DevMode, ref errorMsg, ApNetworkModelRef.ENGTOption, ref certInfo) != 0)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + errorMsg);
 
                         break;
                     }
 
-                    if (this._engx_client.ReadAPParameter(this.APIndex, 20000, 0, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                    if (this._engx_client.ReadAPParameter(this.APIndex, 20000, 0, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20000 (ModuleCode) at module with index '" + this.APIndex + "': " + errorMsg);
                     }
@@ -70,7 +70,7 @@ namespace AP_Tool.ObjectModels
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20000 (ModuleCode). Output Data Length is 0. Check module or ENGP implemenation.");
                     }
 
-                    if (this._engx_client.ReadAPParameter(this.APIndex, 20011, 0, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                    if (this._engx_client.ReadAPParameter(this.APIndex, 20011, 0, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20011 (LibAPVersionString) at module with index '" + this.APIndex + "': " + errorMsg);
                     }
@@ -85,7 +85,7 @@ namespace AP_Tool.ObjectModels
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20011 (LibAPVersionString). Output Data Length is 0. Check module or ENGP implemenation.");
                     }
 
-                    if (this._engx_client.ReadAPParameter(this.APIndex, 960, 0, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                    if (this._engx_client.ReadAPParameter(this.APIndex, 960, 0, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 960 (FWVersion) at module with index '" + this.APIndex + "': " + errorMsg);
                     }
@@ -100,7 +100,7 @@ namespace AP_Tool.ObjectModels
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 960 (FWVersion). Output Data Length is 0. Check module or ENGP implemenation.");
                     }
 
-                    if (this._engx_client.ReadAPParameter(this.APIndex, 20093, 0, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                    if (this._engx_client.ReadAPParameter(this.APIndex, 20093, 0, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20093 (HWVersion) at module with index '" + this.APIndex + "': " + errorMsg);
                     }
@@ -114,7 +114,7 @@ namespace AP_Tool.ObjectModels
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20093 (HWVersion). Output Data Length is 0. Check module or ENGP implemenation.");
                     }
 
-                    if (this._engx_client.ReadAPParameter(this.APIndex, 20085, 0, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                    if (this._engx_client.ReadAPParameter(this.APIndex, 20085, 0, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20085 (ASIC temperature) at module with index '" + this.APIndex + "': " + errorMsg);
                     }
@@ -146,7 +146,7 @@ namespace AP_Tool.ObjectModels
                     for (UInt16 idx = 0; idx < 3; idx++)
                     {
                         // The sub-index selects the segment, 0 to 2.
-                        if (this._engx_client.ReadAPParameter(this.APIndex, 20069, idx, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                        if (this._engx_client.ReadAPParameter(this.APIndex, 20069, idx, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                         {
                             CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20069 at module with index '" + this.APIndex + "': " + errorMsg);
                             // A failed read stops the loop, so the later segments stay at 0
@@ -194,7 +194,7 @@ namespace AP_Tool.ObjectModels
                         this.SlotCounter = tempCRC2SlotCounter;
                     }
 
-                    if (this._engx_client.ReadAPParameter(this.APIndex, 20092, 0, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                    if (this._engx_client.ReadAPParameter(this.APIndex, 20092, 0, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20092 (Uptime) at module with index '" + this.APIndex + "': " + errorMsg);
                     }
@@ -237,7 +237,7 @@ namespace AP_Tool.ObjectModels
 
                             // Each per-port read checks the exact reply length, 1, 2 or 4 bytes. A
                             // reply of any other length is logged and the default of 0 is kept.
-                            if (this._engx_client.ReadAPParameter(this.APIndex, 20071, (ushort)i, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                            if (this._engx_client.ReadAPParameter(this.APIndex, 20071, (ushort)i, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20071 at module with index '" + this.APIndex + "': " + errorMsg);
                             }
@@ -250,7 +250,7 @@ namespace AP_Tool.ObjectModels
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20071. Output Data Length is 0. Check module or ENGP implemenation.");
                             }
 
-                            if (this._engx_client.ReadAPParameter(this.APIndex, 20074, (ushort)i, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                            if (this._engx_client.ReadAPParameter(this.APIndex, 20074, (ushort)i, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20074 at module with index '" + this.APIndex + "': " + errorMsg);
                             }
@@ -263,7 +263,7 @@ namespace AP_Tool.ObjectModels
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20074. Output Data Length is 0. Check module or ENGP implemenation.");
                             }
 
-                            if (this._engx_client.ReadAPParameter(this.APIndex, 20076, (ushort)i, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                            if (this._engx_client.ReadAPParameter(this.APIndex, 20076, (ushort)i, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20076 at module with index '" + this.APIndex + "': " + errorMsg);
                             }
@@ -276,7 +276,7 @@ namespace AP_Tool.ObjectModels
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20076. Output Data Length is 0. Check module or ENGP implemenation.");
                             }
 
-                            if (this._engx_client.ReadAPParameter(this.APIndex, 20078, (ushort)i, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                            if (this._engx_client.ReadAPParameter(this.APIndex, 20078, (ushort)i, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20078 at module with index '" + this.APIndex + "': " + errorMsg);
                             }
@@ -289,7 +289,7 @@ namespace AP_Tool.ObjectModels
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20078. Output Data Length is 0. Check module or ENGP implemenation.");
                             }
 
-                            if (this._engx_client.ReadAPParameter(this.APIndex, 20079, (ushort)i, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                            if (this._engx_client.ReadAPParameter(this.APIndex, 20079, (ushort)i, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20079 at module with index '" + this.APIndex + "': " + errorMsg);
                             }
@@ -302,7 +302,7 @@ namespace AP_Tool.ObjectModels
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20079. Output Data Length is 0. Check module or ENGP implemenation.");
                             }
 
-                            if (this._engx_client.ReadAPParameter(this.APIndex, 20077, (ushort)i, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                            if (this._engx_client.ReadAPParameter(this.APIndex, 20077, (ushort)i, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20077 at module with index '" + this.APIndex + "': " + errorMsg);
                             }
@@ -323,7 +323,7 @@ namespace AP_Tool.ObjectModels
                             //Avoid old modules running firmware that does not support this parameter.
                             if (SWRevision != "" && GenHelpers.IsVersionEqualLater(SWRevision, "v1.5.5"))
                             {
-                                if (this._engx_client.ReadAPParameter(this.APIndex, 20777, (ushort)i, out outputData, out errorMsg) != (int)ENGPErrorValues.ENGP_NO_ERROR)
+                                if (this._engx_client.ReadAPParameter(this.APIndex, 20777, (ushort)i, ref outputData, ref errorMsg) != (int)err_codes_e.Success)
                                 {
                                     CreateLogEntry(LogLevel.Error, "Failed to read AP Parameter 20777 at module with index '" + this.APIndex + "': " + errorMsg);
                                 }

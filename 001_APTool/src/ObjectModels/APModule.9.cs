@@ -276,7 +276,8 @@ namespace AP_Tool.ObjectModels
 
                         // A failed query is only logged. The loop below then tries to force state
                         // 4 anyway.
-                        int result = _engx_client.GetAPSystemState(0, out ushort state, out strErrorMsg);
+                        ushort state = 0;
+                        int result = _engx_client.GetAPSystemState(0, ref state, ref strErrorMsg);
 
                         if (result != 0)
                         {
@@ -290,7 +291,7 @@ namespace AP_Tool.ObjectModels
 						// that, the update carries on regardless.
 						for (retries = 3; state != 4 && retries > 0; retries--)
 						{
-                            result = _engx_client.SetAPSystemState(0, 4, out strErrorMsg);
+                            result = _engx_client.SetAPSystemState(0, 4, ref strErrorMsg);
 
                             if (result != 0)
                             {
@@ -299,12 +300,12 @@ namespace AP_Tool.ObjectModels
 
                             Thread.Sleep(20);
 
-                            _engx_client.GetAPSystemState(0, out state, out strErrorMsg); // Query again
+                            _engx_client.GetAPSystemState(0, ref state, ref strErrorMsg); // Query again
                         }
 
                         // Clears any update state left on the device before the new request is
                         // sent.
-                        result = _engx_client.ResetFirmwareUpdateState(0, out strErrorMsg);
+                        result = _engx_client.ResetFirmwareUpdateState(0, ref strErrorMsg);
 
                         if (result != 0)
                         {
@@ -324,7 +325,7 @@ namespace AP_Tool.ObjectModels
                         }
 
                         engp_firmware_update_states status = 0;
-                        result = _engx_client.UpdateFirmware(0, (ushort)(updatesSize), 0, fw, (ushort)fw.Length, apNetworkModelRef.xDisableFwCheck, ref status, out strErrorMsg);
+                        result = _engx_client.UpdateFirmware(0, (ushort)(updatesSize), 0, fw, (ushort)fw.Length, apNetworkModelRef.xDisableFwCheck, ref status, ref strErrorMsg);
 
                         if (result != 0)
                         {
@@ -333,11 +334,14 @@ namespace AP_Tool.ObjectModels
                         }
                         else
                         {
-                            ushort ui16BufferSize;
+                            ushort ui16BufferSize = 0;
+                            byte progress = 0, @event = 0;
+                            ulong hostOffset = 0;
+                            uint ui32NextDataChunk = 0;
 
                             // The first request returns hostOffset and the size of the next data
                             // chunk the device expects.
-                            result = _engx_client.GetFirmwareFileDataRequest(0, out status, out byte progress, out byte @event, out ui16BufferSize, out ulong hostOffset, out uint ui32NextDataChunk, 2, out strErrorMsg);
+                            result = _engx_client.GetFirmwareFileDataRequest(0, ref status, ref progress, ref @event, ref ui16BufferSize, ref hostOffset, ref ui32NextDataChunk, 2, ref strErrorMsg);
 
                             if (result != 0)
                             {
@@ -373,7 +377,7 @@ namespace AP_Tool.ObjectModels
                                     {
                                         Array.Copy(data, (int)ifile_pos, dataPayload, 0, (int)(data.Length - ifile_pos));
 
-                                        result = _engx_client.WriteFirmwareFileData(0, (uint)hostOffset, (uint)(data.Length - ifile_pos), dataPayload, out status, out progress, out @event, out ui16BufferSize, out hostOffset, out ui32NextDataChunk, 5, out strErrorMsg);
+                                        result = _engx_client.WriteFirmwareFileData(0, (uint)hostOffset, (uint)(data.Length - ifile_pos), dataPayload, ref status, ref progress, ref @event, ref ui16BufferSize, ref hostOffset, ref ui32NextDataChunk, 5, ref strErrorMsg);
 
                                         // The position always follows the hostOffset the device
                                         // returns, not the bytes sent. This lets the device repeat
@@ -397,7 +401,7 @@ namespace AP_Tool.ObjectModels
 
                                         // Full chunks are written at the device's hostOffset. The
                                         // returned hostOffset becomes the next position.
-                                        result = _engx_client.WriteFirmwareFileData(0, (uint)hostOffset, chunkSize, dataPayload, out status, out progress, out @event, out ui16BufferSize, out hostOffset, out ui32NextDataChunk, 5, out strErrorMsg);
+                                        result = _engx_client.WriteFirmwareFileData(0, (uint)hostOffset, chunkSize, dataPayload, ref status, ref progress, ref @event, ref ui16BufferSize, ref hostOffset, ref ui32NextDataChunk, 5, ref strErrorMsg);
 
                                         ifile_pos = (uint)hostOffset;
 
@@ -424,7 +428,7 @@ namespace AP_Tool.ObjectModels
                                 {
                                     // A zero-length write tells the device the transmission is
                                     // complete and moves it on to the update.
-                                    result = _engx_client.WriteFirmwareFileData(0, (uint)hostOffset, 0, dataPayload, out status, out progress, out @event, out ui16BufferSize, out hostOffset, out ui32NextDataChunk, 5, out strErrorMsg);
+                                    result = _engx_client.WriteFirmwareFileData(0, (uint)hostOffset, 0, dataPayload, ref status, ref progress, ref @event, ref ui16BufferSize, ref hostOffset, ref ui32NextDataChunk, 5, ref strErrorMsg);
 
                                     if (result != 0)
                                     {
@@ -463,7 +467,7 @@ namespace AP_Tool.ObjectModels
                                         Thread.Sleep(100); // v1.96 Added thread sleep to prevent high load on firmware update.
                                                            // Before the fw update was so slow (00:06:44,19 min) because of the so many get firmware update request in falty firmware version
 
-                                        result = _engx_client.GetFirmwareFileDataRequest(0, out status, out progress, out @event, out ui16BufferSize, out hostOffset, out ui32NextDataChunk, 2, out strErrorMsg);
+                                        result = _engx_client.GetFirmwareFileDataRequest(0, ref status, ref progress, ref @event, ref ui16BufferSize, ref hostOffset, ref ui32NextDataChunk, 2, ref strErrorMsg);
 
                                         if (result != 0)
                                         {
@@ -516,7 +520,7 @@ namespace AP_Tool.ObjectModels
                                     // it succeeded or failed, so the failure message can point to
                                     // it. The path is NUL-terminated.
                                     byte[] log_path = Encoding.ASCII.GetBytes("/var/tmp/ffwp_log.json\0");
-                                    result = _engx_client.GetFileSize(0, (ushort)log_path.Length, log_path, out fileSize, out strErrorMsg);
+                                    result = _engx_client.GetFileSize(0, (ushort)log_path.Length, log_path, ref fileSize, ref strErrorMsg);
                                     fileData = new byte[fileSize];
 
                                     result = _engx_client.FileOpen(0, 0, 0, (ushort)log_path.Length, log_path, out FileHandle, out strErrorMsg);
@@ -525,13 +529,14 @@ namespace AP_Tool.ObjectModels
                                         int iPos = 0;
                                         ushort offs = 0;
                                         ushort retryCnt = 0;
-                                        ushort procSize;
+                                        ushort procSize = 0;
+                                        byte[] payLoad = null;
 
                                         while (iPos < fileSize)
                                         {
                                             // offs counts read chunks, not bytes. Each read
                                             // returns procSize bytes, which are appended at iPos.
-                                            result = _engx_client.FileRead(0, FileHandle, offs, out procSize, out byte[] payLoad, out strErrorMsg);
+                                            result = _engx_client.FileRead(0, FileHandle, offs, ref procSize, ref payLoad, ref strErrorMsg);
 
                                             if (result != 0)
                                             {
@@ -641,7 +646,8 @@ namespace AP_Tool.ObjectModels
 
                 for (i = 0; i <= 2; i++)
                 {
-                    ret = _engx_client.ReadAPParameter(APIndex, 0x00004E65, i, out byte[] outData, out strErrorMsg);
+                    byte[] outData = null;
+                    ret = _engx_client.ReadAPParameter(APIndex, 0x00004E65, i, ref outData, ref strErrorMsg);
 
                     if (ret == 0)
                     {

@@ -718,7 +718,7 @@ namespace AP_Tool.ObjectModels
                         // The raw variant number is written as 4 bytes in the host's byte order,
                         // to parameter 20090 with subindex 0. If SelectedVariant was never set, or
                         // was set to an empty string, 0 is written.
-                        if (_engx_client.WriteAPParameter(APIndex, 20090u, (ushort)0, BitConverter.GetBytes(selectedVariantRaw), ref IP_adr) != 0)
+                        if (_engx_client.WriteAPParameter(APIndex, 20090u, (ushort)0, BitConverter.GetBytes(selectedVariantRaw), out IP_adr) != 0)
                         {
                             CreateLogEntry(LogLevel.Error, "Variant change failed. " + IP_adr);
                             VariantChangeStatus = 2;

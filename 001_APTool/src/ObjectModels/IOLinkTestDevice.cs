@@ -1172,7 +1172,7 @@ namespace AP_Tool.ObjectModels
             set_values[9] = (byte)(isdu_data.Length);
             Array.Copy(isdu_data, 0, set_values, 10, isdu_data.Length);
 
-            if (engx_client.WriteAPParameter(ap_index, 0x5131, Port, set_values, ref err) != 0)
+            if (engx_client.WriteAPParameter(ap_index, 0x5131, Port, set_values, out err) != 0)
             {
                 ParentModel.CreateLogEntry(LogLevel.Error, $"Failed to write parameter 20785: {err}");
             }
@@ -1244,7 +1244,7 @@ namespace AP_Tool.ObjectModels
                 return;
             }
 
-            if (engx_client.WriteAPParameter(ap_index, 0x512E, Port, input_value, ref err) == 0)
+            if (engx_client.WriteAPParameter(ap_index, 0x512E, Port, input_value, out err) == 0)
             {
                 // regenerate input values text
                 InputValuesText = "";
@@ -1853,7 +1853,7 @@ namespace AP_Tool.ObjectModels
                 values[17] = Convert.ToByte(ISDUSupported);
                 values[18] = Convert.ToByte(Active);
                 // write back to AP
-                if (engx_client.WriteAPParameter(ap_index, 0x512C, Port, values, ref err) != 0)
+                if (engx_client.WriteAPParameter(ap_index, 0x512C, Port, values, out err) != 0)
                 {
                     ParentModel.CreateLogEntry(LogLevel.Error, $"Failed to write parameter 20780: {err}");
                 }
@@ -1938,7 +1938,7 @@ namespace AP_Tool.ObjectModels
                 values[3] = (byte)((EventCode) & 0xFF);
 
                 // write back to AP
-                if (engx_client.WriteAPParameter(ap_index, 0x5130, Port, values, ref err) != 0)
+                if (engx_client.WriteAPParameter(ap_index, 0x5130, Port, values, out err) != 0)
                 {
                     ParentModel.CreateLogEntry(LogLevel.Error, $"Failed to write parameter 20784: {err}");
                 }

@@ -448,7 +448,7 @@ namespace AP_Tool.ObjectModels
             //Write parameter
 			try
 			{
-                if (this.ap_network_model.ENGPClient.Init(this.ap_network_model.DevMode, out retString, this.ap_network_model.ENGTOption, out certInfo)== 0)
+                if (this.ap_network_model.ENGPClient.Init(this.ap_network_model.DevMode, ref retString, this.ap_network_model.ENGTOption, ref certInfo)== 0)
                 {
                     if ((this.ArrayLength > 1) && (this.ParamType != APDDParamDataType.APDD_CHAR))
                     {
@@ -626,11 +626,11 @@ namespace AP_Tool.ObjectModels
             //Read parameters
             try
             {
-                if (this.ap_network_model.ENGPClient.Init(this.ap_network_model.DevMode, out retString, this.ap_network_model.ENGTOption, out certInfo) == 0)
+                if (this.ap_network_model.ENGPClient.Init(this.ap_network_model.DevMode, ref retString, this.ap_network_model.ENGTOption, ref certInfo) == 0)
                 {
                     byte[] tmpArray = null;
 
-                    if (this.ap_network_model.ENGPClient.ReadAPParameter(this.ap_network_model.SelectedItem.APIndex, this.ParamId, this.SelectedInstance, ref tmpArray, out retString) != 0)
+                    if (this.ap_network_model.ENGPClient.ReadAPParameter(this.ap_network_model.SelectedItem.APIndex, this.ParamId, this.SelectedInstance, ref tmpArray, ref retString) != 0)
                     {
                         ParamReadStatus = 2;
                         CreateLogEntry(LogLevel.Error, "Failed to read parameter " + this.ParamId.ToString() + " for module with index " + this.ap_network_model.SelectedItem.APIndex.ToString() + ". " + retString);

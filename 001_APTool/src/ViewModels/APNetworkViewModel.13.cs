@@ -856,7 +856,7 @@ namespace AP_Tool.ViewModels
                                     diagtextext += "Failed to read full diagnostic frame.";
                                 }
                             }
-                            else if (_engpclient.GetFullDiagImage(item.APIndex, ref ap_diag_online_data, ref msg) == 0)
+                            else if (_engpclient.GetFullDiagImage(item.APIndex, out ap_diag_online_data, out msg) == 0)
                             {
                                 if (APDiagnosticHandling.ReadDiagnosticFrame(ap_diag_online_data, out df, out msg) == 0)
                                 {

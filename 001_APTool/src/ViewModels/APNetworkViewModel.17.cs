@@ -488,7 +488,7 @@ public partial class APNetworkViewModel : ObservableObject
         {
 
             // On an exception only the message is logged; crcModules stays empty or partly built.
-            CreateLogEntry(LogType.LogLevel.Error, "Exception occured at UpdateCRCErrors_PU: " + ex.Message);
+            CreateLogEntry(LogLevel.Error, "Exception occured at UpdateCRCErrors_PU: " + ex.Message);
         }
 
     }
@@ -584,15 +584,15 @@ public partial class APNetworkViewModel : ObservableObject
 
         if (_engpclient.Init(DevMode, ref openErrorText, ENGTOption, ref certificationInfo) != 0)
         {
-            CreateLogEntry(LogType.LogLevel.Error, "Failed to connect to USB adapter/AP master: " + openErrorText);
+            CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + openErrorText);
 
             return;
         }
 
         // Parameter 20192 on the master gets 65535 when ClearHistory is true and 0 otherwise.
-        if (_engpclient.WriteAPParameter(_apindexmaster, 20192, ClearHistory == true ? (ushort)65535 : (ushort)0, destpath, ref openErrorText) != 0)
+        if (_engpclient.WriteAPParameter(_apindexmaster, 20192, ClearHistory == true ? (ushort)65535 : (ushort)0, destpath, out openErrorText) != 0)
         {
-            CreateLogEntry(LogType.LogLevel.Error, "Failed to write AP Parameter 20192: " + openErrorText);
+            CreateLogEntry(LogLevel.Error, "Failed to write AP Parameter 20192: " + openErrorText);
         }
 
         // The connection is closed even when the parameter write failed, but not when Init failed,
@@ -653,7 +653,7 @@ public partial class APNetworkViewModel : ObservableObject
         }
         catch (Exception)
         {
-            CreateLogEntry(LogType.LogLevel.Warning, "Failed to sort diag trace.");
+            CreateLogEntry(LogLevel.Warning, "Failed to sort diag trace.");
         }
     }
 
@@ -670,14 +670,14 @@ public partial class APNetworkViewModel : ObservableObject
         // competes with them for the connection.
         if (CRCLog || HealthAnalysisStatus == true)
         {
-            CreateLogEntry(LogType.LogLevel.Info, "Logging process actually running. Diagnosis trace is not updated!");
+            CreateLogEntry(LogLevel.Info, "Logging process actually running. Diagnosis trace is not updated!");
             return;
         }
 
         if (_engpclient.Init(DevMode, ref openErrorText, ENGTOption, ref certificationInfo) != 0)
         {
-            CreateLogEntry(LogType.LogLevel.Error, "Failed to connect to USB adapter/AP master: " + openErrorText);
-            CreateLogEntry(LogType.LogLevel.Info, "Diagnosis trace is not up to date!");
+            CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + openErrorText);
+            CreateLogEntry(LogLevel.Info, "Diagnosis trace is not up to date!");
             return;
         }
 

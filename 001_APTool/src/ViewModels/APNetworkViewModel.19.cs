@@ -87,7 +87,7 @@ namespace AP_Tool.ViewModels
                 // This step reads the compressed APDD file for the module's operating parameters.
                 // Only this file tells the export which parameter IDs, instance ranges and data
                 // types to read further down.
-                if (_engpclient.ReadAPFile(item.APIndex, (ushort)APDD_HANDLE.OPERATING_PARAMETERS, ref apparam_data, ref error) != 0)
+                if (_engpclient.ReadAPFile(item.APIndex, (ushort)APDD_HANDLE.OPERATING_PARAMETERS, out apparam_data, out error) != 0)
                 {
                     CreateLogEntry(LogLevel.Error, "Failed to read APPD File for module " + item.Type + "with index " + item.APIndex + "." + error);
                     continue;
@@ -539,7 +539,7 @@ namespace AP_Tool.ViewModels
                     byte[] apnetwork_data = null;
                     // The client is closed straight after the network blob has been read, since
                     // parsing the topology needs no connection.
-                    if (ENGPClient.ReadAPFile(_apindexmaster, (ushort)APDD_HANDLE.NETWORK_BLOB, ref apnetwork_data, ref error) != 0)
+                    if (ENGPClient.ReadAPFile(_apindexmaster, (ushort)APDD_HANDLE.NETWORK_BLOB, out apnetwork_data, out error) != 0)
                     {
                         CreateLogEntry(LogLevel.Error, "Failed to read AP File: " + error);
                         ENGPClient.Close();

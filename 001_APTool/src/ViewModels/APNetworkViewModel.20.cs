@@ -290,7 +290,7 @@ namespace AP_Tool.ViewModels
                 return;
             }
 
-            if (ENGPClient.Init(DevMode, out errorInfo, ENGTOption, out certificationInfo) != 0)
+            if (ENGPClient.Init(DevMode, ref errorInfo, ENGTOption, ref certificationInfo) != 0)
             {
                 CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + errorInfo);
                 return;
@@ -330,7 +330,7 @@ namespace AP_Tool.ViewModels
 
             CreateLogEntry(LogLevel.Info, "Reset crc errors for all modules.");
 
-            if (ENGPClient.Init(DevMode, out errorInfo, ENGTOption, out certificationInfo) != 0)
+            if (ENGPClient.Init(DevMode, ref errorInfo, ENGTOption, ref certificationInfo) != 0)
             {
                 CreateLogEntry(LogLevel.Error, "Failed to connect to USB adapter/AP master: " + errorInfo);
                 APResetErrorStatus = 2;
@@ -346,7 +346,7 @@ namespace AP_Tool.ViewModels
                     for (portItr = 0; portItr <= 2; portItr++)
                     {
 
-                        if (ENGPClient.ReadAPParameter(apModule.APIndex, 20069u, portItr, out response, out errorInfo) == 0)
+                        if (ENGPClient.ReadAPParameter(apModule.APIndex, 20069u, portItr, ref response, ref errorInfo) == 0)
                         {
                             // Zeroing the buffer that was just read keeps the write payload the
                             // same size the module reported.
@@ -371,7 +371,7 @@ namespace AP_Tool.ViewModels
 
                         // The response from reading 20089 is not used, and the return code is
                         // ignored.
-                        ENGPClient.ReadAPParameter(apModule.APIndex, 20089u, portItr, out response, out errorInfo);
+                        ENGPClient.ReadAPParameter(apModule.APIndex, 20089u, portItr, ref response, ref errorInfo);
                     }
                 }
                 catch (Exception)

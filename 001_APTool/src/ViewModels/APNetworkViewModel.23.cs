@@ -58,7 +58,7 @@ namespace AP_Tool.ViewModels
                 // with only a log entry written.
                 if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
                 {
-                    if (ENGPClient.Init(DevMode, out msg, ENGTOption, out certificationInfo) != 0)
+                    if (ENGPClient.Init(DevMode, ref msg, ENGTOption, ref certificationInfo) != 0)
                     {
                         ENGPClient.Close();
                         CreateLogEntry(LogLevel.Error, "Failed to connect to AP main device after restart." + msg);
@@ -73,7 +73,7 @@ namespace AP_Tool.ViewModels
                         int i = 0;
                         do
                         {
-                            ret = ENGPClient.ReadAPParameter(0, 20102, 0, out output, out msg);
+                            ret = ENGPClient.ReadAPParameter(0, 20102, 0, ref output, ref msg);
                             i++;
                             if (ret != 0)
                             {
@@ -107,7 +107,7 @@ namespace AP_Tool.ViewModels
                             {
                                 // Each module's product key is compared with the value stored
                                 // before the restart; a failed read ends the loop early.
-                                if (ENGPClient.ReadAPParameter(module.APIndex, 791, 0, out output, out msg) != 0)
+                                if (ENGPClient.ReadAPParameter(module.APIndex, 791, 0, ref output, ref msg) != 0)
                                 {
                                     CreateLogEntry(LogLevel.Error, "Failed to read ProductKey of module " + module.Type + " at index " + module.APIndex + "." + msg);
                                     temp_xSystemChanged = true;
@@ -239,7 +239,7 @@ namespace AP_Tool.ViewModels
             {
 
                 string msg="";
-                if (ENGPClient.Init(DevMode, out msg, ENGTOption,out certificationInfo) != 0)
+                if (ENGPClient.Init(DevMode, ref msg, ENGTOption,ref certificationInfo) != 0)
                 {
                     CreateLogEntry(LogLevel.Warning, "Failed to initialize ENGT connection.");
                     ResetDeviceStatus = 2;

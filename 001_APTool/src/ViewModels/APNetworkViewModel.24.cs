@@ -90,7 +90,7 @@ namespace AP_Tool.ViewModels
                         status = 0;
                         do
                         {
-                            if ((status = ENGPClient.ReadAPFile(module.APIndex, (ushort)6, ref data, ref errorIn)) != 0)
+                            if ((status = ENGPClient.ReadAPFile(module.APIndex, (ushort)6, out data, out errorIn)) != 0)
                             {
                                 CreateLogEntry(LogLevel.Debug, string.Format("Failed to read APPD File for module={0} index={1} retries_left={2} add. info={3}", module.Type, module.APIndex, retries, errorIn));
                                 // There is a 100 ms pause between failed attempts. So a module

@@ -91,7 +91,7 @@ namespace AP_Tool.ViewModels
                         //Extract content
                         if (UseEngt == 2)
                         {
-                            ENGPClient.DecompressFile(data, (uint)data.Length, out decompressed_data, out resp);
+                            ENGPClient.DecompressFile(data, (uint)data.Length, ref decompressed_data, ref resp);
                         }
                         else
                         {
@@ -261,13 +261,13 @@ namespace AP_Tool.ViewModels
                         using (MD5 md5 = MD5.Create())
                         {
                             enc = md5.ComputeHash(buffer);
-                            byte[] enc_2;
+                            byte[] enc_2 = null;
                             if (_engpclient.WriteAPParameter((ushort)ENGP_Address, 100223, 0, enc, out resp) != 0)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to write parameter 100223: " + resp);
                                 SafetyType2Status = 2;
                             }
-                            else if (_engpclient.ReadAPParameter((ushort)ENGP_Address, 100223, 0, out enc_2, out resp) != 0)
+                            else if (_engpclient.ReadAPParameter((ushort)ENGP_Address, 100223, 0, ref enc_2, ref resp) != 0)
                             {
                                 CreateLogEntry(LogLevel.Error, "Failed to read back parameter 100223: " + resp);
                                 SafetyType2Status = 2;

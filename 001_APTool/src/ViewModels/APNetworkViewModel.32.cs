@@ -591,7 +591,7 @@ namespace AP_Tool.ViewModels
                                 byte[] logPath = Encoding.ASCII.GetBytes("/var/tmp/ffwp_log.json\0");
                                 retval = ENGPClient.GetFileSize(0, (ushort)logPath.Length, logPath, ref logFileSize, ref strRet);
                                 byte[] logFileData = new byte[logFileSize];
-                                retval = ENGPClient.FileOpen(0, 0, 0, (ushort)logPath.Length, logPath, ref fileHandle, ref strRet);
+                                retval = ENGPClient.FileOpen(0, 0, 0, (ushort)logPath.Length, logPath, out fileHandle, out strRet);
 
                                 int bytesRead = 0;
                                 ushort addinfo = 0;
@@ -606,7 +606,7 @@ namespace AP_Tool.ViewModels
                                     Array.Copy(recvBuffer, 0, logFileData, bytesRead, readLenRet);
                                     bytesRead += readLenRet;
                                 }
-                                retval = ENGPClient.FileClose(0, fileHandle, ref strRet);
+                                retval = ENGPClient.FileClose(0, fileHandle, out strRet);
                                 // The local log file name holds only the module code, so a later
                                 // group with the same code overwrites it.
                                 File.WriteAllBytes(Path.Combine(Path.GetTempPath() + "AP_Tool\\", "ffwp_log_" + APList[iMod].ModuleCode + ".json"), logFileData);
@@ -952,7 +952,7 @@ namespace AP_Tool.ViewModels
                                         byte[] logPath = Encoding.ASCII.GetBytes("/var/tmp/ffwp_log.json\0");
                                         retval = ENGPClient.GetFileSize(0, (ushort)logPath.Length, logPath, ref logFileSize, ref strRet);
                                         byte[] logFileData = new byte[logFileSize];
-                                        retval = ENGPClient.FileOpen(0, 0, 0, (ushort)logPath.Length, logPath, ref fileHandle, ref strRet);
+                                        retval = ENGPClient.FileOpen(0, 0, 0, (ushort)logPath.Length, logPath, out fileHandle, out strRet);
 
                                         // Unlike the non-master pass, the log is read only if the
                                         // file was opened, and more than 3 read errors stop the
@@ -975,7 +975,7 @@ namespace AP_Tool.ViewModels
                                                 Array.Copy(recvBuffer, 0, logFileData, bytesRead, readLenRet);
                                                 bytesRead += readLenRet;
                                             }
-                                            retval = ENGPClient.FileClose(0, fileHandle, ref strRet);
+                                            retval = ENGPClient.FileClose(0, fileHandle, out strRet);
 
                                             File.WriteAllBytes(Path.Combine(Path.GetTempPath() + "AP_Tool\\", "ffwp_log_" + masterModule.ModuleCode + ".json"), logFileData);
                                         }

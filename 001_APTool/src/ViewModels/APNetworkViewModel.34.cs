@@ -51,7 +51,7 @@ namespace AP_Tool.ViewModels
 
             // Init must succeed before any read; on failure nothing is read and the client is not
             // closed here.
-            if (ENGPClient.Init(DevMode, out resp.msg, ENGTOption, ref certificationInfo) != 0)
+            if (ENGPClient.Init(DevMode, ref resp.msg, ENGTOption, ref certificationInfo) != 0)
             {
                 CreateLogEntry(LogLevel.Warning, $"Failed to initialize ENGT connection. {resp.msg}");
                 return module;

@@ -99,7 +99,7 @@ namespace AP_Tool.ViewModels
                 try
                 {
                     // Open engineering port
-                    var ret_engt = _engpclient.Init(DevMode, out msg, ENGTOption, out certificationInfo);
+                    var ret_engt = _engpclient.Init(DevMode, ref msg, ENGTOption, ref certificationInfo);
                     // A non-zero result means the port could not be opened; the scan stops with 1.
                     if (ret_engt != 0)
                     {
@@ -127,7 +127,7 @@ namespace AP_Tool.ViewModels
                     // Stays 0 when parameter 20000 cannot be read or is not exactly 4 bytes; the
                     // module-type checks below then run on 0.
                     uint master_option = 0;
-                    if (_engpclient.ReadAPParameter(0, 20000, 0, out tempData, out msg) == 0 &&
+                    if (_engpclient.ReadAPParameter(0, 20000, 0, ref tempData, ref msg) == 0 &&
                         tempData != null && tempData.Count() == 4)
                     {
                         master_option = BitConverter.ToUInt32(tempData, 0);
@@ -135,7 +135,7 @@ namespace AP_Tool.ViewModels
 
                     // A valid 4-byte answer to 20123 marks access through the gateway; IO-Link is
                     // then disabled for this scan and in the setting.
-                    if (_engpclient.ReadAPParameter(0, 20123, 0, out tempData, out msg) == 0 &&
+                    if (_engpclient.ReadAPParameter(0, 20123, 0, ref tempData, ref msg) == 0 &&
                         tempData != null && tempData.Count() == 4)
                     {
                         xENGTviaGD = true;
@@ -160,7 +160,7 @@ namespace AP_Tool.ViewModels
                         {
                             // On a CTED master, a first byte below 2 in parameter 20093 turns
                             // IO-Link off for this scan and in the setting.
-                            if (_engpclient.ReadAPParameter(0, 20093, 0, out tempData, out msg) == 0 &&
+                            if (_engpclient.ReadAPParameter(0, 20093, 0, ref tempData, ref msg) == 0 &&
                                     tempData != null && tempData.Count() > 0 &&
                                     tempData[0] < 2)
                             {
@@ -179,7 +179,7 @@ namespace AP_Tool.ViewModels
 
                     // Parameter 20102 must be exactly 2 bytes to give the master index; otherwise
                     // the read is retried once after 2 seconds, then the fallback lookup is used.
-                    if (_engpclient.ReadAPParameter(0, 20102, 0, out tempData, out msg) == 0)
+                    if (_engpclient.ReadAPParameter(0, 20102, 0, ref tempData, ref msg) == 0)
                     {
                         if (tempData != null && tempData.Count() == 2)
                             _apindexmaster = BitConverter.ToUInt16(tempData, 0);
@@ -188,7 +188,7 @@ namespace AP_Tool.ViewModels
                             // The wait blocks the calling thread for 2 seconds before the retry.
                             Thread.Sleep(2000);
                             // Retry after 2 seconds...
-                            if (_engpclient.ReadAPParameter(0, 20102, 0, out tempData, out msg) == 0)
+                            if (_engpclient.ReadAPParameter(0, 20102, 0, ref tempData, ref msg) == 0)
                             {
                                 if (tempData != null && tempData.Count() == 2)
                                     _apindexmaster = BitConverter.ToUInt16(tempData, 0);
@@ -216,7 +216,7 @@ namespace AP_Tool.ViewModels
                         // Same single retry after 2 seconds for a read that failed outright.
                         Thread.Sleep(2000);
                         // Retry after 2 seconds...
-                        if (_engpclient.ReadAPParameter(0, 20102, 0, out tempData, out msg) == 0)
+                        if (_engpclient.ReadAPParameter(0, 20102, 0, ref tempData, ref msg) == 0)
                         {
                             if (tempData != null && tempData.Count() == 2)
                                 _apindexmaster = BitConverter.ToUInt16(tempData, 0);
@@ -276,7 +276,7 @@ namespace AP_Tool.ViewModels
                     }
 
                     // Get number of available ap modules
-                    if (_engpclient.ReadAPParameter(_apindexmaster, 20001, 0, out tempData, out msg) != 0)
+                    if (_engpclient.ReadAPParameter(_apindexmaster, 20001, 0, ref tempData, ref msg) != 0)
                     {
                         _engpclient.Close();
 
@@ -310,7 +310,7 @@ namespace AP_Tool.ViewModels
                     }
                     
                     // Check for maximum parallel accessess
-                    if (_engpclient.ReadAPParameter(_apindexmaster, 20011, 0, out tempData, out msg) != 0)
+                    if (_engpclient.ReadAPParameter(_apindexmaster, 20011, 0, ref tempData, ref msg) != 0)
                     {
                         _engpclient.Close();
 
@@ -344,7 +344,7 @@ namespace AP_Tool.ViewModels
                     
                     // 20196 holds one status byte per slot, with byte 0 before the first module;
                     // its length is checked against the module count below.
-                    if (_engpclient.ReadAPParameter(_apindexmaster, 20196, 0, out tempData, out msg) == 0)
+                    if (_engpclient.ReadAPParameter(_apindexmaster, 20196, 0, ref tempData, ref msg) == 0)
                     {
                         // Parameter 20196 contains modules...
                         moduleStatus = new byte[tempData.Length];
@@ -828,7 +828,9 @@ namespace AP_Tool.ViewModels
                                     break;
 
                                 // Read diagnose
-                                int ret = _engpclient.GetDiagnosisImage(module.APIndex, out msg, ref module.DiagState, out module.CurrentDiagnosis, out module.DiagnosisText);
+                                byte diag_state = module.DiagState.Complete;
+                                int ret = _engpclient.GetDiagnosisImage(module.APIndex, out msg, ref diag_state, out uint current_diagnosis, out string diagnosis_text);
+                                module.DiagState.Complete = diag_state; module.CurrentDiagnosis = current_diagnosis; module.DiagnosisText = diagnosis_text;
                                 // The extended diagnosis read follows only a successful diagnosis
                                 // read.
                                 if (ret == 0)

@@ -470,7 +470,7 @@ namespace AP_Tool.ViewModels
       // A null event argument is ignored instead of being logged.
       if (e != null)
       {
-        CreateLogEntry(e.LogType, "[ENGx] " + e.Message);
+        CreateLogEntry((LogLevel)e.LogType, "[ENGx] " + e.Message);
       }
     }
 
@@ -519,7 +519,7 @@ namespace AP_Tool.ViewModels
           {
             //Schreiben
             value = new byte[2] { 0x9F, 0xA5 };
-            if (_engpclient.WriteAPParameter(_apindexmaster, (ushort)AP_IID.I_20099, (ushort)AP_SIID.S_00, value, ref err) != 0)
+            if (_engpclient.WriteAPParameter(_apindexmaster, (ushort)AP_IID.I_20099, (ushort)AP_SIID.S_00, value, out err) != 0)
             {
               CreateLogEntry(LogLevel.Error, "Failed to write AP Parameter 20099: " + err);
             }

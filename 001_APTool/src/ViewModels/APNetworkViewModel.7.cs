@@ -62,7 +62,7 @@ namespace AP_Tool.ViewModels
 
                 // A failed master read is only logged. Polling of the individual modules still
                 // goes ahead.
-                if (_engpclient.ReadAPParameter(APIndexMaster, 20196, 0, out diagnostic, out info) != 0)
+                if (_engpclient.ReadAPParameter(APIndexMaster, 20196, 0, ref diagnostic, ref info) != 0)
                 {
                     CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20196: {info}");
                 }
@@ -101,7 +101,7 @@ namespace AP_Tool.ViewModels
                         // When a read fails, the break only leaves the port loop. The ports that
                         // were read keep their values and the rest stay at their defaults, and the
                         // module still gets a complete entry appended below.
-                        if (_engpclient.ReadAPParameter(ap.Item1, 20069, port, out data, out info) != 0)
+                        if (_engpclient.ReadAPParameter(ap.Item1, 20069, port, ref data, ref info) != 0)
                         {
                             CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20069 at module with index '{ap.Item1.ToString()}': {info}");
                             // Stop reading parameters, if one fails.
@@ -137,7 +137,7 @@ namespace AP_Tool.ViewModels
 
                         // The link information is read even when the counter payload above was
                         // bad, because the two parameters are handled independently.
-                        if (_engpclient.ReadAPParameter(ap.Item1, 20089, port, out data, out info) != 0)
+                        if (_engpclient.ReadAPParameter(ap.Item1, 20089, port, ref data, ref info) != 0)
                         {
                             CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20089 at module with index '{ap.Item1.ToString()}': {info}");
                             // When this read fails, this port and all later ports keep the default
@@ -154,7 +154,7 @@ namespace AP_Tool.ViewModels
                     // Unlike the port loop, this break leaves the module loop itself. No history
                     // entry is added for this module, and the modules after it are not polled on
                     // this tick. The plot update below still runs.
-                    if (_engpclient.ReadAPParameter(ap.Item1, 20087, 0, out data, out info) != 0)
+                    if (_engpclient.ReadAPParameter(ap.Item1, 20087, 0, ref data, ref info) != 0)
                     {
                         CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20087 (U_elsen) at module with index '{ap.Item1.ToString()}': {info}");
                         // Stop reading parameters, if one fails.
@@ -176,7 +176,7 @@ namespace AP_Tool.ViewModels
 
                     // A failure here also ends the module loop. The voltage read just above is
                     // discarded, because this module's entry is never appended.
-                    if (_engpclient.ReadAPParameter(ap.Item1, 20088, 0, out data, out info) != 0)
+                    if (_engpclient.ReadAPParameter(ap.Item1, 20088, 0, ref data, ref info) != 0)
                     {
                         CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20088 (U_load) at module with index '{ap.Item1.ToString()}': {info}");
                         // Stop reading parameters, if one fails.
@@ -201,7 +201,7 @@ namespace AP_Tool.ViewModels
 
                     // Unlike the voltage reads, a failed temperature read does not break. The
                     // module still gets its entry, with a temperature of 0.
-                    if (_engpclient.ReadAPParameter(ap.Item1, 20085, 0, out data, out info) != 0)
+                    if (_engpclient.ReadAPParameter(ap.Item1, 20085, 0, ref data, ref info) != 0)
                     {
                         CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20085 (ASIC temperature) at module with index '{ap.Item1.ToString()}': {info}");
                     }
