@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.IO;
 using Json_Handling;
 using System.Buffers.Text;
-using AP_Tool.UserControls;
 using IODD_Parser;
 using Json_Handling.AP_Target_Topology;
 using Newtonsoft.Json;
@@ -296,7 +295,7 @@ namespace AP_Tool.Helper
                 {
                     // Starts on the master's port-0 side and walks port 0 until a module with a
                     // port-2 neighbour is found.
-                    special_module = moduleList.Where(e => e.APIndex == master.Neighbors[(int)NeighborPortID.port_0]).FirstOrDefault();
+                    special_module = moduleList.Where(e => e.APIndex == master.Neighbors[(int)APPort.IN]).FirstOrDefault();
                     if (special_module != null)
                     {
                         while (true)
@@ -305,14 +304,14 @@ namespace AP_Tool.Helper
                             {
                                 // Stops at the first module on the chain that has something on
                                 // port 2; that module is the one moved later.
-                                var t_port_module = moduleList.Where(e => e.APIndex == special_module.Neighbors[(int)NeighborPortID.port_2]).FirstOrDefault();
+                                var t_port_module = moduleList.Where(e => e.APIndex == special_module.Neighbors[(int)APPort.T]).FirstOrDefault();
                                 if (t_port_module != null)
                                 {
                                     break;
                                 }
                                 // Indexing Neighbors can throw if the array is shorter than
                                 // expected; the catch below treats that as no special module.
-                                special_module = moduleList.Where(e => e.APIndex == special_module.Neighbors[(int)NeighborPortID.port_0]).FirstOrDefault();
+                                special_module = moduleList.Where(e => e.APIndex == special_module.Neighbors[(int)APPort.IN]).FirstOrDefault();
                             }
                             catch
                             {
@@ -335,7 +334,7 @@ namespace AP_Tool.Helper
                         moduleList.Remove(special_module);
                         // If no module matches the port-1 neighbour, IndexOf returns -1 and Insert
                         // throws; the outer catch then turns that into a null result.
-                        int index = moduleList.IndexOf(moduleList.Where(e => e.APIndex == special_module.Neighbors[(int)NeighborPortID.port_1]).FirstOrDefault());
+                        int index = moduleList.IndexOf(moduleList.Where(e => e.APIndex == special_module.Neighbors[(int)APPort.OUT]).FirstOrDefault());
                         moduleList.Insert(index, special_module);
                     }
                     return moduleList;
@@ -355,14 +354,14 @@ namespace AP_Tool.Helper
         /// </summary>
         private static void CalculateInPortMankaIds(ref List<APModule> aPModules, APModule referenceModule, ref ushort actual_manka_id, ref ushort actual_pu_id)
         {
-            APModule next_module = aPModules.Where(p => p.APIndex == referenceModule.Neighbors[(int)NeighborPortID.port_0]).FirstOrDefault();
+            APModule next_module = aPModules.Where(p => p.APIndex == referenceModule.Neighbors[(int)APPort.IN]).FirstOrDefault();
             APModule last_module = null;
             while (next_module != null)
             {
                 last_module = next_module;
                 // A branch on port 2 of a chain module is numbered in full, recursively, before
                 // the chain module itself gets its MankaID.
-                var next_left_module = aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)NeighborPortID.port_2]).FirstOrDefault();
+                var next_left_module = aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)APPort.T]).FirstOrDefault();
                 if (next_left_module != null)
                 {
                     // Virtual modules never use a counter value; they get 0 here, and
@@ -393,7 +392,7 @@ namespace AP_Tool.Helper
                     next_module.MankaID = 0;
                     next_module.PU1ID = 0;
                 }
-                next_module = aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)NeighborPortID.port_0]).FirstOrDefault();
+                next_module = aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)APPort.IN]).FirstOrDefault();
             }
             // Second pass walks back through port 1 from the far end to the reference module and
             // hands out PU0IDs in reverse order.
@@ -410,7 +409,7 @@ namespace AP_Tool.Helper
                 }
                 // Going backwards depends on port 1 of each module pointing at the module before
                 // it on this chain.
-                last_module = aPModules.Where(p => p.APIndex == last_module.Neighbors[(int)NeighborPortID.port_1]).FirstOrDefault();
+                last_module = aPModules.Where(p => p.APIndex == last_module.Neighbors[(int)APPort.OUT]).FirstOrDefault();
             }
         }
 
@@ -431,13 +430,13 @@ namespace AP_Tool.Helper
             // the branch list first, so its branch is numbered last on the way back.
             if (!APHelpers.IsAPMasterModule(referenceModule.ModuleCode))
             {
-                if (aPModules.Where(p => p.APIndex == referenceModule.Neighbors[(int)NeighborPortID.port_2]).FirstOrDefault() != null)
+                if (aPModules.Where(p => p.APIndex == referenceModule.Neighbors[(int)APPort.T]).FirstOrDefault() != null)
                 {
                     t_port_modules.Add(referenceModule);
                 }
             }
 
-            APModule next_module = aPModules.Where(p => p.APIndex == referenceModule.Neighbors[(int)NeighborPortID.port_1]).FirstOrDefault();
+            APModule next_module = aPModules.Where(p => p.APIndex == referenceModule.Neighbors[(int)APPort.OUT]).FirstOrDefault();
             APModule last_module = null;
             APModule last_pu1_module = null;
             // Outward walk along port 1; every module that has a port-2 neighbour is recorded so
@@ -455,11 +454,11 @@ namespace AP_Tool.Helper
                     next_module.MankaID = 0;
                     next_module.PU0ID = 0;
                 }
-                if ((aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)NeighborPortID.port_2]).FirstOrDefault() != null))
+                if ((aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)APPort.T]).FirstOrDefault() != null))
                 {
                     t_port_modules.Add(next_module);
                 }
-                next_module = aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)NeighborPortID.port_1]).FirstOrDefault();
+                next_module = aPModules.Where(p => p.APIndex == next_module.Neighbors[(int)APPort.OUT]).FirstOrDefault();
             }
 
             // Branches are handled from the far end back towards the reference, so PU ids keep
@@ -473,9 +472,9 @@ namespace AP_Tool.Helper
                     // No virtual check here, so a virtual module in this stretch gets a counter
                     // value and not 0 as in the other loops.
                     last_module.PU1ID = ++actual_pu_id;
-                    last_module = aPModules.Where(p => p.APIndex == last_module.Neighbors[(int)NeighborPortID.port_0]).FirstOrDefault();
+                    last_module = aPModules.Where(p => p.APIndex == last_module.Neighbors[(int)APPort.IN]).FirstOrDefault();
                 }
-                var t_port_module_ref = aPModules.Where(p => p.APIndex == t_port_module.Neighbors[(int)NeighborPortID.port_2]).FirstOrDefault();
+                var t_port_module_ref = aPModules.Where(p => p.APIndex == t_port_module.Neighbors[(int)APPort.T]).FirstOrDefault();
                 if (t_port_module_ref != null)
                 {
                     if (!t_port_module_ref.Virtual)
@@ -524,7 +523,7 @@ namespace AP_Tool.Helper
                     }
                 }
                 
-                last_module = aPModules.Where(p => p.APIndex == last_module.Neighbors[(int)NeighborPortID.port_0]).FirstOrDefault();
+                last_module = aPModules.Where(p => p.APIndex == last_module.Neighbors[(int)APPort.IN]).FirstOrDefault();
             }
 
             // The reference module's own PU1ID comes last, after everything behind it; masters are
@@ -585,7 +584,7 @@ namespace AP_Tool.Helper
 
                 // A module on the master's port 2 is numbered like a branch start, followed by its
                 // own port-1 chain.
-                var right_module = moduleList.Where(p => p.APIndex == apMaster.Neighbors[(int)NeighborPortID.port_2]).FirstOrDefault();
+                var right_module = moduleList.Where(p => p.APIndex == apMaster.Neighbors[(int)APPort.T]).FirstOrDefault();
                 if (right_module != null)
                 {
                     if (!right_module.Virtual)
@@ -725,7 +724,7 @@ namespace AP_Tool.Helper
                     module_found = true;
                 }
                 koka_address = actualModule.APIndex;
-                actualModule = moduleList.Where(e => e.APIndex == actualModule.Neighbors[(int)NeighborPortID.port_1]).FirstOrDefault();
+                actualModule = moduleList.Where(e => e.APIndex == actualModule.Neighbors[(int)APPort.OUT]).FirstOrDefault();
             } while (actualModule != null);
             return module_found;
         }
@@ -746,19 +745,19 @@ namespace AP_Tool.Helper
             try
             {
                 var act_module = refModule;
-                var right_module = moduleList.Where(p => p.APIndex == refModule.Neighbors[(int)NeighborPortID.port_1]).FirstOrDefault();
+                var right_module = moduleList.Where(p => p.APIndex == refModule.Neighbors[(int)APPort.OUT]).FirstOrDefault();
                 // If no module on the port-1 chain has a port-2 neighbour, act_module ends as the
                 // last chain module and the address is that module's own APIndex.
                 while (right_module != null)
                 {
-                    var right_up_module = moduleList.Where(p => p.APIndex == right_module.Neighbors[(int)NeighborPortID.port_2]).FirstOrDefault();
+                    var right_up_module = moduleList.Where(p => p.APIndex == right_module.Neighbors[(int)APPort.T]).FirstOrDefault();
                     if (right_up_module != null)
                     {
                         act_module = right_up_module;
                         break;
                     }
                     act_module = right_module;
-                    right_module = moduleList.Where(p => p.APIndex == right_module.Neighbors[(int)NeighborPortID.port_1]).FirstOrDefault();
+                    right_module = moduleList.Where(p => p.APIndex == right_module.Neighbors[(int)APPort.OUT]).FirstOrDefault();
                 }
                 // The boolean result is not used; only koka_address is taken from this call.
                 findKokaForTPortInRack(moduleList, act_module, refModule, ref koka_address);

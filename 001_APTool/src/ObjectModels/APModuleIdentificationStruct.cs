@@ -1,88 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Xml.Serialization;
 
 namespace AP_Tool.ObjectModels
 {
-    /// <summary>
-    /// Identification structure of the AP Module
-    /// </summary>
-    [Serializable]
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct APModuleIdentification
-    {
-        /// <summary>
-        /// Module code of AP module. Identifies the name of the module.
-        /// </summary>
-        public uint module_code;
-        /// <summary>
-        /// Input data length
-        /// </summary>
-        public ushort input_size;
-        /// <summary>
-        /// Output data length
-        /// </summary>
-        public ushort output_size;
-        /// <summary>
-        /// Startup parameter data length
-        /// </summary>
-        public uint startup_parameter_size;
-        /// <summary>
-        /// Firmware major version
-        /// </summary>
-        public byte firmware_version_major;
-        /// <summary>
-        /// Firmware minor version
-        /// </summary>
-        public byte firmware_version_minor;
-        /// <summary>
-        /// Firmware patch version
-        /// </summary>
-        public byte firmware_version_patch;
-        /// <summary>
-        /// Hardware version
-        /// </summary>
-        public byte hardware_version;
-        /// <summary>
-        /// Serial Number of Module
-        /// </summary>
-        [XmlIgnore]
-        public string fieldbus_serial_number;
-        /// <summary>
-        /// Product key of AP Module
-        /// </summary>
-        [XmlIgnore]
-        public string product_key;
-        /// <summary>
-        /// Zallevia part number of device
-        /// </summary>
-        [XmlIgnore]
-        public string zallevia_part_number_device;
-        /// <summary>
-        /// Order Text of Module
-        /// </summary>
-        [XmlIgnore]
-        public string order_text;
-        /// <summary>
-        /// Identification value of Module
-        /// </summary>
-        public uint identification_value;
-        /// <summary>
-        /// Identification length
-        /// </summary>
-        public byte identification_length;
-        /// <summary>
-        /// Version of Configurator Code
-        /// </summary>
-        [XmlIgnore]
-        public string configurator_code_version;
-        /// <summary>
-        /// CRC of Configurator Code
-        /// </summary>
-        [XmlIgnore]
-        public uint configurator_code_crc;
-    }
-
     /// <summary>
     /// Methods for converting an APModule
     /// </summary>

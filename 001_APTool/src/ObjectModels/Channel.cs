@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Collections.ObjectModel;
-using static Json_Handling.APDD_Basic;
+using Json_Handling.APDD_Basic;
 
 namespace AP_Tool.ObjectModels
 {

@@ -16,7 +16,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
-using static AP_Tool.ObjectModels.APIODD;
+using AP_Tool.ObjectModels.APIODD;
 
 namespace AP_Tool.ObjectModels
 {

@@ -8,7 +8,7 @@ namespace AP_Tool.ObjectModels
     /// A named group of device parameters that can read or write all of its members over one master
     /// connection.
     /// </summary>
-    public class IOLMenu : ObservableObject
+    public partial class IOLMenu : ObservableObject
     {
         private IOLMenuSetType iOLMenuType;
         private ObservableCollection<IOLParameter>? menu_parameters;

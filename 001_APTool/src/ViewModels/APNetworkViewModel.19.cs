@@ -36,7 +36,7 @@ using static System.Net.Mime.MediaTypeNames;
 using Microsoft.Win32;
 using System.Windows.Media.Animation;
 using System.IO.Compression;
-using static Json_Handling.APDD_Basic;
+using Json_Handling.APDD_Basic;
 using System.Runtime.InteropServices;
 using System.Net.NetworkInformation;
 using System.Net.Http;

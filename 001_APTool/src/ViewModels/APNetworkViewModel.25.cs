@@ -1,4 +1,3 @@
-using AP_Tool.Adapters;
 using AP_Tool.ExportImport;
 using AP_Tool.ObjectModels;
 using AP_Tool.Views;

@@ -39,7 +39,7 @@ namespace AP_Tool.ViewModels
                     // still running, so two updates never interleave on the same connection.
                     if (!firmwareUpdateMutex.WaitOne(0))
                     {
-                        CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, "Firmware update already in progress. Skip...");
+                        CreateLogEntry(AP_Tool.LogLevel.Info, "Firmware update already in progress. Skip...");
                         return;
                     }
                 }
@@ -87,7 +87,7 @@ namespace AP_Tool.ViewModels
                 // the end of the method, so the mutex stays held by this thread.
                 if (ENGPClient.Init(DevMode, ref strRet, ENGTOption, ref certificationInfo) != 0)
                 {
-                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Warning, "Failed to initialize ENGT connection.");
+                    CreateLogEntry(AP_Tool.LogLevel.Warning, "Failed to initialize ENGT connection.");
                     return;
                 }
 
@@ -115,7 +115,7 @@ namespace AP_Tool.ViewModels
                     // maxImageCount is the divisor for every progress share. With 4 modules
                     // selected, each module stands for 100 / 4 = 25 percent of the total bar.
                     maxImageCount = APList.Where(x => x.IsSelected).Count();
-                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"Try to update {bAPIToUpdate.Count()} modules ...");
+                    CreateLogEntry(AP_Tool.LogLevel.Info, $"Try to update {bAPIToUpdate.Count()} modules ...");
                 }
                 else
                 {
@@ -124,7 +124,7 @@ namespace AP_Tool.ViewModels
                         bAPIToUpdate[i] = true;
                     }
                     maxImageCount = APList.Count();
-                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"Try to update all modules ...");
+                    CreateLogEntry(AP_Tool.LogLevel.Info, $"Try to update all modules ...");
                 }
 
                 // The non-master pass. A module that was already handled as a sibling of an
@@ -156,7 +156,7 @@ namespace AP_Tool.ViewModels
                         if (APList[iMod].FirmwareUpdateSupport == false)
                         {
                             // module will not be updated
-                            CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"Module {APList[iMod].APIndex} with type {APList[iMod].Type} does not support firmware update.");
+                            CreateLogEntry(AP_Tool.LogLevel.Info, $"Module {APList[iMod].APIndex} with type {APList[iMod].Type} does not support firmware update.");
                             continue;
                         }
 
@@ -225,13 +225,13 @@ namespace AP_Tool.ViewModels
                                 }
                                 else
                                 {
-                                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Warning, $"Error at ParseFFWP: {retCode}");
+                                    CreateLogEntry(AP_Tool.LogLevel.Warning, $"Error at ParseFFWP: {retCode}");
                                 }
                                 // If this file fails to parse, image still holds its value from
                                 // the previous file and is not reset.
                                 if (image == null)
                                 {
-                                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Debug, $"No compatible image found for FW File {file} for type {(APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type)} with index {APList[iMod].APIndex}");
+                                    CreateLogEntry(AP_Tool.LogLevel.Debug, $"No compatible image found for FW File {file} for type {(APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type)} with index {APList[iMod].APIndex}");
                                 }
                                 else
                                 {
@@ -248,12 +248,12 @@ namespace AP_Tool.ViewModels
                                 
                                 // as we skip module we have to update the progress value
                                 basePercent = Math.Min(100, basePercent + 100.0f / maxImageCount);
-                                CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Warning, "No compatible image found in all FW files. Skip fw update for module.");
+                                CreateLogEntry(AP_Tool.LogLevel.Warning, "No compatible image found in all FW files. Skip fw update for module.");
                                 APList[iMod].FirmwareUpdateStatus = 2;//Failed
                             }
                             else
                             {
-                                CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"Try to update firmware of type {(APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type)} with firmware file: {strFWFileToUse}");
+                                CreateLogEntry(AP_Tool.LogLevel.Info, $"Try to update firmware of type {(APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type)} with firmware file: {strFWFileToUse}");
                                 List<FirmwareIdent> idents = new List<FirmwareIdent>();
                                 // The logical address is APIndex + 32768, which sets the top bit
                                 // of the 16-bit value. For example, APIndex 3 gives 0x8003.
@@ -360,8 +360,8 @@ namespace AP_Tool.ViewModels
 
                                 if (retval != 0)
                                 {
-                                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Error, $"GetAPSystemState: {strRet}");
-                                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"Try to force system state to FirmwareUpdate state ...");
+                                    CreateLogEntry(AP_Tool.LogLevel.Error, $"GetAPSystemState: {strRet}");
+                                    CreateLogEntry(AP_Tool.LogLevel.Info, $"Try to force system state to FirmwareUpdate state ...");
                                 }
 
                                 int loopCount = 3;
@@ -373,7 +373,7 @@ namespace AP_Tool.ViewModels
                                     retval = ENGPClient.SetAPSystemState(0, 0x04, ref strRet);
                                     if (retval != 0)
                                     {
-                                        CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Error, $"Failed to set FW Update state: {strRet}");
+                                        CreateLogEntry(AP_Tool.LogLevel.Error, $"Failed to set FW Update state: {strRet}");
                                     }
                                     Thread.Sleep(20);
 
@@ -385,7 +385,7 @@ namespace AP_Tool.ViewModels
                                 retval = ENGPClient.ResetFirmwareUpdateState(0, ref strRet);
                                 if (retval != 0)
                                 {
-                                    CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Error, $"Failed to reset firmware update state for next module. Idx={APList[iMod].APIndex} Code={APList[iMod].ModuleCode} Ret={retval} Msg={strRet}");
+                                    CreateLogEntry(AP_Tool.LogLevel.Error, $"Failed to reset firmware update state for next module. Idx={APList[iMod].APIndex} Code={APList[iMod].ModuleCode} Ret={retval} Msg={strRet}");
                                 }
 
                                 // transfer meta data to devices
@@ -406,7 +406,7 @@ namespace AP_Tool.ViewModels
                                 if (retval != 0)
                                 {
                                     basePercent = Math.Min(100, basePercent + 100.0f / maxImageCount * modcount);
-                                    CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at UpdateFirmwareMethod. " + strRet);
+                                    CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at UpdateFirmwareMethod. " + strRet);
                                     bIMPU = true;
                                     continue;
                                 }
@@ -421,7 +421,7 @@ namespace AP_Tool.ViewModels
                                 if (retval != 0)
                                 {
                                     basePercent = Math.Min(100, basePercent + 100.0f / maxImageCount * modcount);
-                                    CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at GetFirmwareFileDataRequest. " + strRet);
+                                    CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at GetFirmwareFileDataRequest. " + strRet);
                                     bIMPU = true;
                                     continue;
                                 }
@@ -455,7 +455,7 @@ namespace AP_Tool.ViewModels
                                         // length.
                                         if (retval != 0)
                                         {
-                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
+                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
                                             bError = true;
                                         }
                                     }
@@ -468,7 +468,7 @@ namespace AP_Tool.ViewModels
                                         bytesTransferred = (uint)result_data_length;
                                         if (retval != 0)
                                         {
-                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
+                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
                                             bIMPU = true;
                                             bError = true;
                                             break;
@@ -503,11 +503,11 @@ namespace AP_Tool.ViewModels
                                     if (retval == 0xFF01 && update_state == ENGPv2_Handling.engp_firmware_update_states.TRANSMISION_FINISHED)
                                     {
                                         // According to the spec this is allowed.
-                                        CreateLogEntry(ObjectModels.LogLevel.Info, "Missing response for state transition from TRANSMISSION->DOWNLOAD for module with code " + APList[iMod].ModuleCode + ". As we are in correct state we move forward...");
+                                        CreateLogEntry(AP_Tool.LogLevel.Info, "Missing response for state transition from TRANSMISSION->DOWNLOAD for module with code " + APList[iMod].ModuleCode + ". As we are in correct state we move forward...");
                                     }
                                     else
                                     {
-                                        CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
+                                        CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
                                         bIMPU = true;
                                         basePercent = Math.Min(100, basePercent + 100.0f * modcount / maxImageCount);
                                         continue;
@@ -543,8 +543,8 @@ namespace AP_Tool.ViewModels
                                         }
                                         else
                                         {
-                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Multiple fails on GetFirmwareFileDataRequest: " + strRet);
-                                            CreateLogEntry(ObjectModels.LogLevel.Info, "Abort fw update");
+                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Multiple fails on GetFirmwareFileDataRequest: " + strRet);
+                                            CreateLogEntry(AP_Tool.LogLevel.Info, "Abort fw update");
                                             bIMPU = true;
                                             break;
                                         }
@@ -570,7 +570,7 @@ namespace AP_Tool.ViewModels
                                     }
                                     if (timeout > 3000)
                                     {
-                                        CreateLogEntry(ObjectModels.LogLevel.Error, $"Timeout occured at FW Update. Get ffwp log file and proceed ...");
+                                        CreateLogEntry(AP_Tool.LogLevel.Error, $"Timeout occured at FW Update. Get ffwp log file and proceed ...");
                                         break;
                                     }
                                 }
@@ -639,7 +639,7 @@ namespace AP_Tool.ViewModels
                                             APList[j].FirmwareUpdateStatus = 2;//Failed
                                         }
                                     }
-                                    CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with type " + (APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type) + ". See file: " + Path.GetTempPath() + "AP_Tool\\ffwp_log_" + APList[iMod].ModuleCode + ".json");
+                                    CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with type " + (APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type) + ". See file: " + Path.GetTempPath() + "AP_Tool\\ffwp_log_" + APList[iMod].ModuleCode + ".json");
                                     bIMPU = true;
                                 }
                                 else
@@ -676,7 +676,7 @@ namespace AP_Tool.ViewModels
                             // or for any sibling it would be grouped with.
                             bIMPU = true;
                             
-                            CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"No suitable firmware file found for module {(APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type)} with index {APList[iMod].APIndex}");
+                            CreateLogEntry(AP_Tool.LogLevel.Info, $"No suitable firmware file found for module {(APList[iMod].Simulated ? "CPX-AP-x-GD" : APList[iMod].Type)} with index {APList[iMod].APIndex}");
                             APList[iMod].FirmwareUpdateStatus = 2;//Failed
                             // adjust number of modules to update (IOL_PA and IOL_PI)
                             int iHandledMods = 0;
@@ -755,15 +755,15 @@ namespace AP_Tool.ViewModels
                                     }
                                     else
                                     {
-                                        CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Warning, $"Error at ParseFFWP: {retCode}");
+                                        CreateLogEntry(AP_Tool.LogLevel.Warning, $"Error at ParseFFWP: {retCode}");
                                     }
                                     if (image == null)
                                     {
-                                        CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Debug, $"No compatible image found for FW File {file} for type {masterModule.Type} with index {masterModule.APIndex}");
+                                        CreateLogEntry(AP_Tool.LogLevel.Debug, $"No compatible image found for FW File {file} for type {masterModule.Type} with index {masterModule.APIndex}");
                                     }
                                     else
                                     {
-                                        CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"Try to update main device firmware of type {masterModule.Type} with firmware file: {file}");
+                                        CreateLogEntry(AP_Tool.LogLevel.Info, $"Try to update main device firmware of type {masterModule.Type} with firmware file: {file}");
                                         strFWFileToUse = file;
 
                                         ushort ap_system_state = 0;
@@ -771,7 +771,7 @@ namespace AP_Tool.ViewModels
 
                                         if (retval != 0)
                                         {
-                                            CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Error, $"Cannot read system state. Try to force system state to FirmwareUpdate state...");
+                                            CreateLogEntry(AP_Tool.LogLevel.Error, $"Cannot read system state. Try to force system state to FirmwareUpdate state...");
                                         }
 
                                         // The master pass makes only one attempt to reach state
@@ -781,8 +781,8 @@ namespace AP_Tool.ViewModels
                                             retval = ENGPClient.SetAPSystemState(0, 0x04, ref strRet);
                                             if (retval != 0)
                                             {
-                                                CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Error, $"SetAPSystemState: {strRet}");
-                                                CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"Try to go on...");
+                                                CreateLogEntry(AP_Tool.LogLevel.Error, $"SetAPSystemState: {strRet}");
+                                                CreateLogEntry(AP_Tool.LogLevel.Info, $"Try to go on...");
                                             }
                                         }
 
@@ -790,7 +790,7 @@ namespace AP_Tool.ViewModels
                                         retval = ENGPClient.ResetFirmwareUpdateState(0, ref strRet);
                                         if (retval != 0)
                                         {
-                                            CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Error, $"Failed to reset firmware update state for next module. Idx={masterModule.APIndex} Code={masterModule.ModuleCode} Ret={retval} Msg={strRet}");
+                                            CreateLogEntry(AP_Tool.LogLevel.Error, $"Failed to reset firmware update state for next module. Idx={masterModule.APIndex} Code={masterModule.ModuleCode} Ret={retval} Msg={strRet}");
                                         }
 
                                         // transfer meta data to device
@@ -807,7 +807,7 @@ namespace AP_Tool.ViewModels
                                         if (retval != 0)
                                         {
                                             FWUpdateProgress = 100;
-                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at UpdateFirmwareMethod. " + strRet);
+                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at UpdateFirmwareMethod. " + strRet);
                                         }
                                         else
                                         {
@@ -819,7 +819,7 @@ namespace AP_Tool.ViewModels
                                             if (retval != 0)
                                             {
                                                 FWUpdateProgress = 100;
-                                                CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at GetFirmwareFileDataRequest. " + strRet);
+                                                CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at GetFirmwareFileDataRequest. " + strRet);
                                             }
                                             else
                                             {
@@ -843,7 +843,7 @@ namespace AP_Tool.ViewModels
                                                         bytesTransferred = (uint)result_data_length;
                                                         if (retval != 0)
                                                         {
-                                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at WriteFirmwareFileDataMethod. Error code: " + retval);
+                                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at WriteFirmwareFileDataMethod. Error code: " + retval);
                                                             bError = true;
                                                         }
                                                     }
@@ -856,7 +856,7 @@ namespace AP_Tool.ViewModels
                                                         bytesTransferred = (uint)result_data_length;
                                                         if (retval != 0)
                                                         {
-                                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
+                                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
                                                             bError = true;
                                                             break;
                                                         }
@@ -882,7 +882,7 @@ namespace AP_Tool.ViewModels
                                                         if (retval == 0xFF01 && update_state == ENGPv2_Handling.engp_firmware_update_states.TRANSMISION_FINISHED)
                                                         {
                                                             // According to the spec this is allowed.
-                                                            CreateLogEntry(ObjectModels.LogLevel.Info, "Missing response for state transition from TRANSMISSION->DOWNLOAD for module with code " + masterModule.ModuleCode + ". As we are in correct state we move forward...");
+                                                            CreateLogEntry(AP_Tool.LogLevel.Info, "Missing response for state transition from TRANSMISSION->DOWNLOAD for module with code " + masterModule.ModuleCode + ". As we are in correct state we move forward...");
                                                             // retval is set to 0 so the download polling below
                                                             // still runs after the accepted 0xFF01 case.
                                                             retval = 0;
@@ -890,7 +890,7 @@ namespace AP_Tool.ViewModels
                                                         else
                                                         {
                                                             bIMPU = true;
-                                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
+                                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
                                                             bError = true;
                                                             FWUpdateProgress += 100;
                                                         }                                            
@@ -922,8 +922,8 @@ namespace AP_Tool.ViewModels
                                                                     errors--;
                                                                     continue;
                                                                 }
-                                                                CreateLogEntry(ObjectModels.LogLevel.Error, "Multiple fails on GetFirmwareFileDataRequest: " + strRet);
-                                                                CreateLogEntry(ObjectModels.LogLevel.Info, "Abort fw update");
+                                                                CreateLogEntry(AP_Tool.LogLevel.Error, "Multiple fails on GetFirmwareFileDataRequest: " + strRet);
+                                                                CreateLogEntry(AP_Tool.LogLevel.Info, "Abort fw update");
                                                                 bIMPU = true;
                                                                 break;
                                                             }
@@ -989,7 +989,7 @@ namespace AP_Tool.ViewModels
                                         {
                                             bIMPU = true;
                                             masterModule.FirmwareUpdateStatus = 2;//Failed
-                                            CreateLogEntry(ObjectModels.LogLevel.Error, "Failed to update firmware for modules with type " + masterModule.Type + ". See file: " + Path.GetTempPath() + "AP_Tool\\ffwp_log_" + masterModule.ModuleCode + ".json");
+                                            CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with type " + masterModule.Type + ". See file: " + Path.GetTempPath() + "AP_Tool\\ffwp_log_" + masterModule.ModuleCode + ".json");
                                         }
                                         // The first file with a matching image is the only one
                                         // tried. Parsing the remaining files stops here whatever
@@ -1001,7 +1001,7 @@ namespace AP_Tool.ViewModels
                             if (strFWFileToUse == "")
                             {
 
-                                CreateLogEntry(ObjectModels.LogLevel.Error, "No suitable fw file found for module with type " + masterModule.Type.ToString());
+                                CreateLogEntry(AP_Tool.LogLevel.Error, "No suitable fw file found for module with type " + masterModule.Type.ToString());
                                 // module not found
                                 masterModule.FirmwareUpdateStatus = 2;//Failed
                                 bIMPU = true;
@@ -1010,17 +1010,17 @@ namespace AP_Tool.ViewModels
                     }
                     else if (masterModule == null)
                     {
-                        CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Error, "AP Master not found in list. Check ?");
+                        CreateLogEntry(AP_Tool.LogLevel.Error, "AP Master not found in list. Check ?");
                     }
                     else if (masterModule.ModuleCode < 0x2081 || masterModule.ModuleCode > 0x3086)
                     {
-                        CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, "AP Master not supported for firmware update. Use another tool...");
+                        CreateLogEntry(AP_Tool.LogLevel.Info, "AP Master not supported for firmware update. Use another tool...");
                     }
 
                     // restart system to get new firmware loaded everywhere
                     if (bIMPU == true)
                     {
-                        CreateLogEntry(ObjectModels.LogLevel.Error, $"Minimum one module failed to update. System is not restarted. Try your luck.");
+                        CreateLogEntry(AP_Tool.LogLevel.Error, $"Minimum one module failed to update. System is not restarted. Try your luck.");
                     }
                     else
                     {
@@ -1036,17 +1036,17 @@ namespace AP_Tool.ViewModels
                         int retval = RestartSystem(masterModule.APIndex, 10, iDly, out strRet);
                         if (retval != 0)
                         {
-                            CreateLogEntry(ObjectModels.LogLevel.Info, "FW update successful, but maybe failed to restart system." + strRet);
+                            CreateLogEntry(AP_Tool.LogLevel.Info, "FW update successful, but maybe failed to restart system." + strRet);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    CreateLogEntry(ObjectModels.LogLevel.Error, "Exception occured at Master Update method: " + ex.Message);
+                    CreateLogEntry(AP_Tool.LogLevel.Error, "Exception occured at Master Update method: " + ex.Message);
                 }
                 FWTransferActualModule = "";
                 fwDU.Stop();
-                CreateLogEntry(AP_Tool.ObjectModels.LogLevel.Info, $"FW Update Duration: {fwDU.Elapsed:mm\\:ss\\.ff} min");
+                CreateLogEntry(AP_Tool.LogLevel.Info, $"FW Update Duration: {fwDU.Elapsed:mm\\:ss\\.ff} min");
                 FWTransferActualState = "";
                 FWTransferProgress = 0;
                 FWUpdateProgress = 100;
@@ -1067,7 +1067,7 @@ namespace AP_Tool.ViewModels
             }
             catch (Exception ex)
             {
-                CreateLogEntry(ObjectModels.LogLevel.Error, "Exception occured at Firmware Update method: " + ex.Message);
+                CreateLogEntry(AP_Tool.LogLevel.Error, "Exception occured at Firmware Update method: " + ex.Message);
             }
 
             // Cleanup runs after both normal completion and exceptions. It releases the mutex

@@ -1,6 +1,4 @@
-using APL;
 using AP_Tool.Helper;
-using AP_Tool.Models;
 using AP_Tool.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zallevia.CustomWindow;

@@ -1,7 +1,5 @@
 using AP_Tool.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Zallevia.CPX.ConfiguratorCode;
-using Zallevia.CPX.FTP;
 using Zallevia.CustomControls;
 using Zallevia.CustomWindow;
 using Zallevia.DialogService;
@@ -28,10 +26,8 @@ using System.Windows.Documents;
 using System.Xml.Serialization;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
 using Microsoft.Win32;
-using Zallevia.CPX.ConfigFiles;
 using System.Printing;
 using Newtonsoft.Json.Linq;
-using Zallevia.CPX.APDiagnosisTrace;
 using System.Windows.Forms;
 using Zallevia.Parameter.Views;
 

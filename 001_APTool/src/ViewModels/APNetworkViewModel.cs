@@ -103,7 +103,6 @@ namespace AP_Tool.ViewModels
         private string _s_engpfileid;
         private string _s_engpfilename;
         private string _s_engpsystemstate;
-        private UdpCIConnection _ciConnection;
         private ENGPv2_Handling.ENG_Interface _engpclient;
         private SMIClient _smiClient;
         private bool _ciusedevice;

@@ -31,7 +31,7 @@ namespace AP_Tool.ViewModels
         private APModule selectedIOLMaster;
         private IOLinkUserRole selectedUserRole;
 
-        public ObservableRangeCollection<IOLDevice> completeIOLDeviceList;
+        public MvvmHelpers.ObservableRangeCollection<IOLDevice> completeIOLDeviceList;
         private IOLDevice selectedIOLDevice;
         private bool isIOLSettingsOpen;
         private int iOLPortControlReadStatus;
@@ -86,7 +86,7 @@ namespace AP_Tool.ViewModels
 
                 iOLMasterList = new ObservableCollection<APModule>(ap_modules);
 
-                CompleteIOLDeviceList = new ObservableRangeCollection<IOLDevice>();
+                CompleteIOLDeviceList = new MvvmHelpers.ObservableRangeCollection<IOLDevice>();
                 string error_msg;
                 // Port configuration, port status and IODD data are loaded for every module once,
                 // through the SMI client of the given module. If Init fails, nothing is loaded,
@@ -187,7 +187,7 @@ namespace AP_Tool.ViewModels
         private SMIClient SMIClient => SelectedIOLMaster?.ApNetworkModelRef?.SMIClient;
         private ENGPv2_Handling.ENG_Interface ENGPClient => SelectedIOLMaster?.ApNetworkModelRef?.ENGPClient;
 
-        public ObservableRangeCollection<IOLDevice> CompleteIOLDeviceList
+        public MvvmHelpers.ObservableRangeCollection<IOLDevice> CompleteIOLDeviceList
         {
             get => completeIOLDeviceList;
             set
