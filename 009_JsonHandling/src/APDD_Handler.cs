@@ -148,7 +148,7 @@ namespace Json_Handling
         /// <param name="apddobject"></param>
         /// <param name="msg"></param>
         /// <returns></returns>
-        public int ReadAPDDString(string content, out Json_Handling.APDD apddobject, out string msg)
+        public int ReadAPDDString(string content, ref Json_Handling.APDD apddobject, ref string msg)
         {
             msg = "";
 

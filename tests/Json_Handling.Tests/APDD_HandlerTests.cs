@@ -64,7 +64,9 @@ public class APDD_HandlerTests
     {
         string text = File.ReadAllText("Data/apdd_v15.json").Replace("\"ApddSchemaVersion\": 15", "\"ApddSchemaVersion\": 12");
 
-        int rc = handler.ReadAPDDString(text, out APDD apdd, out _);
+        APDD apdd = null;
+        string msg = "";
+        int rc = handler.ReadAPDDString(text, ref apdd, ref msg);
 
         Assert.Equal(0, rc);
         Assert.Equal(13, apdd.basic.Description.ApddSchemaVersion);

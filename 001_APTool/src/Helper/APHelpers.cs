@@ -3863,7 +3863,7 @@ namespace AP_Tool.Helper
                             {
                                 string json = sr.ReadToEnd();
                                 string message = "";
-                                apdd_handler.ReadAPDDString(json, out apdd, out message);
+                                apdd_handler.ReadAPDDString(json, ref apdd, ref message);
                                 // A custom entry that fails to parse returns null at once and does
                                 // not fall back to the embedded resource.
                                 if (apdd == null || apdd.basic == null)
@@ -3895,7 +3895,7 @@ namespace AP_Tool.Helper
                     {
                         string json = sr.ReadToEnd();
                         string message = "";
-                        apdd_handler.ReadAPDDString(json, out apdd, out message);
+                        apdd_handler.ReadAPDDString(json, ref apdd, ref message);
                         if (apdd == null || apdd.basic == null)
                         {
                             return null;

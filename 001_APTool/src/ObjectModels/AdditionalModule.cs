@@ -103,7 +103,7 @@ namespace AP_Tool.ObjectModels
                         string s = sr.ReadToEnd();
                         string errors = "";
                         Json_Handling.APDD APDD = null;
-                        APDD_Handler.ReadAPDDString(s, out APDD, out errors);
+                        APDD_Handler.ReadAPDDString(s, ref APDD, ref errors);
 
                         if(APDD != null && APDD.basic != null)
                         {

@@ -343,7 +343,7 @@ namespace AP_Tool.ObjectModels
                     {
                         // The record is created empty and filled item by item. Whether subindex
                         // access is supported is passed on unchanged.
-                        this.VariableRecord = new IOLRecord((int)record.bitLength, record.subindexAccessSupported);
+                        this.VariableRecord = new IOLRecord(record.bitLength, record.subindexAccessSupported);
                         //record has subindexAccessSupported attribute that specifies if subindexes refer to subindexes for a record or if subindexes do not exist at all in record
                         foreach (var record_item in record.RecordItem)
                         {
@@ -936,7 +936,7 @@ namespace AP_Tool.ObjectModels
                     BitLength = record.bitLength;
                     if (record != null)
                     {
-                        this.VariableRecord = new IOLRecord((int)record.bitLength, record.subindexAccessSupported);
+                        this.VariableRecord = new IOLRecord(record.bitLength, record.subindexAccessSupported);
                         //record has subindexAccessSupported attribute that specifies if subindexes refer to subindexes for a record or if subindexes do not exist at all in record
                         foreach (var record_item in record.RecordItem)
                         {
@@ -1303,7 +1303,7 @@ namespace AP_Tool.ObjectModels
                     BitLength = record.bitLength;
                     if (record != null)
                     {
-                        this.VariableRecord = new IOLRecord((int)record.bitLength, record.subindexAccessSupported);
+                        this.VariableRecord = new IOLRecord(record.bitLength, record.subindexAccessSupported);
                         //record has subindexAccessSupported attribute that specifies if subindexes refer to subindexes for a record or if subindexes do not exist at all in record
                         foreach (var record_item in record.RecordItem)
                         {
@@ -1804,7 +1804,7 @@ namespace AP_Tool.ObjectModels
                     BitLength = record.bitLength;
                     if (record != null)
                     {
-                        this.VariableRecord = new IOLRecord((int)record.bitLength, record.subindexAccessSupported);
+                        this.VariableRecord = new IOLRecord(record.bitLength, record.subindexAccessSupported);
                         //record has subindexAccessSupported attribute that specifies if subindexes refer to subindexes for a record or if subindexes do not exist at all in record
                         foreach (var record_item in record.RecordItem)
                         {

@@ -1527,7 +1527,7 @@ namespace AP_Tool.ObjectModels
                         byte[] data = new byte[(int)Math.Ceiling(para.BitLength / 8.0)];
                         // Write-only variables get 0x8023 as their read error, and read-only
                         // variables get 0x8023 as their write error.
-                        ISDUAdd(variable.index, 0x00, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.WriteOnly ? (ushort)0x8023 : (ushort)0, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.ReadOnly ? (ushort)0x8023 : (ushort)0, data);
+                        ISDUAdd(variable.index, 0x00, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.wo ? (ushort)0x8023 : (ushort)0, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.ro ? (ushort)0x8023 : (ushort)0, data);
                     }
 
                     IODD_Parser.IODD1_0_1.IOLinkCommNetworkProfileT commProfile = ioDevice.CommNetworkProfile as IODD_Parser.IODD1_0_1.IOLinkCommNetworkProfileT;
@@ -1704,7 +1704,7 @@ namespace AP_Tool.ObjectModels
                                 variable.Item, variable.accessRights, ioDevice.ProfileBody.DeviceFunction.DatatypeCollection,
                                 ioDevice.ExternalTextCollection, variable.defaultValue);
                             byte[] data = new byte[(int)Math.Ceiling(para.BitLength / 8.0)];
-                            ISDUAdd(variable.index, 0x00, variable.accessRights == IODD_Parser.IODD_Common.AccessRightsT.WriteOnly ? (ushort)0x8023 : (ushort)0, variable.accessRights == IODD_Parser.IODD_Common.AccessRightsT.ReadOnly ? (ushort)0x8023 : (ushort)0, data);
+                            ISDUAdd(variable.index, 0x00, variable.accessRights == IODD_Parser.IODD_Common.AccessRightsT.wo ? (ushort)0x8023 : (ushort)0, variable.accessRights == IODD_Parser.IODD_Common.AccessRightsT.ro ? (ushort)0x8023 : (ushort)0, data);
                         }
                     }
 

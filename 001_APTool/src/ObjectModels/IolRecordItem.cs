@@ -236,10 +236,10 @@ namespace AP_Tool.ObjectModels
                 // Any encoding other than US-ASCII, including unknown ones, is treated as UTF-8.
                 switch (string_item.encoding)
                 {
-                    case CharacterEncodingT.UTF_8:
+                    case CharacterEncodingT.UTF8:
                         this.Encoding = System.Text.Encoding.UTF8;
                         break;
-                    case CharacterEncodingT.US_ASCIII:
+                    case CharacterEncodingT.USASCII:
                         this.Encoding = System.Text.Encoding.ASCII;
                         break;
                     default:
@@ -516,10 +516,10 @@ namespace AP_Tool.ObjectModels
                 this.BitLength = Convert.ToUInt16(string_item.fixedLength * 8);
                 switch (string_item.encoding)
                 {
-                    case IODD_Parser.IODD_Common_101.CharacterEncodingT.UTF_8:
+                    case IODD_Parser.IODD_Common_101.CharacterEncodingT.UTF8:
                         this.Encoding = System.Text.Encoding.UTF8;
                         break;
-                    case IODD_Parser.IODD_Common_101.CharacterEncodingT.US_ASCIII:
+                    case IODD_Parser.IODD_Common_101.CharacterEncodingT.USASCII:
                         this.Encoding = System.Text.Encoding.ASCII;
                         break;
                     default:

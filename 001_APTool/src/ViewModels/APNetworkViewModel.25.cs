@@ -134,7 +134,7 @@ namespace AP_Tool.ViewModels
                         }
                         // Encoding.Default on .NET 8 is UTF-8, so the decompressed bytes are taken
                         // as UTF-8 text.
-                        handler.ReadAPDDString(Encoding.Default.GetString(decompressed_data), out apdd, out resp);
+                        handler.ReadAPDDString(Encoding.Default.GetString(decompressed_data), ref apdd, ref resp);
 
                         if (apdd == null)
                         {

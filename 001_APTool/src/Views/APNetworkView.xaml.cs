@@ -2896,8 +2896,8 @@ namespace AP_Tool.Views
 
                     // decode configurator code
                     ConfiguratorCode_Handling.ConfiguratorSystem csys = null;
-                    ConfiguratorCode_Handling.ConfiguratorErrorType res = new ConfiguratorCode_Handling.ConfiguratorHandling().DecryptConfiguratorCode(apnview.ConfiguratorCode, ref csys);
-                    if (res == ConfiguratorCode_Handling.ConfiguratorErrorType.NoError)
+                    int res = new ConfiguratorCode_Handling.ConfiguratorHandling().DecryptConfiguratorCode(apnview.ConfiguratorCode, out csys);
+                    if (res == 0)
                     {
                         foreach (var mod in csys.modules)
                         {
@@ -2907,18 +2907,18 @@ namespace AP_Tool.Views
                             if (idents != null)
                             {
                                 // One ident code can belong to several catalogue entries. The
-                                // system type of the code picks "AP-I" for Main or "AP-A" for
-                                // Additional, and a module with no entry for that system is
+                                // system type of the code picks "AP-I" for AP_I or "AP-A" for
+                                // AP_A, and a module with no entry for that system is
                                 // skipped.
                                 if (idents.Count() > 1)
                                 {
                                     string sys_text = "Undefined";
                                     switch (csys.type)
                                     {
-                                        case ConfiguratorCode_Handling.ConfiguratorSystemType.Main:
+                                        case ConfiguratorCode_Handling.ConfiguratorSystemType.AP_I:
                                             sys_text = "AP-I";
                                             break;
-                                        case ConfiguratorCode_Handling.ConfiguratorSystemType.Additional:
+                                        case ConfiguratorCode_Handling.ConfiguratorSystemType.AP_A:
                                             sys_text = "AP-A";
                                             break;
                                         default:
@@ -2926,11 +2926,11 @@ namespace AP_Tool.Views
                                     }
                                     var identsys = idents.FirstOrDefault(y => y.System.Equals(sys_text));
                                     if (identsys != null)
-                                        apnview.AddAPModule(identsys.Code, csys.type == ConfiguratorCode_Handling.ConfiguratorSystemType.Additional ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
+                                        apnview.AddAPModule(identsys.Code, csys.type == ConfiguratorCode_Handling.ConfiguratorSystemType.AP_A ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
                                 }
                                 else
                                 {
-                                    apnview.AddAPModule(idents.First().Code, csys.type == ConfiguratorCode_Handling.ConfiguratorSystemType.Additional ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
+                                    apnview.AddAPModule(idents.First().Code, csys.type == ConfiguratorCode_Handling.ConfiguratorSystemType.AP_A ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
                                 }
                             }
                         }
