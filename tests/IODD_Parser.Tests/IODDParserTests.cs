@@ -153,6 +153,20 @@ public class IODDParserTests
     }
 
     [Fact]
+    public void GetIODDStandardDefinitions_ResolveEveryStandardVariableTheDeviceReferences()
+    {
+        var definitions = IODD_Parser.GetIODDStandardDefinitions();
+
+        foreach (var reference in Parse11().ProfileBody.DeviceFunction.VariableCollection.StdVariableRef)
+            Assert.Contains(definitions.VariableCollection.Variable, v => v.id == reference.id);
+        var locks = definitions.VariableCollection.Variable.Single(v => v.id == "V_DeviceAccessLocks");
+        var record = Assert.IsType<RecordT>(locks.Item);
+        Assert.Equal(((ushort)12, AccessRightsT.rw, (ushort)16), (locks.index, locks.accessRights, record.bitLength));
+        Assert.All(record.RecordItem, item => Assert.IsType<BooleanT>(item.Item));
+        Assert.Equal(new ushort[] { 0, 1, 2, 3 }, record.RecordItem.Select(item => item.bitOffset));
+    }
+
+    [Fact]
     public void GetIODDStandardUnitDefinitions_BothVersions_LookUpUnitByCode()
     {
         var units = IODD_Parser.GetIODDStandardUnitDefinitions();
