@@ -366,7 +366,7 @@ namespace AP_Tool.ExportImport
                                 object? topologyConfig = null;
                                 int topologyVersion = -1;
 
-                                myTopo.ReadTopologyText(reader.ReadToEnd(), ref topologyConfig, ref topologyVersion, ref error);
+                                myTopo.ReadTopologyText(reader.ReadToEnd(), out topologyConfig, out topologyVersion, out error);
 
                                 //convert json to config
                                 if (topologyConfig != null)
@@ -676,7 +676,7 @@ namespace AP_Tool.ExportImport
                     object? topologyConfig = null;
                     int topologyVersion = -1;
 
-                    myTopo.ReadTopologyFile(exportFilePath, ref topologyConfig, ref topologyVersion, ref error);
+                    myTopo.ReadTopologyFile(exportFilePath, out topologyConfig, out topologyVersion, out error);
 
                     //convert json to config
                     if (topologyConfig != null)

@@ -3707,7 +3707,7 @@ namespace AP_Tool.Helper
             }
             // If no module has MankaID 0, a default DeviceList entry is still added as the master.
             target_topology.DeviceList.Add(master);
-            target_topology.Description = new Description();
+            target_topology.Description = new Json_Handling.AP_Target_Topology.Description();
             target_topology.Description.FileVersion = 1;
             // The date is written in yyyy-MM-dd form from local time, so it does not depend on the
             // culture.

@@ -727,7 +727,7 @@ namespace AP_Tool.Helper
             Array.Copy(raw_data, tmp_buffer, raw_data.Length);
             // Shifting right by the field's offset moves the field to the end of the buffer, so
             // after the reversal below its lowest byte sits at index 0.
-            GenericHelpers.ShiftArrayRight(tmp_buffer, bit_offset);
+            GenericHelpers.ShiftArrayRight(tmp_buffer, bit_offset, false);
 
             // Numeric types are reversed so that BitConverter, which reads index 0 as the lowest
             // byte on a little-endian machine, sees the last byte of the data as the low byte. For
@@ -887,7 +887,7 @@ namespace AP_Tool.Helper
 
             // The left shift places the field at bit_offset. It undoes the right shift used when
             // reading.
-            GenericHelpers.ShiftArrayLeft(tmp_buffer, bit_offset);
+            GenericHelpers.ShiftArrayLeft(tmp_buffer, bit_offset, false);
             for (int i = 0; i < Math.Min(tmp_buffer.Length, raw_data.Length); i++)
             {
                 // A bitwise OR merges the field into the existing data and never clears a bit.

@@ -231,7 +231,7 @@ namespace AP_Tool.ObjectModels
 
                                         // A slot with an unknown direction is skipped entirely, so
                                         // the channel adds nothing to any of the lists.
-                                        if (channel.Direction != Json_Handling.APDD_Basic.ChannelsDirection.Out && channel.Direction != Json_Handling.APDD_Basic.ChannelsDirection.In && channel.Direction != Json_Handling.APDD_Basic.ChannelsDirection.InOut)
+                                        if (channel.Direction != Json_Handling.APDD_Basic.ChannelsDirection.Out && channel.Direction != Json_Handling.APDD_Basic.ChannelsDirection.In && channel.Direction != Json_Handling.APDD_Basic.ChannelsDirection.Inout)
                                         {
                                             CreateLogEntry(LogLevel.Warning, $"Unknown direction for channel group: {channel.Direction.ToString()} for channel {channel.Description}");
                                             // This continue moves on to the next slot, so the same
@@ -244,7 +244,7 @@ namespace AP_Tool.ObjectModels
                                             // In and slot 2 becomes Out. So a split slot never
                                             // keeps the InOut value, and it lands in exactly one
                                             // of the lists below.
-                                            if (channel.Direction.Equals(Json_Handling.APDD_Basic.ChannelsDirection.InOut))
+                                            if (channel.Direction.Equals(Json_Handling.APDD_Basic.ChannelsDirection.Inout))
                                             {
                                                 if (dataDirection == 2)
                                                 {
@@ -437,7 +437,7 @@ namespace AP_Tool.ObjectModels
                                                 }
                                             }
                                         }
-                                        if (tmpIOData[dataDirection].Direction is Json_Handling.APDD_Basic.ChannelsDirection.InOut or Json_Handling.APDD_Basic.ChannelsDirection.In)
+                                        if (tmpIOData[dataDirection].Direction is Json_Handling.APDD_Basic.ChannelsDirection.Inout or Json_Handling.APDD_Basic.ChannelsDirection.In)
                                         {
                                             // Channel has inputs
                                             if (dataDirection == 0)
@@ -450,7 +450,7 @@ namespace AP_Tool.ObjectModels
                                             }
                                         }
 
-                                        if (tmpIOData[dataDirection].Direction is Json_Handling.APDD_Basic.ChannelsDirection.InOut or Json_Handling.APDD_Basic.ChannelsDirection.Out)
+                                        if (tmpIOData[dataDirection].Direction is Json_Handling.APDD_Basic.ChannelsDirection.Inout or Json_Handling.APDD_Basic.ChannelsDirection.Out)
                                         {
                                             // Channel has outputs
                                             if (dataDirection == 2)

@@ -92,7 +92,7 @@ namespace AP_Tool.ObjectModels
             try
             {
                 var APDD_Handler = new APDD_Handler(false);
-                APDD APDD_Object = null;
+                Json_Handling.APDD APDD_Object = null;
                 // Always true, because the object was just set to null.
                 if (APDD_Object == null)
                 {

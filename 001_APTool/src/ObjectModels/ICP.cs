@@ -40,14 +40,20 @@ namespace AP_Tool.ObjectModels
         MAC_ADDR = 0x90,
         IPV4_ADDR = 0x91,
         SUBNETMASK = 0x92,
-        IPV6_ADDR = 0x93
+        IPV6_ADDR = 0x93,
+        // The ICP header that numbers the two time span types is not part of the repository;
+        // they take free codes beside the time stamp types.
+        TIMESPAN = 0x6A,
+        TIMESPAN_NS = 0x6B
     }
 
     /// <summary>
-    /// These values sit above every base type code, so the two ranges never share a number.
+    /// Apart from BASE_TYPE, which marks a plain base type, these values sit above every base type
+    /// code, so the two ranges never share a number.
     /// </summary>
     public enum ICP_Advanced_Data_Types
     {
+        BASE_TYPE = 0x0000,
         ASCIISTRING = 0x2000,
         UTF8STRING = 0x3000,
         UNION = 0x3FFD,

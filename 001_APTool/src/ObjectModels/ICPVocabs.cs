@@ -337,7 +337,7 @@ namespace AP_Tool.ObjectModels
                         case (int)(ICP_Base_Data_Types.TIMESPAN_NS):
                             val_string = BitConverter.ToUInt64(val_data, 0).ToString() + " ns";
                             break;
-                        case (int)(ICP_Base_Data_Types.ID):
+                        case (int)(ICP_Base_Data_Types.DATATYPE_ID):
                         case (int)(ICP_Base_Data_Types.FBIE_DIAGNOSIS_ID_16):
                             val_string = "0x" + BitConverter.ToUInt16(val_data, 0).ToString("X4");
                             break;
@@ -368,8 +368,8 @@ namespace AP_Tool.ObjectModels
                     break;
 
                 // handle the advanced array types
-                case (UInt16)(ICP_Advanced_Data_Types.ARRAY):
-                case (UInt16)(ICP_Advanced_Data_Types.LIST):
+                case (UInt16)(ICP_Advanced_Data_Types.ETG_ARRAY):
+                case (UInt16)(ICP_Advanced_Data_Types.ICP_ARRAY):
                     {
                         string datatype_base = "";
                         str_data_type = ((ICP_Advanced_Data_Types)(data_type & 0xFF00)).ToString() + " of ";
@@ -402,9 +402,9 @@ namespace AP_Tool.ObjectModels
                         }
                         break;
                     }
-                case (UInt16)(ICP_Advanced_Data_Types.COMPLEX):
-                case (UInt16)(ICP_Advanced_Data_Types.VARIANT):
-                case (UInt16)(ICP_Advanced_Data_Types.DATATYPE_ID):
+                case (UInt16)(ICP_Advanced_Data_Types.STRUCT):
+                case (UInt16)(ICP_Advanced_Data_Types.UNION):
+                case (UInt16)(ICP_Advanced_Data_Types.CONTAINER):
                     // These types are not decoded; callers receive code 10 together with the type
                     // name.
                     str_data_type = ((ICP_Advanced_Data_Types)(data_type)).ToString();

@@ -42,7 +42,7 @@ namespace AP_Tool.ObjectModels
 			set { _param_name = value; OnPropertyChanged(nameof(this.ParamName)); }
 		}
 
-		private APDDParamDataType _param_type = APDDParamDataType.APDD_INVALID;
+		private APDDParamDataType _param_type = APDDParamDataType.APDD_UNKNOWN;
 
 		public APDDParamDataType ParamType
 		{
@@ -66,7 +66,7 @@ namespace AP_Tool.ObjectModels
 			set { _is_fieldbus_parameter = value; OnPropertyChanged(nameof(this.IsFieldbusParameter)); }
 		}
 
-        private APDDParamDataType _enum_param_type = APDDParamDataType.APDD_INVALID;
+        private APDDParamDataType _enum_param_type = APDDParamDataType.APDD_UNKNOWN;
 
         public APDDParamDataType EnumParamType
 		{

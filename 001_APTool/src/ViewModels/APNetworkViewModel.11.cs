@@ -282,7 +282,7 @@ namespace AP_Tool.ViewModels
                                             {
                                                 if (IsAP3PortDeviceModule(connect_ap.ModuleCode))
                                                 {
-                                                    if (connect_ap.ActualAPHealthStatus.ErrorsPerMinute[(int)APPort.WZW] >= list[i].ActualAPHealthStatus.ErrorsPerMinute[port] - Math.Max(10, list[i].ActualAPHealthStatus.ErrorsPerMinute[port] / 3))
+                                                    if (connect_ap.ActualAPHealthStatus.ErrorsPerMinute[(int)APPort.T] >= list[i].ActualAPHealthStatus.ErrorsPerMinute[port] - Math.Max(10, list[i].ActualAPHealthStatus.ErrorsPerMinute[port] / 3))
                                                         isOnlySuspicion = true;
                                                 }
                                                 else
@@ -317,7 +317,7 @@ namespace AP_Tool.ViewModels
                                                     }
                                                     else
                                                     {
-                                                        if (connect_ap.ActualAPHealthStatus.ErrorsPerMinute[(int)APPort.WZW] >= list[i].ActualAPHealthStatus.ErrorsPerMinute[port] - Math.Max(10, list[i].ActualAPHealthStatus.ErrorsPerMinute[port] / 3))
+                                                        if (connect_ap.ActualAPHealthStatus.ErrorsPerMinute[(int)APPort.T] >= list[i].ActualAPHealthStatus.ErrorsPerMinute[port] - Math.Max(10, list[i].ActualAPHealthStatus.ErrorsPerMinute[port] / 3))
                                                             isOnlySuspicion = true;
                                                     }
                                                 }

@@ -54,9 +54,9 @@ namespace AP_Tool.ViewModels
         {
             List<CRCModule> crcModules = null;
 
-            // The Summary view uses the combined per-port charts. Every other view goes to the
+            // The module based view uses the combined per-port charts. Every other view goes to the
             // per-unit builder. Either way the list is replaced, never changed in place.
-            if (SelectedAPErrorView == APErrorView.Summary)
+            if (SelectedAPErrorView == APErrorView.Module_Based_Error_View)
             {
                 UpdateCRCErrors(out crcModules);
                 CRCModelList = new ObservableCollection<CRCModule>(crcModules);

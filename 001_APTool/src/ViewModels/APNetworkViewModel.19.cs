@@ -36,7 +36,6 @@ using static System.Net.Mime.MediaTypeNames;
 using Microsoft.Win32;
 using System.Windows.Media.Animation;
 using System.IO.Compression;
-using Json_Handling.APDD_Basic;
 using System.Runtime.InteropServices;
 using System.Net.NetworkInformation;
 using System.Net.Http;
@@ -145,9 +144,9 @@ namespace AP_Tool.ViewModels
                     }
                 }
 
-                APDD_Handler apdd_handler = new APDD_Handler();
+                APDD_Handler apdd_handler = new APDD_Handler(false);
                 APDD apdd = new APDD();
-                if (apdd_handler.ReadAPDDFile(tmpFile, ref apdd, ref error) != 0)
+                if (apdd_handler.ReadAPDDFile(tmpFile, out apdd, out error) != 0)
                 {
                     CreateLogEntry(LogLevel.Error, "Failed to parse APDD File.");
                     continue;
@@ -553,7 +552,7 @@ namespace AP_Tool.ViewModels
 
                     // The blob is decoded as ASCII text. Whether the parse succeeds is judged only
                     // by topologyObject being non-null. The returned error text is not used.
-                    topologyHandler.ReadTopologyText(Encoding.ASCII.GetString(apnetwork_data, 0, apnetwork_data.Length), ref topologyObject, ref topologyVersion, ref error);
+                    topologyHandler.ReadTopologyText(Encoding.ASCII.GetString(apnetwork_data, 0, apnetwork_data.Length), out topologyObject, out topologyVersion, out error);
                     if (topologyObject == null) return;
 
                     // First throws when the master index is missing from APList. The catch below

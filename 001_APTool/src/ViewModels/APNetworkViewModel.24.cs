@@ -370,9 +370,9 @@ namespace AP_Tool.ViewModels
                                             channel.ArraySize++;
                                         }
                                         // Only parse channels with specific type
-                                        if (channel.Direction != APDD_Basic.ChannelsDirection.OUTPUT &&
-                                            channel.Direction != APDD_Basic.ChannelsDirection.INPUT &&
-                                            channel.Direction != APDD_Basic.ChannelsDirection.BIDIRECT)
+                                        if (channel.Direction != APDD_Basic.ChannelsDirection.Out &&
+                                            channel.Direction != APDD_Basic.ChannelsDirection.In &&
+                                            channel.Direction != APDD_Basic.ChannelsDirection.Inout)
                                         {
                                             // A channel with any other direction gets no channels.
                                             // The slot's direction also stays at its default, so
@@ -386,15 +386,15 @@ namespace AP_Tool.ViewModels
                                             // A bidirectional channel is split up: slots 0 and 1
                                             // become outputs and slot 2 becomes an input, so each
                                             // side is listed separately.
-                                            if (channel.Direction.Equals(APDD_Basic.ChannelsDirection.BIDIRECT))
+                                            if (channel.Direction.Equals(APDD_Basic.ChannelsDirection.Inout))
                                             {
                                                 if (i == 2)
                                                 {
-                                                    group[i].Direction = APDD_Basic.ChannelsDirection.INPUT;
+                                                    group[i].Direction = APDD_Basic.ChannelsDirection.In;
                                                 }
                                                 else
                                                 {
-                                                    group[i].Direction = APDD_Basic.ChannelsDirection.OUTPUT;
+                                                    group[i].Direction = APDD_Basic.ChannelsDirection.Out;
                                                 }
                                             }
                                             else
@@ -424,7 +424,7 @@ namespace AP_Tool.ViewModels
                                                     group[i].Channels[channel_id].ChannelName = bit.Description;
                                                     group[i].Channels[channel_id].Bools = new System.Collections.ObjectModel.ObservableCollection<BoolView>();
                                                     group[i].Channels[channel_id].BitOffset = bit.BitOffset;
-                                                    group[i].Channels[channel_id].Direction = APDD_Basic.ChannelsDirection.INPUT;
+                                                    group[i].Channels[channel_id].Direction = APDD_Basic.ChannelsDirection.In;
                                                     for (int j = 0; j < bit.BitCount; j++)
                                                     {
                                                         // Each Bool is numbered by its absolute bit offset
@@ -452,7 +452,7 @@ namespace AP_Tool.ViewModels
                                                     group[i].Channels[channel_id].ChannelName = bit.Description;
                                                     group[i].Channels[channel_id].Bools = new System.Collections.ObjectModel.ObservableCollection<BoolView>();
                                                     group[i].Channels[channel_id].BitOffset = bit.BitOffset;
-                                                    group[i].Channels[channel_id].Direction = APDD_Basic.ChannelsDirection.OUTPUT;
+                                                    group[i].Channels[channel_id].Direction = APDD_Basic.ChannelsDirection.Out;
                                                     for (int j = 0; j < bit.BitCount; j++)
                                                     {
                                                         BoolView tmp = new BoolView((int)bit.BitOffset + j, false);
@@ -484,7 +484,7 @@ namespace AP_Tool.ViewModels
                                                     group[i].Channels[channel_id].ChannelName = channel_mode.Description;
                                                     group[i].Channels[channel_id].Bytes = new System.Collections.ObjectModel.ObservableCollection<ByteView>();
                                                     group[i].Channels[channel_id].BitOffset = channel_mode.BitOffset;
-                                                    group[i].Channels[channel_id].Direction = APDD_Basic.ChannelsDirection.OUTPUT;
+                                                    group[i].Channels[channel_id].Direction = APDD_Basic.ChannelsDirection.Out;
 
                                                     
                                                         var tmp = new ByteView((int)channel_mode.BitOffset, (byte)0);
@@ -586,7 +586,7 @@ namespace AP_Tool.ViewModels
                                         // Channel group parsing done.
                                         // Create combined process data of outputs and inputs
                                         // Store each channel in output or input list, depending on the direction and to access it for view cluster
-                                        if (group[i].Direction == APDD_Basic.ChannelsDirection.BIDIRECT || group[i].Direction == APDD_Basic.ChannelsDirection.OUTPUT)
+                                        if (group[i].Direction == APDD_Basic.ChannelsDirection.Inout || group[i].Direction == APDD_Basic.ChannelsDirection.Out)
                                         {
                                             // Only slots 0 and 1 are stored as outputs. The slot
                                             // index, not just the direction, decides which list a
@@ -600,7 +600,7 @@ namespace AP_Tool.ViewModels
                                                 dataOutputsPlc.Add(group[i]);
                                             }
                                         }
-                                        if (group[i].Direction == APDD_Basic.ChannelsDirection.BIDIRECT || group[i].Direction == APDD_Basic.ChannelsDirection.INPUT)
+                                        if (group[i].Direction == APDD_Basic.ChannelsDirection.Inout || group[i].Direction == APDD_Basic.ChannelsDirection.In)
                                         {
                                             // Only slot 2 is stored as input.
                                             if (i == 2)

@@ -75,7 +75,7 @@ namespace AP_Tool.ViewModels
                         // This copy is built from the database items only when the network model
                         // and its parent are present. Any exception here is ignored, so
                         // construction continues.
-                        List<APIODD.IODDItem> ioddItems = new List<APIODD.IODDItem>(ap_module.ApNetworkModelRef.ParentModel.IOLinkDataBaseItems);
+                        List<ObjectModels.APIODD.IODDItem> ioddItems = new List<ObjectModels.APIODD.IODDItem>(ap_module.ApNetworkModelRef.ParentModel.IOLinkDataBaseItems);
                     }
 
                 }

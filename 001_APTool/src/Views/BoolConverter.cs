@@ -33,14 +33,14 @@ namespace AP_Tool.Views
                     return false;
                 }
 
-                // Parameter 1 checks for the r right: both r and rw count.
+                // Parameter 1 checks for the read right: both ro and rw count.
                 if (num == 1)
                 {
                     if (value is IOLAccessRights iol)
                     {
                         switch (iol)
                         {
-                            case IOLAccessRights.r:
+                            case IOLAccessRights.ro:
                             case IOLAccessRights.rw:
                                 return true;
                         }
@@ -49,8 +49,8 @@ namespace AP_Tool.Views
                     return false;
                 }
 
-                // Every other parameter checks for the o right: both o and rw count.
-                if (value is IOLAccessRights iol2 && (iol2 == IOLAccessRights.o || iol2 == IOLAccessRights.rw))
+                // Every other parameter checks for the write right: both wo and rw count.
+                if (value is IOLAccessRights iol2 && (iol2 == IOLAccessRights.wo || iol2 == IOLAccessRights.rw))
                 {
                     return true;
                 }

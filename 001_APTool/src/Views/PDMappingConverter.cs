@@ -29,8 +29,8 @@ namespace AP_Tool.Views
                     switch (param)
                     {
                         case "input_bit_offset":
-                            if (ioData.Direction == ChannelsDirection.IN ||
-                                ioData.Direction == ChannelsDirection.INOUT)
+                            if (ioData.Direction == ChannelsDirection.In ||
+                                ioData.Direction == ChannelsDirection.Inout)
                             {
                                 // IOData shows the full bit offset, while Channel below shows only
                                 // the bit within its 16-bit register.
@@ -39,8 +39,8 @@ namespace AP_Tool.Views
                             return "-";
 
                         case "output_bit_offset":
-                            if (ioData.Direction == ChannelsDirection.OUT ||
-                                ioData.Direction == ChannelsDirection.INOUT)
+                            if (ioData.Direction == ChannelsDirection.Out ||
+                                ioData.Direction == ChannelsDirection.Inout)
                             {
                                 return $"{ioData.BitOffset}";
                             }
@@ -57,32 +57,32 @@ namespace AP_Tool.Views
                     switch (param)
                     {
                         case "input_bit_offset":
-                            if (channel.Direction == ChannelsDirection.IN ||
-                                channel.Direction == ChannelsDirection.INOUT)
+                            if (channel.Direction == ChannelsDirection.In ||
+                                channel.Direction == ChannelsDirection.Inout)
                             {
                                 return $"{channel.BitOffset % 16}";
                             }
                             return "-";
 
                         case "output_bit_offset":
-                            if (channel.Direction == ChannelsDirection.OUT ||
-                                channel.Direction == ChannelsDirection.INOUT)
+                            if (channel.Direction == ChannelsDirection.Out ||
+                                channel.Direction == ChannelsDirection.Inout)
                             {
                                 return $"{channel.BitOffset % 16}";
                             }
                             return "-";
 
                         case "input_width":
-                            if (channel.Direction == ChannelsDirection.IN ||
-                                channel.Direction == ChannelsDirection.INOUT)
+                            if (channel.Direction == ChannelsDirection.In ||
+                                channel.Direction == ChannelsDirection.Inout)
                             {
                                 return $"{channel.ChannelWidth}";
                             }
                             return "-";
 
                         case "output_width":
-                            if (channel.Direction == ChannelsDirection.OUT ||
-                                channel.Direction == ChannelsDirection.INOUT)
+                            if (channel.Direction == ChannelsDirection.Out ||
+                                channel.Direction == ChannelsDirection.Inout)
                             {
                                 return $"{channel.ChannelWidth}";
                             }
@@ -145,7 +145,7 @@ namespace AP_Tool.Views
                     switch (param)
                     {
                         case "input_register":
-                            if (ch.Direction == ChannelsDirection.OUT)
+                            if (ch.Direction == ChannelsDirection.Out)
                             {
                                 return "-";
                             }
@@ -161,7 +161,7 @@ namespace AP_Tool.Views
                             return $"{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0)}";
 
                         case "output_register":
-                            if (ch.Direction == ChannelsDirection.IN)
+                            if (ch.Direction == ChannelsDirection.In)
                             {
                                 return "-";
                             }
