@@ -122,6 +122,10 @@ namespace AP_Tool.ViewModels
                 AutomationId = "BackstageItemViewModelOnClose"
             });
 
+            AddCustomModuleViewModel addCustomModuleVM = new AddCustomModuleViewModel(model);
+            addCustomModuleVM.AutomationId = "AddCustomModuleViewModel";
+            BackstageItems.Add(addCustomModuleVM);
+
             IOLinkDataBaseViewModel ioLinkDbVM = new IOLinkDataBaseViewModel(model);
             ioLinkDbVM.IsLastInGroup = true;
             ioLinkDbVM.Icon = ControlIcons.GetIcon("upload");
