@@ -1,7 +1,5 @@
 using AP_Tool.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Zallevia.CPX.ConfiguratorCode;
-using Zallevia.CPX.FTP;
 using Zallevia.CustomControls;
 using Zallevia.CustomWindow;
 using Zallevia.DialogService;
@@ -28,10 +26,8 @@ using System.Windows.Documents;
 using System.Xml.Serialization;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
 using Microsoft.Win32;
-using Zallevia.CPX.ConfigFiles;
 using System.Printing;
 using Newtonsoft.Json.Linq;
-using Zallevia.CPX.APDiagnosisTrace;
 using System.Windows.Forms;
 using Zallevia.Parameter.Views;
 
@@ -470,7 +466,7 @@ namespace AP_Tool.ViewModels
       // A null event argument is ignored instead of being logged.
       if (e != null)
       {
-        CreateLogEntry(e.LogType, "[ENGx] " + e.Message);
+        CreateLogEntry((LogLevel)e.LogType, "[ENGx] " + e.Message);
       }
     }
 
@@ -519,7 +515,7 @@ namespace AP_Tool.ViewModels
           {
             //Schreiben
             value = new byte[2] { 0x9F, 0xA5 };
-            if (_engpclient.WriteAPParameter(_apindexmaster, (ushort)AP_IID.I_20099, (ushort)AP_SIID.S_00, value, ref err) != 0)
+            if (_engpclient.WriteAPParameter(_apindexmaster, (ushort)AP_IID.I_20099, (ushort)AP_SIID.S_00, value, out err) != 0)
             {
               CreateLogEntry(LogLevel.Error, "Failed to write AP Parameter 20099: " + err);
             }
