@@ -166,11 +166,6 @@ namespace ENGPv2_Handling
         Topology = 4,
     }
 
-    public enum FileType_e : ushort
-    {
-        CONFIG_DATA = 6,
-    }
-
     public enum APDD_HANDLE : ushort
     {
         NETWORK_BLOB = 4,

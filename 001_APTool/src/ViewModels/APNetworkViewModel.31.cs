@@ -116,7 +116,7 @@ namespace AP_Tool.ViewModels
         conn.msg = "";
 
 
-        uint tmpID = 0;
+        ushort tmpID = 0;
 
         if (ENGPClient == null || !ENGPClient.Connected())
             return new Tuple<int, bool>(-1, error);

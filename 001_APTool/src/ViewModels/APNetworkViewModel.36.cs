@@ -2,6 +2,7 @@ using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Zallevia.CustomWindow;
+using ENGPv2_Handling;
 using Json_Handling;
 using Newtonsoft.Json;
 using System;

@@ -4,6 +4,7 @@ using Zallevia.CustomControls;
 using Zallevia.CustomWindow;
 using Zallevia.DialogService;
 using Zallevia.Theme;
+using ENGPv2_Handling;
 using Json_Handling;
 using log4net;
 using Newtonsoft.Json;
