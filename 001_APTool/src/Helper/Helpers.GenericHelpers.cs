@@ -36,11 +36,15 @@ namespace AP_Tool.Helper
         {
             using (var ms = new MemoryStream())
             {
+                // The runtime no longer carries BinaryFormatter, so on this target Serialize throws
+                // PlatformNotSupportedException; nothing in the program calls DeepCopy.
+#pragma warning disable SYSLIB0011
                 var formatter = new BinaryFormatter();
                 formatter.Serialize(ms, other);
                 // Rewind so that Deserialize reads from the first written byte.
                 ms.Position = 0;
                 return (T)formatter.Deserialize(ms);
+#pragma warning restore SYSLIB0011
             }
         }
 

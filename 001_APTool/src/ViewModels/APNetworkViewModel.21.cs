@@ -70,14 +70,14 @@ namespace AP_Tool.ViewModels
                     else
                     {
                         ap_input = null;
-                        GetModuleInfos(actualElement.KoKaID, out ap_input);
+                        GetModuleInfos(actualElement.KoKaID, out ap_input, false);
                         if (ap_input == null)
                             break;
                     }
                     
                     // Only modules whose infos were filled with result 0 go into the line; failed
                     // ones are dropped but the walk goes on.
-                    if (FillModuleInfos(ref ap_input, actualElement) == 0)
+                    if (FillModuleInfos(ref ap_input, actualElement, !ap_input.Simulated) == 0)
                     {
                         ap_input.APSubSystem = ap_sub_system;
                         results.Add(ap_input);
@@ -174,10 +174,10 @@ namespace AP_Tool.ViewModels
                         }
                         else
                         {
-                            GetModuleInfos(actualElement.KoKaID, out ap_input);
+                            GetModuleInfos(actualElement.KoKaID, out ap_input, false);
                         }
 
-                        if (FillModuleInfos(ref ap_input, actualElement) == 0)
+                        if (FillModuleInfos(ref ap_input, actualElement, ap_input == null || !ap_input.Simulated) == 0)
                         {
                             ap_input.APSubSystem = ap_sub_system;
 

@@ -1,3 +1,4 @@
+using APBasicInformation = AP_Tool.ObjectModels.APBasicInformation;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
 using AP_Tool.Properties;
@@ -36,7 +37,7 @@ namespace AP_Tool.ViewModels
         /// and per-port reads are skipped and only identification, versions and the image data are
         /// filled.
         /// </summary>
-        public async Task<APModule?> CreateApModuleForEngt(int apindex, bool slow, CancellationToken ct)
+        public async Task<APModule?> CreateApModuleForEngt(ushort apindex, bool slow, CancellationToken ct)
         {
             ENGPv2_Handling.engt_response_async_t resp = new engt_response_async_t();
             string type;
