@@ -548,6 +548,12 @@ namespace AP_Tool.ObjectModels
         bool _isselected;
         public bool IsSelected { get => _isselected; set { _isselected = value; OnPropertyChanged("IsSelected"); } }
 
+        /// <summary>
+        /// Set on the modules behind an Ethernet AP switch; the scan gives the modules at index 1
+        /// and 2 the flag of the module at index 500.
+        /// </summary>
+        public bool IsEthernetSwitch { get; set; }
+
         bool _iol_details_visible;
         public bool IOLDetailsVisible { get => _iol_details_visible; set { _iol_details_visible = value; OnPropertyChanged("IOLDetailsVisible"); } }
 
@@ -637,6 +643,8 @@ namespace AP_Tool.ObjectModels
 
         public string DiagnosisText { get => _diagnosistext; set { if (_diagnosistext != value) { _diagnosistext = value; OnPropertyChanged("DiagnosisText"); } } }
         public string DiagnosisTextExt { get => _diagnosistextext; set { if (_diagnosistextext != value) { _diagnosistextext = value; OnPropertyChanged("DiagnosisTextExt"); } } }
+        // Number of the diagnosis the module reports now, as the diagnosis image gives it.
+        public uint CurrentDiagnosis { get; set; }
         public string ProcessDataInText { get => _processdataintext; set { _processdataintext = value; OnPropertyChanged("ProcessDataInText"); } }
         public string ProcessDataOutText { get => _processdataouttext; set { _processdataouttext = value; OnPropertyChanged("ProcessDataOutText"); } }
         public string SWRevision { get => _swversion; set { _swversion = value; OnPropertyChanged("SWRevision"); } }

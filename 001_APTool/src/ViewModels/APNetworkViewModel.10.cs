@@ -52,7 +52,7 @@ namespace AP_Tool.ViewModels
                 }
 
                 //second process is to read the diag status mask of all devices
-                await DiagnosisUpdateAsync(false, token);
+                DiagnosisUpdate(false, out _);
 
                 //Process 3 is the read the actual ap parameters in the phy parameter model.
                 Task[] tasks_ap_update = new Task[APList.Count];

@@ -803,7 +803,7 @@ namespace AP_Tool.ViewModels
             try
             {
                 //import AP_Network
-                AP_Tool.ExportImport.ImportAPNetwork import_ = AP_Tool.ExportImport.ImportAPNetwork.Import(fileName, out string resp);
+                APNetworkViewModel import_ = AP_Tool.ExportImport.ImportAPNetwork.Import(fileName, out string resp);
 
                 // Any import error is ignored and leaves the previous reference list in place.
                 APListCompare = new System.Collections.ObjectModel.ObservableCollection<APModule>(import_.APList);
@@ -1058,17 +1058,17 @@ namespace AP_Tool.ViewModels
         }
 
         /// <summary>
-        /// async void runs on the new thread only until the first await; the rest goes on
-        /// elsewhere, and exceptions from it are not caught here.
+        /// FirmwareUpdateMethod is async void: it runs on the new thread only until its first
+        /// await, the rest goes on elsewhere, and exceptions from it are not caught here.
         /// </summary>
-        private async void FirmwareUpdateAllENGTv2()
+        private void FirmwareUpdateAllENGTv2()
         {
             //In use engt standard (for CPX-AP-I)
-            if (CurrentHardwareInfo.UseEngt >= 2)
+            if (UseEngt >= 2)
             {
-                // Only modules marked UpdateFirmware are queued, in APList order.
-                Queue<APModule> moduleQueue = new Queue<APModule>(APList.Where(i => i.UpdateFirmware));
-                await PrepareAndStartUpdate(moduleQueue);
+                // FirmwareUpdateMethod picks the modules itself: the selected ones when more
+                // than one is selected, else all of them.
+                FirmwareUpdateMethod();
             }
         }
 
@@ -1135,9 +1135,9 @@ namespace AP_Tool.ViewModels
         {
             APModule mod = await Task.Run(() =>
             {
-                // The module is built inside the task, so the slow bus reads in the APModule
-                // constructor do not block the caller.
-                return new APModule(this, apindex, slow, ct);
+                // The module is built inside the task, so the slow bus reads in
+                // CreateApModuleForEngt do not block the caller.
+                return CreateApModuleForEngt(apindex, slow, ct);
             }, ct);
 
             return mod;

@@ -27,14 +27,14 @@ namespace AP_Tool.ViewModels
     /// Returns 1 only when cancelled before starting; every other path returns 0, and exceptions
     /// are swallowed.
     /// </summary>
-    private async Task<int> GetAndProcessAPInfo(APReadContext conn, uint apindex, SemaphoreSlim concurrencySemaphore)
+    private async Task<int> GetAndProcessAPInfo(APReadContext conn, ushort apindex, SemaphoreSlim concurrencySemaphore)
     {
         try
         {
             if (conn.token.IsCancellationRequested)
                 return 1;
             
-            APModule apModule = await GetModuleInfosAsync(apindex, slow, conn.token);
+            APModule apModule = await GetModuleInfosAsync(apindex, _slow_mode, conn.token);
             // Bit 6 of the module's status byte clear means the module is absent; the length check
             // skips indexes beyond the status array.
             if (conn.moduleStatus!=null && conn.moduleStatus.Length > apModule.APIndex && Convert.ToBoolean((conn.moduleStatus[apModule.APIndex]>>6)&0x01) == false)
@@ -116,7 +116,7 @@ namespace AP_Tool.ViewModels
         conn.msg = "";
 
 
-        uint tmpID = 0;
+        ushort tmpID = 0;
 
         if (ENGPClient == null || !ENGPClient.Connected())
             return new Tuple<int, bool>(-1, error);

@@ -39,10 +39,7 @@ namespace AP_Tool.ViewModels
       var prevCursor = Mouse.OverrideCursor;
       Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
-      this.Dispatcher.Invoke(() =>
-      {
-        viewModel.Network_details = "Attempting to initalize ENGT channel..";
-      });
+      CreateLogEntry(LogLevel.Info, "Attempting to initalize ENGT channel..");
 
       string errorDescription = "";
 
@@ -59,10 +56,7 @@ namespace AP_Tool.ViewModels
       }
       catch { }
 
-      this.Dispatcher.Invoke(() =>
-      {
-        viewModel.Network_details = "ENGT channel initialized.. Done.";
-      });
+      CreateLogEntry(LogLevel.Info, "ENGT channel initialized.. Done.");
 
       foreach (var module in apList)
       {
@@ -76,9 +70,9 @@ namespace AP_Tool.ViewModels
           var apDD_Handler = new Json_Handling.APDD_Handler(false);
           try
           {
-            // A cached entry with the same module ID, product code and software revision skips the
-            // read entirely.
-            apdd_t = tmp_apdds.Find(entry => entry != null && entry.ModulID == module.ModulID && entry.ProductCode == module.ProductCode && entry.SWRevision == module.SWRevision);
+            // A cached entry with the same module code and software revision skips the read
+            // entirely.
+            apdd_t = tmp_apdds.Find(entry => entry != null && entry.ModuleCode == module.ModuleCode && entry.FWVersion == module.SWRevision);
           }
           catch { }
 

@@ -69,6 +69,20 @@ namespace AP_Tool.ViewModels
                 ConcurrentBag<APModule> copyListConcurrent = new ConcurrentBag<APModule>();
                 List<APModule> copyList = new List<APModule>();
 
+                // A system of one module: its list is shown and the port closed on the UI thread.
+                void UpdateUi_SEM()
+                {
+                    APList = new ObservableCollection<APModule>(copyListConcurrent);
+                    _engpclient.Close();
+                    StopUpdateUi();
+                }
+
+                // The scanned modules, in APIndex order, replace the modules shown so far.
+                void MixedActions()
+                {
+                    APList = new ObservableCollection<APModule>(copyList);
+                }
+
                 byte[]? tempData = null;
                 t_files = null;
 
@@ -380,7 +394,7 @@ namespace AP_Tool.ViewModels
                         if (_apindexmaster != 502)
                         {
                             // In parallel start get ap dd file task
-                            t_files = Task.Factory.StartNew(() => GetAPDDFiles(token), token);
+                            t_files = Task.Factory.StartNew(() => GetAPDDFiles(copyList, token), token);
                         }
 
                         // With gateway access the loop covers moduleStatus.Length - 1 slots, as
@@ -424,7 +438,8 @@ namespace AP_Tool.ViewModels
                             var t = Task.Run(() =>
                             {
                                 // Unsignaled until here
-                                GetModuleInfos(apindex, out APModule module, slow, token);
+                                GetModuleInfos(apindex, out APModule module, slow);
+                                copyListConcurrent.Add(module);
                                 concurrencySemaphore.Release();
                                 return 0;
                             }, token);
@@ -667,11 +682,11 @@ namespace AP_Tool.ViewModels
                         t_apdd = Task.Factory.StartNew(() => GetAPDDFiles(copyList, token), token);
                     }
                     else
-                        _ = GetAPDDFiles(copyList, token);
+                        GetAPDDFiles(copyList, token);
                 }
 
                 // Calc EA from datasheet
-                _ = CalculateEADataAsync(ref copyList, token);
+                CalculateEADataAsync(ref copyList, token);
 
                 // Check for topology logical addresses...
                 if (_apindexmaster != 500 && _apindexmaster != 502)
@@ -833,20 +848,19 @@ namespace AP_Tool.ViewModels
                                 // read.
                                 if (ret == 0)
                                 {
-                                    _ = GetDiagnosisExt(module.APIndex, ref module); // Get MODBUS Exception code
+                                    _ = GetDiagnosisExt(module.APIndex, module); // Get MODBUS Exception code
                                 }
                                 CreateLogEntry(LogLevel.Info, $"Read diag for module {module.APIndex}: " + msg);
-
-                                if (parallel)
-                                    _ = DiagnosisUpdate(module);
 
                                 if (token.IsCancellationRequested)
                                     break;
                             }
+                            // The diagnosis texts of all modules are then built in one pass.
+                            _ = DiagnosisUpdate(_slow_mode, out x_system_changed);
                         }, token);
                         tasks_diag_trace.Add(t);
 
-                        var t1 = Task.Factory.StartNew(() => UpdateDiagTrace(_slow_mode, out tmpDiagTrace, out _, token), token);
+                        var t1 = Task.Factory.StartNew(() => UpdateDiagTrace(_slow_mode, out tmpDiagTrace, out _, ShowHistoryTrace), token);
                         tasks_diag_trace.Add(t1);
 
                         try
@@ -865,7 +879,7 @@ namespace AP_Tool.ViewModels
                     }
                     else
                     {
-                        UpdateDiagTrace(_slow_mode, out tmpDiagTrace, out _);
+                        UpdateDiagTrace(_slow_mode, out tmpDiagTrace, out _, ShowHistoryTrace);
                         _= DiagnosisUpdate(_slow_mode, out x_system_changed);
                     }
 
@@ -946,9 +960,9 @@ namespace AP_Tool.ViewModels
                 string devstr = "-";
                 if (APList != null)
                 {
-                    // The first module at or above the value from UpdateAPModulesMax() is taken as
+                    // The first module at or above _apmodulesmax (the master range) is taken as
                     // the device for the status text and export names.
-                    var am = APList.Where(e => e.APIndex >= UpdateAPModulesMax()).FirstOrDefault();
+                    var am = APList.Where(e => e.APIndex >= _apmodulesmax).FirstOrDefault();
                     if (am != null)
                     {
                         devstr = am.Type;
@@ -987,6 +1001,45 @@ namespace AP_Tool.ViewModels
 
             xOfflineMode = false;
             return 0; // Finished
+        }
+
+        /// <summary>
+        /// Start of a scan, on the UI thread: the list is emptied for the modules the scan adds
+        /// and the view shows that it waits for the system.
+        /// </summary>
+        private void StartUpdateUi()
+        {
+            APList = new ObservableCollection<APModule>();
+            SystemUpdateProgress = 0;
+            WaitingSystem = true;
+        }
+
+        /// <summary>
+        /// End of a scan that stops early, on the UI thread: the view no longer waits, so a new
+        /// scan can be started.
+        /// </summary>
+        private void StopUpdateUi()
+        {
+            WaitingSystem = false;
+        }
+
+        /// <summary>
+        /// Reads the full diagnostic frame of the module, which carries the exception codes a
+        /// fieldbus module reports, and sets its guidelines text. Returns 0 on success, otherwise
+        /// the failing step's result; the module's texts then stay as they are.
+        /// </summary>
+        private int GetDiagnosisExt(ushort apindex, APModule module)
+        {
+            int ret;
+            if ((ret = _engpclient.GetFullDiagImage(apindex, out byte[] data, out string msg)) != 0)
+                return ret;
+            if ((ret = APDiagnosticHandling.ReadDiagnosticFrame(data, out APDiagnosticFrame frame, out msg)) != 0)
+                return ret;
+            if ((ret = APDiagnosticHandling.ConvertDiagnosticFrameToText(frame, out _, out _, out string guidelines, out msg, ParentModel?.APDiagnosticIds)) != 0)
+                return ret;
+            if (guidelines != "")
+                module.DiagnosisTextExt = "Guidelines:\n" + guidelines;
+            return 0;
         }
     }
 }

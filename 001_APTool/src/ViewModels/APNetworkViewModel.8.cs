@@ -192,7 +192,7 @@ namespace AP_Tool.ViewModels
                     if(!_engpclient.Connected())
                         return;
 
-                    await DiagnosisUpdateAsync(false, token);
+                    DiagnosisUpdate(false, out _);
                     
                     triggerOnSendDataTasks = new Task[APList.Count];
 
