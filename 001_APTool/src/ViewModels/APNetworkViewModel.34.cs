@@ -1,3 +1,4 @@
+using APBasicInformation = AP_Tool.ObjectModels.APBasicInformation;
 using AP_Tool.Helper;
 using AP_Tool.ObjectModels;
 using AP_Tool.Properties;
