@@ -166,6 +166,16 @@ namespace ENGPv2_Handling
         Topology = 4,
     }
 
+    /// <summary>
+    /// Parameters the operating-parameter export leaves out. Health is 20329 (001's APParameterIds);
+    /// the id of the security parameter is not in the repository, so -1 matches no parameter.
+    /// </summary>
+    public enum APParameters
+    {
+        Health = 20329,
+        Security = -1,
+    }
+
     public enum APDD_HANDLE : ushort
     {
         NETWORK_BLOB = 4,

@@ -1682,7 +1682,7 @@ namespace AP_Tool.ObjectModels
 
             ushort ap_addr = APModuleRef.APIndex;
             int port_nr = Port;
-            uint error_code;
+            int error_code;
             string error_msg;
 
             try
