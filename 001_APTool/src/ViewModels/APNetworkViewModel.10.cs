@@ -282,7 +282,7 @@ namespace AP_Tool.ViewModels
                                             for (ushort ch = 0; ch < 3; ch++)
                                             {
                                                 var param20069 = await _engpclient.ReadAPParameterAsync(APList[index].APIndex, 20069, ch);
-                                                if (param20069.return_value == 0)
+                                                if (param20069.return_value != 0)
                                                 {
                                                     temp_update_values[index].valid = false;
                                                     if (DebugSystemAnalysis == true)
@@ -321,7 +321,7 @@ namespace AP_Tool.ViewModels
                                                     {
 
                                                         param20069 = await _engpclient.ReadAPParameterAsync(APList[index].APIndex, 20070, ch);
-                                                        if (param20069.return_value == 0)
+                                                        if (param20069.return_value != 0)
                                                         {
                                                             if (DebugSystemAnalysis == true)
                                                                 CreateLogEntry(LogLevel.Error, "Failed to read Parameter 20070. " + msg);
