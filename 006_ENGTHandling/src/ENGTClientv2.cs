@@ -80,6 +80,7 @@ namespace ENGT_Handling
         private TcpClient _tcp;
         private SslStream _stream;
         private ENGTOption _option;
+        private int _users;
         private ushort _session;
         private uint _device_buffer_size = 1024;
         private uint _buffer_limit = uint.MaxValue;
@@ -112,8 +113,10 @@ namespace ENGT_Handling
         {
             lock (_lock)
             {
+                // Each Init on an open connection is matched by a Close; the last Close ends it.
                 if (_stream != null)
                 {
+                    _users++;
                     msg = "";
                     return 0;
                 }
@@ -137,6 +140,7 @@ namespace ENGT_Handling
                     _tcp = tcp;
                     _stream = ssl;
                     _option = option;
+                    _users = 1;
                 }
                 catch (Exception ex)
                 {
@@ -158,14 +162,21 @@ namespace ENGT_Handling
         }
 
         /// <summary>
-        /// With KeepALiveConnection the connection stays open for the next Init unless force is set.
+        /// Ends the connection when every Init on it has had its Close. With KeepALiveConnection it
+        /// stays open for the next Init unless force is set; force ends it at once.
         /// </summary>
         public void Close(bool force = false)
         {
             lock (_lock)
             {
-                if (_stream == null || (_option == ENGTOption.KeepALiveConnection && !force))
+                if (_stream == null)
                     return;
+                if (!force)
+                {
+                    _users = Math.Max(0, _users - 1);
+                    if (_users > 0 || _option == ENGTOption.KeepALiveConnection)
+                        return;
+                }
                 Drop();
                 Trace(LogType.Info, "Connection closed");
             }

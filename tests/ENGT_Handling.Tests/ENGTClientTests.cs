@@ -44,6 +44,17 @@ public class ENGTClientTests : IDisposable
     }
 
     [Fact]
+    public void KeepsANestedConnectionUntilItsLastClose()
+    {
+        Connect();
+        Connect();
+        client.Close();
+        Assert.True(client.Connected());
+        client.Close();
+        Assert.False(client.Connected());
+    }
+
+    [Fact]
     public void RefusesACertificateThatDoesNotValidateUnlessUnsecure()
     {
         CertificationInfo cert = new CertificationInfo();

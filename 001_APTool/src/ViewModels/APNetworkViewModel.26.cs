@@ -792,6 +792,7 @@ namespace AP_Tool.ViewModels
                     // return 0 when nothing answers. If the ping fails, index 1 is used.
                     if (_useapmaster)
                     {
+                        _engpclient.Init(DevMode, ref sResponse, ENGTOption, ref certificationInfo);
                         // Check default APIndex 500
                         if (_engpclient.ReadAPParameter(500, 20001, 0, ref bOutData, ref sResponse) == 0)
                         {
