@@ -66,7 +66,7 @@ namespace AP_Tool
         private ViewTabItem selectedTab;
 
         // DI-Link Channel configuration
-        private AdditionalModuleConfiguration additionalModuleConfiguration = null;
+        private AdditionalModuleConfiguration additionalModuleConfiguration = new AdditionalModuleConfiguration(1);
 
         // IO-Link values
         private ObservableCollection<IODDItem> iOLinkDataBaseItems = null;

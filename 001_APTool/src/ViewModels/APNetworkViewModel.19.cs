@@ -464,12 +464,12 @@ namespace AP_Tool.ViewModels
         /// </summary>
         public bool MankaIdsVisible
         {
-            get { return manka_ids_visible; }
+            get { return zalvator_ids_visible; }
             set
             {
-                if (value != manka_ids_visible)
+                if (value != zalvator_ids_visible)
                 {
-                    manka_ids_visible = value;
+                    zalvator_ids_visible = value;
                     OnPropertyChanged("MankaIdsVisible");
                 }
             }
@@ -483,7 +483,8 @@ namespace AP_Tool.ViewModels
 
         /// <summary>
         /// This toggles simulation for the selected module. Turning it off also clears GDHandle.
-        /// Turning it on asks for an IP address using the module's AP index and software revision.
+        /// Turning it on asks for the golden device address using the module's AP index and software
+        /// revision, and a found address gives the module its golden device handle.
         /// </summary>
         [RelayCommand]
         private void EnableGoldenDevice()
@@ -498,7 +499,9 @@ namespace AP_Tool.ViewModels
                 else
                 {
                     SelectedItem.Simulated = true;
-                    GetGDIPAddress(SelectedItem.APIndex, SelectedItem.SWRevision);
+                    System.Net.IPAddress gdIP = GetGDIPAddress(SelectedItem.APIndex, SelectedItem.SWRevision);
+                    if (gdIP != null)
+                        SelectedItem.GDHandle = new GoldenDevice(gdIP, this);
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace AP_Tool.ViewModels
         public void AddAPModule(int module_code, int koka_address, APModule relative_module, APPort port, bool is_virtual, bool is_optional, int relativ_module_port_offset = 0, bool io_link_support = false)
         {
             // Set flag to prevent multiple call of entwined methods
-            manka_ea_calculation_done = false;
+            zalvator_ea_calculation_done = false;
             
             // Create a local variable for the AP module list 
             if(APList == null) { APList = new ObservableCollection<APModule>(); }

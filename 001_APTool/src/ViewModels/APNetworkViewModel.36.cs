@@ -998,7 +998,7 @@ namespace AP_Tool.ViewModels
                 }
 
                 // Finished all data downloads
-                manka_ea_calculation_done = true;
+                zalvator_ea_calculation_done = true;
 
                 // Shows the device type with the IP address used, or "-" when no module was found.
                 ReadableText = $"{devstr} ({UsedIPAddress.ToString()})";

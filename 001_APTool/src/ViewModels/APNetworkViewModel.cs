@@ -88,9 +88,6 @@ namespace AP_Tool.ViewModels
         private ushort _engp_systemstate;
         private uint _engp_parameterinst;
         private bool _slow_mode;
-        private bool manka_ids_visible;
-        // Cleared when a module is added offline, set when a scan has finished all its downloads.
-        private bool manka_ea_calculation_done;
         byte[] _engp_data_raw;
         private ObservableCollection<string> _engp_type;
         private string _s_engp_type;
