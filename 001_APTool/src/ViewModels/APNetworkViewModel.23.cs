@@ -30,8 +30,8 @@ namespace AP_Tool.ViewModels
             {
                 CreateLogEntry(LogLevel.Info, "System restart!");
                 // The connection is closed before waiting so that Init below opens a fresh one to
-                // the restarted device.
-                ENGPClient.Close();
+                // the restarted device, also when other users hold it open.
+                ENGPClient.Close(true);
                 System.Threading.Thread.Sleep(wait_time);
                 CreateLogEntry(LogLevel.Info, "Rescan system/check topology.");
                 // Ping budget in ms; each attempt subtracts 100, so retries = 5 and wait_time =
