@@ -813,6 +813,7 @@ namespace AP_Tool.ViewModels
                             addr = 1;
                         }
                         CreateLogEntry(LogLevel.Debug, "APIndex: " + addr);
+                        _engpclient.Close();
                     }
 
                     GetModuleInfos(addr, out var ap, slow);
