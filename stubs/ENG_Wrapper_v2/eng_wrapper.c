@@ -19,27 +19,28 @@
 #include <string.h>
 
 #pragma pack(push, 1)
-typedef struct /* matches APModuleIdentification in APModuleIdentificationStruct.cs: packed, strings as pointers */
+typedef struct /* matches APModuleIdentification in APIDs.cs: packed, strings as null-terminated ANSI text in place */
 {
    uint32_t module_code;
+   uint8_t module_class;
+   uint8_t reserved_1;
+   uint16_t advanced_communication_profile;
    uint16_t input_size;
    uint16_t output_size;
    uint32_t startup_parameter_size;
+   uint16_t input_channel_count;
+   uint16_t output_channel_count;
+   uint8_t hardware_version;
    uint8_t firmware_version_major;
    uint8_t firmware_version_minor;
    uint8_t firmware_version_patch;
-   uint8_t hardware_version;
-   char *fieldbus_serial_number;
-   char *product_key;
-   char *zallevia_part_number_device;
-   char *order_text;
-   uint32_t identification_value;
-   uint8_t identification_length;
-   char *configurator_code_version;
-   uint32_t configurator_code_crc;
+   uint32_t fieldbus_serial_number;
+   char product_key[12];
+   uint32_t zallevia_part_number_device;
+   char order_text[34];
 } module_t;
 #pragma pack(pop)
-_Static_assert(sizeof(module_t) == 65, "APModuleIdentification is 65 bytes");
+_Static_assert(sizeof(module_t) == 78, "APModuleIdentification is 78 bytes");
 
 typedef union /* arg_t in Golden_Device.cs */
 {
@@ -58,43 +59,18 @@ static apdd_callback_t apdd_callback;
 static parameter_callback_t parameter_callback;
 static char omron_result[128];
 
-static char *copy(const char *s)
-{
-   return s != NULL ? strdup(s) : NULL;
-}
-
-static void free_modules(void)
-{
-   for (uint32_t i = 0; i < module_count; i++)
-   {
-      free(modules[i].fieldbus_serial_number);
-      free(modules[i].product_key);
-      free(modules[i].zallevia_part_number_device);
-      free(modules[i].order_text);
-      free(modules[i].configurator_code_version);
-   }
-   free(modules);
-   modules = NULL;
-   module_count = 0;
-}
-
 int EP_Export_SetExchangeValues(const module_t *module_list, uint32_t visible_device_count, uint32_t count,
                                 apdd_callback_t apddRawDataCallback, parameter_callback_t parameterValueCallback)
 {
    (void)visible_device_count;
-   free_modules();
-   if (count > 0 && (module_list == NULL || (modules = calloc(count, sizeof *modules)) == NULL))
+   free(modules);
+   modules = NULL;
+   module_count = 0;
+   if (count > 0 && (module_list == NULL || (modules = malloc(count * sizeof *modules)) == NULL))
       return 1;
-   for (module_count = 0; module_count < count; module_count++)
-   {
-      module_t *m = &modules[module_count];
-      *m = module_list[module_count];
-      m->fieldbus_serial_number = copy(m->fieldbus_serial_number);
-      m->product_key = copy(m->product_key);
-      m->zallevia_part_number_device = copy(m->zallevia_part_number_device);
-      m->order_text = copy(m->order_text);
-      m->configurator_code_version = copy(m->configurator_code_version);
-   }
+   if (count > 0)
+      memcpy(modules, module_list, count * sizeof *modules);
+   module_count = count;
    apdd_callback = apddRawDataCallback;
    parameter_callback = parameterValueCallback;
    return 0;
