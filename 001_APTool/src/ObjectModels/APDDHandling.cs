@@ -23,13 +23,13 @@ namespace AP_Tool.ObjectModels
         }
 
         /// <summary>
-        /// Returns 0 with the variant names, or 1 with a null list when no file has been parsed.
-        /// The names are the keys that getMetaDataVariant accepts.
+        /// Returns 0 with the variant names, or 1 with a null list when no file has been parsed
+        /// or the last parse failed. The names are the keys that getMetaDataVariant accepts.
         /// </summary>
         public int getVariantListString(out ICollection<string> variantList)
         {
             variantList = null;
-            if (actual_apdd != null)
+            if (actual_apdd?.basic != null)
             {
                 variantList = actual_apdd.basic.Variants.VariantList.Select(item => item.Name).ToList();
 

@@ -198,9 +198,7 @@ namespace AP_Tool.ObjectModels.APIODD
             {
                 version = data[6];
                 uint offset = 7;
-                // Cast to UInt16, so a file larger than 65542 bytes has its length wrap and only
-                // part of it is parsed.
-                uint data_length = (UInt16)(data.Length - 7);
+                uint data_length = (uint)(data.Length - 7);
                 ushort type_length = 2;
                 ushort length_length = 4;
                 List<string> ignore_keyword = new() { "IODD" };
