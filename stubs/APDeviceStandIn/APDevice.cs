@@ -62,7 +62,6 @@ namespace APDeviceStandIn
             AddModule(1, 8323);
             AddModule(2, 8199);
             Parameters[(1, 20001, 0)] = BitConverter.GetBytes((ushort)2);
-            Parameters[(1, 20102, 0)] = BitConverter.GetBytes(MasterIndex);
             Parameters[(1, 20196, 0)] = new byte[] { 0x40, 0x40, 0x40 };
             Parameters[(1, 20091, 0)] = new byte[] { 1 };
             Parameters[(1, 20098, 2)] = new byte[1];

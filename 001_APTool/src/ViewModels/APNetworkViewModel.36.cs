@@ -84,24 +84,6 @@ namespace AP_Tool.ViewModels
                     APList = new ObservableCollection<APModule>(copyList);
                 }
 
-                // The topology graph files of the master for the topology view.
-                void ReadTopologyFiles()
-                {
-                    // Get topology file content
-                    if (ENGPClient.ReadAPFile(_apindexmaster, (ushort)APFileKind.APFK_Topology, out topology_json_data, out msg, true, token) != 0)
-                    {
-                        CreateLogEntry(LogLevel.Error, "Failed to read AP topology file: " + msg);
-                        topology_json_data = null;
-                    }
-
-                    // Get topology visualization file content
-                    if (ENGPClient.ReadAPFile(_apindexmaster, (ushort)APFileKind.APFK_TopoVisuSvg, out topology_svg_data, out msg, true, token) != 0)
-                    {
-                        CreateLogEntry(LogLevel.Error, "Failed to read AP topology svg file: " + msg);
-                        topology_svg_data = null;
-                    }
-                }
-
                 byte[]? tempData = null;
                 t_files = null;
 
@@ -403,16 +385,17 @@ namespace AP_Tool.ViewModels
                         var concurrencySemaphore = new Semaphore(parallel_accesses, 10);
                         tasks_module_infos = new List<Task<int>>();
 
-                        // One slot is taken here for the topology file task started below, so
-                        // module reads wait for it to end only when no other slot is free.
+                        // One slot is taken here before the loop, so only parallel_accesses - 1
+                        // module reads can run together; a value of 1 leaves no slot and the first
+                        // WaitOne in the loop does not return.
                         if (concurrencySemaphore is not null)
                             concurrencySemaphore.WaitOne();
 
-                        // Get the topology files only, when it is no emergency stop module! The task
-                        // gives back the slot taken above when it ends.
+                        // Get APDD infos only, when it is no emergency stop module!
                         if (_apindexmaster != 502)
                         {
-                            t_files = Task.Factory.StartNew(() => { ReadTopologyFiles(); concurrencySemaphore.Release(); }, token);
+                            // In parallel start get ap dd file task
+                            t_files = Task.Factory.StartNew(() => GetAPDDFiles(copyList, token), token);
                         }
 
                         // With gateway access the loop covers moduleStatus.Length - 1 slots, as
@@ -621,7 +604,19 @@ namespace AP_Tool.ViewModels
                                 Application.Current.Dispatcher.Invoke(() => { APList.Add(module); });
                         }
 
-                        ReadTopologyFiles();
+                        // Get topology file content
+                        if (ENGPClient.ReadAPFile(_apindexmaster, (ushort)APFileKind.APFK_Topology, out topology_json_data, out msg, true, token) != 0)
+                        {
+                            CreateLogEntry(LogLevel.Error, "Failed to read AP topology file: " + msg);
+                            topology_json_data = null;
+                        }
+
+                        // Get topology visualization file content
+                        if (ENGPClient.ReadAPFile(_apindexmaster, (ushort)APFileKind.APFK_TopoVisuSvg, out topology_svg_data, out msg, true, token) != 0)
+                        {
+                            CreateLogEntry(LogLevel.Error, "Failed to read AP topology svg file: " + msg);
+                            topology_svg_data = null;
+                        }
 
                         // SMI check
                         if (!slow)
