@@ -105,9 +105,7 @@ namespace ENGPv2_Handling
     /// </summary>
     public enum LogType : ushort
     {
-        Unknown = 0,
         Error = 1,
-        Warning = 2,
         Info = 3,
         Debug = 4,
     }

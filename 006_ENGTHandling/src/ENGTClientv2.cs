@@ -64,7 +64,7 @@ namespace ENGT_Handling
         /// <summary>
         /// Milliseconds to wait for connect, TLS handshake and each response.
         /// </summary>
-        public static int Timeout = 5000;
+        private const int Timeout = 5000;
 
         private const int ERR_CONNECT = 1;
         private const int ERR_NOT_CONNECTED = 4;

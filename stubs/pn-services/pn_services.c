@@ -1,10 +1,10 @@
 /*
  * Stand-in for the native PROFINET DCP library (pn-services.dll), which cannot be had.
- * It exports the functions 001_APTool/src/PROFINET/DCP.cs imports and does their work with
+ * It exports the functions 001_APTool/src/PROFINET/DCP.cs calls and does their work with
  * PROFINET DCP, each Ethernet frame carried in one UDP datagram from its destination MAC on
  * (destination MAC, source MAC, EtherType 0x8892, DCP PDU) instead of going out raw:
  * getPNDevices sends an Identify-All request to the DCP multicast MAC 01:0E:CF:00:00:00 and
- * collects the Identify responses addressed to the source MAC; setPNIPAddress(Gateway) and
+ * collects the Identify responses addressed to the source MAC; setPNIPAddressGateway and
  * setPNStationName send a Set request to the device MAC and wait for its Set response.
  * The datagrams go to 255.255.255.255 port 34964; setDCPDestination names another address and
  * port (the tests point it at loopback). DCP fields go big endian, addresses in network order.
@@ -44,8 +44,7 @@ static uint32_t xid;
 static int parse_mac(const char *text, uint8_t *mac)
 {
    unsigned int b[6];
-   if (text == NULL || (sscanf(text, "%2x:%2x:%2x:%2x:%2x:%2x", &b[0], &b[1], &b[2], &b[3], &b[4], &b[5]) != 6 &&
-                        sscanf(text, "%2x-%2x-%2x-%2x-%2x-%2x", &b[0], &b[1], &b[2], &b[3], &b[4], &b[5]) != 6))
+   if (text == NULL || sscanf(text, "%2x:%2x:%2x:%2x:%2x:%2x", &b[0], &b[1], &b[2], &b[3], &b[4], &b[5]) != 6)
       return 1;
    for (int i = 0; i < 6; i++)
       mac[i] = (uint8_t)b[i];
@@ -207,11 +206,6 @@ int setPNIPAddressGateway(const char *dstMacAddress, uint32_t dstIPAddress, uint
 {
    uint32_t ip[3] = {dstIPAddress, dstsubnetMask, dstGateway};
    return set_block(dstMacAddress, 1, 2, ip, sizeof ip);
-}
-
-int setPNIPAddress(const char *dstMacAddress, uint32_t dstIPAddress, uint32_t dstsubnetMask)
-{
-   return setPNIPAddressGateway(dstMacAddress, dstIPAddress, dstsubnetMask, 0);
 }
 
 int setPNStationName(const char *dstMacAddress, const char *stationName)
