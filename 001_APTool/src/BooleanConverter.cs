@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Windows.Data;
 
 namespace AP_Tool
 {
     /// <summary>
-    /// Converts a bool to one of two values of T, and back.
+    /// Converts a bool to one of two values of T.
     /// </summary>
     public class BooleanConverter<T> : IValueConverter
     {
@@ -16,17 +15,17 @@ namespace AP_Tool
             False = falseValue;
         }
 
-        public T True { get; set; }
-        public T False { get; set; }
+        public T True { get; }
+        public T False { get; }
 
-        public virtual object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return value is bool b && b ? True : False;
         }
 
-        public virtual object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is T t && EqualityComparer<T>.Default.Equals(t, True);
+            throw new NotImplementedException();
         }
     }
 }

@@ -51,7 +51,7 @@ namespace AP_Tool.ViewModels
                 }
 
                 // read AP Parameter
-                if (_engpclient.ReadAPParameter(tmpID, 20192 /* AP Diagnosis Trace*/, (ushort)traceIndex, ref data, ref msg) == 0)
+                if (_engpclient.ReadAPParameter(tmpID, 20192 /* AP Diagnosis Trace*/, (ushort)traceIndex, out data, out msg) == 0)
                 {
                     // The first 32 bytes hold the fixed notification frame; anything shorter
                     // cannot be mapped onto APNotificationFrame and counts as an empty slot.
