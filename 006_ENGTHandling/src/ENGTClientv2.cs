@@ -84,9 +84,11 @@ namespace ENGT_Handling
         private ushort _session;
         private uint _device_buffer_size = 1024;
         private uint _buffer_limit = uint.MaxValue;
-        private bool _logging;
-        private ushort _log_level = (ushort)LogType.Info;
-        private LogCallback _log_callback;
+        // Logging, its level and callback are one setting for all clients of the program: the
+        // callback tells the clients apart by their handles.
+        private static bool s_logging;
+        private static ushort s_log_level = (ushort)LogType.Info;
+        private static LogCallback s_log_callback;
 
         public event EventHandler<ENGxTraceEventArgs> OnTrace;
 
@@ -97,8 +99,10 @@ namespace ENGT_Handling
         public ENGTClientv2(string ip, bool logging)
         {
             _address = ip;
-            _logging = logging;
             _handle = (uint)Interlocked.Increment(ref s_handles);
+            // The program's start setting comes with its first client.
+            if (_handle == 1)
+                s_logging = logging;
         }
 
         /// <summary>
@@ -472,7 +476,7 @@ namespace ENGT_Handling
 
         public int ENGxLogging(bool enable, out string msg)
         {
-            _logging = enable;
+            s_logging = enable;
             msg = "";
             return 0;
         }
@@ -482,21 +486,21 @@ namespace ENGT_Handling
         /// </summary>
         public int ENGxLogLevel(ushort level)
         {
-            if (level == _log_level)
+            if (level == s_log_level)
                 return 1;
-            _log_level = level;
+            s_log_level = level;
             return 0;
         }
 
         public int ENGxLogCallback(ref LogCallback callback)
         {
-            _log_callback = callback;
+            s_log_callback = callback;
             return 0;
         }
 
         public int ENGxRemLogCallback()
         {
-            _log_callback = null;
+            s_log_callback = null;
             return 0;
         }
 
@@ -628,8 +632,8 @@ namespace ENGT_Handling
         /// </summary>
         private void Log(LogType level, string text)
         {
-            LogCallback callback = _log_callback;
-            if (!_logging || callback == null || (ushort)level > _log_level)
+            LogCallback callback = s_log_callback;
+            if (!s_logging || callback == null || (ushort)level > s_log_level)
                 return;
             byte[] bytes = Encoding.ASCII.GetBytes(text);
             GCHandle pinned = GCHandle.Alloc(bytes, GCHandleType.Pinned);

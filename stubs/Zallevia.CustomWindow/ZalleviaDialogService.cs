@@ -76,7 +76,8 @@ namespace Zallevia.CustomWindow
                     dialog.FireClosingRequired();
                 closed.SetResult(result);
             };
-            window.Show();
+            // Modal once the dispatcher is free, so the caller's window is up and blocked behind it.
+            window.Dispatcher.BeginInvoke(new Action(() => window.ShowDialog()));
             return closed.Task;
         }
     }

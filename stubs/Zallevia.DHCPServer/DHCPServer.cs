@@ -170,7 +170,8 @@ namespace Zallevia.DHCPServer
                 return own.Address;
             for (long address = ToUInt(PoolStart); address <= ToUInt(PoolEnd); address++)
             {
-                if (!Taken((uint)address, mac, now))
+                // the pool is made from the network card's subnet, so it holds the server's own address
+                if (address != ToUInt(EndPoint.Address) && !Taken((uint)address, mac, now))
                     return (uint)address;
             }
             return null;

@@ -55,6 +55,29 @@ public class ENGTClientTests : IDisposable
     }
 
     [Fact]
+    public void LogsThroughAClientMadeAfterTheSettingsWereGiven()
+    {
+        List<uint> handles = new List<uint>();
+        LogCallback callback = (handle, level, data, length) => { lock (handles) handles.Add(handle); };
+        client.ENGxLogging(true, out msg);
+        client.ENGxLogCallback(ref callback);
+        try
+        {
+            // as 001 makes a new client on a change of target
+            ENGTClientv2 next = new ENGTClientv2("127.0.0.1");
+            CertificationInfo cert = new CertificationInfo();
+            Assert.Equal(0, next.Init(false, ref msg, ENGTOption.Unsecure, ref cert));
+            next.Close(true);
+            lock (handles) Assert.Contains(next.GetENGxHandle(), handles);
+        }
+        finally
+        {
+            client.ENGxRemLogCallback();
+            client.ENGxLogging(false, out msg);
+        }
+    }
+
+    [Fact]
     public void RefusesACertificateThatDoesNotValidateUnlessUnsecure()
     {
         CertificationInfo cert = new CertificationInfo();

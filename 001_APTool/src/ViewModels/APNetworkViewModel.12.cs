@@ -512,7 +512,7 @@ namespace AP_Tool.ViewModels
                         if (_engpclient == null || APList == null || APList.Count <= 0)
                         {
                             CreateLogEntry(LogLevel.Error, "No ENGx client/AP system specified. Do a system scan first...");
-                            _online = false;
+                            _crclog = false;
                             return;
                         }
 

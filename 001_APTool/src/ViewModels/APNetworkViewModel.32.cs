@@ -1053,9 +1053,9 @@ namespace AP_Tool.ViewModels
                 WaitingFWUpdate = false;
                 
                 // Puts the selection back to the index saved at the start, because the list may
-                // now hold new objects. If the list has become shorter this throws, and the outer
-                // catch logs it.
-                SelectedItem = APList[iIndex];
+                // now hold new objects; with none selected at the start, none is selected again.
+                // If the list has become shorter this throws, and the outer catch logs it.
+                SelectedItem = iIndex >= 0 ? APList[iIndex] : null;
 
                 // store app settings after all tasks are done
                 ParentModel?.WriteAppSettings();

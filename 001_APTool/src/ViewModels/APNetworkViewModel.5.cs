@@ -208,6 +208,8 @@ namespace AP_Tool.ViewModels
             get => _xSysInformationAvailable;
             set
             {
+                _xSysInformationAvailable = value;
+                OnPropertyChanged("xSysInformationAvailable");
             }
         }
 

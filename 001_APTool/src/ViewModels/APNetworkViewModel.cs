@@ -119,8 +119,8 @@ namespace AP_Tool.ViewModels
         private ObservableCollection<APModule> _aplist;
         private ObservableCollection<APModule> _aplistcompare;
 
-        private ObservableCollection<APDiagnosticTraceEntry> _diagnosisTrace;
-        private ObservableCollection<APDiagnosticTraceEntry> _diagnosis_history_trace;
+        private ObservableCollection<APDiagnosticTraceEntry> _diagnosisTrace = new ObservableCollection<APDiagnosticTraceEntry>();
+        private ObservableCollection<APDiagnosticTraceEntry> _diagnosis_history_trace = new ObservableCollection<APDiagnosticTraceEntry>();
         private ICollectionView _diagnosisTraceWrapper;
         private APModule _selectedItem;
         private bool _cableLengthActive;

@@ -123,12 +123,12 @@ namespace AP_Tool.ViewModels
             foreach (LoggingEvent logEvent in logEvents)
             {
                 string threadName = "";
-                short instanceID = 0;
+                int instanceID = 0;
                 // Events without these properties keep instance 0 and an empty thread name.
                 // Conversion errors are swallowed.
                 try
                 {
-                    instanceID = Convert.ToInt16(logEvent.Properties["InstanceID"]);
+                    instanceID = Convert.ToInt32(logEvent.Properties["InstanceID"]);
                     threadName = Convert.ToString(logEvent.Properties["ThreadNameOrig"]);
                 }
                 catch { }

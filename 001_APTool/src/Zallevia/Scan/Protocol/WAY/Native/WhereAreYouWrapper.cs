@@ -1,3 +1,5 @@
+// Stand-in for the maker's WAY device discovery library, which can't be had here: its wire protocol
+// below is this project's own, answered by the tests' device stand-in on loopback.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
