@@ -85,6 +85,8 @@ namespace AP_Tool.Views
                     // Set after the master switch, because the device is stored on whichever
                     // master is selected now.
                     viewModel.SelectedIOLMaster.SelectedIOLDevice = selectedNode;
+                    // The device panel and the commands read the view model's device.
+                    viewModel.SelectedIOLDevice = selectedNode;
                 }
                 else if (e.NewValue != null && e.NewValue.GetType() == typeof(APModule))
                 {
@@ -92,6 +94,7 @@ namespace AP_Tool.Views
                     viewModel.SelectedIOLMaster = selectedNode;
                     // Selecting a master itself clears any device selection left on it.
                     viewModel.SelectedIOLMaster.SelectedIOLDevice = null;
+                    viewModel.SelectedIOLDevice = null;
                     Task.Run(() =>
                     {
                         Thread.Sleep(20);
