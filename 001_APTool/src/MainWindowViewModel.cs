@@ -1467,7 +1467,8 @@ namespace AP_Tool
                 if (model.xOfflineMode)
                     continue;
                 // Models in offline mode are skipped.
-                model.UpdateAPSystemThread(false, model.ENGxParallel);
+                // The scan runs off the UI thread, as its file task and its waits need.
+                Task.Run(() => model.UpdateAPSystem(false, model.ENGxParallel));
                 if (Application.Current != null) Application.Current.Dispatcher.BeginInvoke(() => { model.WaitingSystem = false; });
             }
         }

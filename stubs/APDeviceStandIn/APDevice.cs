@@ -2,10 +2,15 @@
 // ENGT/ENGP requests of ENGT_Handling.ENGTClientv2 (frame layout at the top of ENGTClientv2.cs) from
 // tables of AP parameters, AP files, device files and CI replies, keeps the system state it is
 // given and takes firmware transfers. Unknown parameters, files and commands are refused. Its
-// certificate is self-signed, so clients connect with ENGTOption.Unsecure.
+// certificate is self-signed, so clients connect with ENGTOption.Unsecure. Files not in its table
+// are computed from its modules: the master's topology (4, JSON) and its drawing (7, SVG), and each
+// module's APDD (6), the file apdd/<module code>.json beside the program, zlib-compressed. It keeps
+// a diagnosis trace (20192 of the master), which any write to 20192 clears.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Security;
@@ -13,6 +18,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using ENGPv2_Handling;
 using ENGT_Handling;
@@ -45,6 +51,14 @@ namespace APDeviceStandIn
         /// </summary>
         public byte[] FirmwareImage;
         public engp_firmware_update_states FirmwareState;
+        /// <summary>
+        /// The IO-Link device at port 1 of each IO-Link module: vendor id, device id and the texts
+        /// of its identification ISDUs (16 vendor name, 18 product name, 21 serial number, 22
+        /// hardware revision, 23 firmware revision).
+        /// </summary>
+        public ushort IOLinkVendorId = 0x7F01;
+        public uint IOLinkDeviceId = 0x000201;
+        public Dictionary<ushort, string> IOLinkDeviceTexts = new() { [16] = "Stand-in vendor", [18] = "Stand-in IO-Link sensor", [21] = "IOL000001", [22] = "1", [23] = "1.0" };
 
         private readonly TcpListener _listener;
         private readonly X509Certificate2 _certificate;
@@ -52,20 +66,26 @@ namespace APDeviceStandIn
         private readonly object _lock = new();
         private MemoryStream _firmware = new();
         private ushort _handles;
+        private readonly Stopwatch _uptime = Stopwatch.StartNew();
 
         /// <summary>
-        /// Listens on 127.0.0.1:port (0 picks a free port, see Port) with a system of two modules:
-        /// the master CPX-AP-I-EP-M12 at index 1 and CPX-AP-I-8DI-M8-3P at index 2.
+        /// Listens on 127.0.0.1:port (0 picks a free port, see Port) with a system of three modules:
+        /// the master CPX-AP-I-EP-M12 at index 1, CPX-AP-I-8DI-M8-3P at index 2 and an IO-Link
+        /// master module (code 8201) at index 3.
         /// </summary>
         public APDevice(int port = 0)
         {
             AddModule(1, 8323);
             AddModule(2, 8199);
-            Parameters[(1, 20001, 0)] = BitConverter.GetBytes((ushort)2);
-            Parameters[(1, 20196, 0)] = new byte[] { 0x40, 0x40, 0x40 };
+            AddIOLinkModule(3, 8201);
+            Parameters[(1, 20001, 0)] = BitConverter.GetBytes((ushort)3);
+            Parameters[(1, 20102, 0)] = BitConverter.GetBytes(MasterIndex);
+            Parameters[(1, 20196, 0)] = new byte[] { 0x40, 0x40, 0x40, 0x40 };
             Parameters[(1, 20091, 0)] = new byte[] { 1 };
             Parameters[(1, 20098, 2)] = new byte[1];
             Parameters[(1, 20096, 2)] = new byte[0];
+            Parameters[(1, 20098, 3)] = new byte[2];
+            Parameters[(1, 20096, 3)] = new byte[2];
             Files[(1, 99)] = Encoding.ASCII.GetBytes("AP device stand-in started\n");
 
             using ECDsa key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
@@ -84,7 +104,7 @@ namespace APDeviceStandIn
 
         /// <summary>
         /// Identification, health and link parameters of one module; the master (MasterIndex) also
-        /// holds its empty diagnostic frame in 20195.
+        /// holds its empty diagnostic frame in 20195, and its trace gets a "module started" entry.
         /// </summary>
         public void AddModule(ushort ap, uint module_code)
         {
@@ -93,7 +113,7 @@ namespace APDeviceStandIn
             Parameters[(ap, 246, 0)] = BitConverter.GetBytes(1000u + ap);
             Parameters[(ap, 20093, 0)] = new byte[] { 1 };
             Parameters[(ap, 20011, 0)] = Encoding.ASCII.GetBytes("v1.0.0\0");
-            Parameters[(ap, 960, 0)] = Encoding.ASCII.GetBytes("v1.5.0\0");
+            Parameters[(ap, 960, 0)] = Encoding.ASCII.GetBytes("v1.5.5\0");
             Parameters[(ap, 20085, 0)] = BitConverter.GetBytes((short)35);
             Parameters[(ap, 20087, 0)] = BitConverter.GetBytes(ap);
             Parameters[(ap, 20088, 0)] = BitConverter.GetBytes(ap);
@@ -105,6 +125,56 @@ namespace APDeviceStandIn
                 Parameters[(ap, 20089, channel)] = new byte[42];
             }
             Parameters[(MasterIndex, 20195, ap)] = new byte[12];
+            AddTraceEntry(ap, TraceModuleStarted);
+        }
+
+        /// <summary>
+        /// Diagnosis id of the trace entry a module gets when it starts; the stand-in's APDD files
+        /// name it.
+        /// </summary>
+        private const uint TraceModuleStarted = 0x7F000001;
+
+        /// <summary>
+        /// Appends an entry to the diagnosis trace: 20192 instance 0 holds the number of entries,
+        /// instance n entry n, a 32-byte notification frame (uptime in ns, origin module, sub
+        /// module, channel and type, diagnosis id, no arguments, version 1).
+        /// </summary>
+        private void AddTraceEntry(ushort module, uint diagnosis)
+        {
+            ushort count = Parameters.TryGetValue((MasterIndex, 20192, 0), out byte[] entries) ? BitConverter.ToUInt16(entries) : (ushort)0;
+            Parameters[(MasterIndex, 20192, ++count)] = engt_frame.Pack((ulong)_uptime.Elapsed.Ticks * 100, module, (ushort)0, (ushort)0, (ushort)0, diagnosis, 0u, (byte)1, new byte[7]);
+            Parameters[(MasterIndex, 20192, 0)] = BitConverter.GetBytes(count);
+        }
+
+        /// <summary>
+        /// A module with four IO-Link ports; per port (instance 0-3) the values 001's IOLDevice
+        /// takes, in the order it takes them: port mode (20071), port status (20074), baud rate
+        /// (20076), cycle time (20077), vendor id (20078), device id (20079) and the extended port
+        /// status (20777). Port 1 holds the device IOLinkVendorId/IOLinkDeviceId in OPERATE, the
+        /// other ports are deactivated.
+        /// </summary>
+        private void AddIOLinkModule(ushort ap, uint module_code)
+        {
+            AddModule(ap, module_code);
+            for (ushort port = 0; port < 4; port++)
+            {
+                bool device = port == 0;
+                Parameters[(ap, 20071, port)] = new byte[] { device ? (byte)2 : (byte)0 };
+                Parameters[(ap, 20074, port)] = new byte[] { device ? (byte)4 : (byte)1 };
+                Parameters[(ap, 20076, port)] = new byte[] { device ? (byte)2 : (byte)0 };
+                Parameters[(ap, 20077, port)] = BitConverter.GetBytes(device ? (ushort)20 : (ushort)0);
+                Parameters[(ap, 20078, port)] = BitConverter.GetBytes(device ? IOLinkVendorId : (ushort)0);
+                Parameters[(ap, 20079, port)] = BitConverter.GetBytes(device ? IOLinkDeviceId : 0u);
+                Parameters[(ap, 20777, port)] = new byte[44];
+            }
+        }
+
+        /// <summary>
+        /// AP indexes of the modules (those with a module code, 20000), in order.
+        /// </summary>
+        private ushort[] Modules()
+        {
+            return Parameters.Keys.Where(k => k.Id == 20000 && k.Instance == 0).Select(k => k.Ap).OrderBy(ap => ap).ToArray();
         }
 
         /// <summary>
@@ -192,6 +262,15 @@ namespace APDeviceStandIn
                 {
                     uint id = args.ReadUInt32();
                     ushort instance = args.ReadUInt16();
+                    // A write to the diagnosis trace clears it, whatever instance (0, or 65535 for
+                    // the history) it names.
+                    if (method == engp_method_ids.ENGP_METHOD_AP_PARAMETER_WRITE && id == 20192 && ap == MasterIndex)
+                    {
+                        foreach (var entry in Parameters.Keys.Where(k => k.Ap == MasterIndex && k.Id == 20192).ToList())
+                            Parameters.Remove(entry);
+                        Parameters[(MasterIndex, 20192, 0)] = BitConverter.GetBytes((ushort)0);
+                        return ParamAnswer(0, id, instance, new byte[0]);
+                    }
                     if (!Parameters.TryGetValue((ap, id, instance), out byte[] value))
                         return ParamAnswer(Refused, id, instance, Encoding.ASCII.GetBytes($"no parameter {id}.{instance} at AP index {ap}"));
                     if (method == engp_method_ids.ENGP_METHOD_AP_PARAMETER_READ)
@@ -204,7 +283,7 @@ namespace APDeviceStandIn
                     ushort file = args.ReadUInt16();
                     uint address = args.ReadUInt32();
                     uint length = args.ReadUInt32();
-                    if (!Files.TryGetValue((ap, file), out byte[] data))
+                    if (!Files.TryGetValue((ap, file), out byte[] data) && (data = ModuleFile(ap, file)) == null)
                         return engt_frame.Pack((ushort)Refused, file, address, 0u, Encoding.ASCII.GetBytes($"no file {file} at AP index {ap}"));
                     byte[] piece = data.Skip((int)address).Take((int)length).ToArray();
                     return engt_frame.Pack((ushort)0, file, address, (uint)piece.Length, piece);
@@ -304,6 +383,46 @@ namespace APDeviceStandIn
                 default:
                     return Fail("unknown method " + method);
             }
+        }
+
+        /// <summary>
+        /// The files computed from the modules (see the top of this file), null for any other.
+        /// </summary>
+        private byte[] ModuleFile(ushort ap, ushort file)
+        {
+            if (!Parameters.TryGetValue((ap, 20000, 0), out byte[] code))
+                return null;
+            if (file == 6)
+            {
+                string path = Path.Combine(AppContext.BaseDirectory, "apdd", BitConverter.ToUInt32(code) + ".json");
+                if (!File.Exists(path))
+                    return null;
+                MemoryStream compressed = new MemoryStream();
+                using (ZLibStream zlib = new ZLibStream(compressed, CompressionLevel.Optimal, true))
+                    zlib.Write(File.ReadAllBytes(path));
+                return compressed.ToArray();
+            }
+            if (ap != MasterIndex)
+                return null;
+            ushort[] modules = Modules();
+            if (file == 4)
+            {
+                // A line of modules in AP index order, each linked to the one before (left) and
+                // after (right) it with 500 mm of cable; ManKaID and PU0_ID are the AP index.
+                object Neighbor(int i) => i >= 0 && i < modules.Length ? new { ManKaID = modules[i], CableLengthInMillimeter = 500 } : null;
+                var devices = modules.Select((m, i) => new { ManKaID = m, KoKaAddress = m, PU0_ID = m, PU1_ID = 0, Visible = true, ModuleCode = BitConverter.ToUInt32(Parameters[(m, 20000, 0)]), LeftNeighbor = Neighbor(i - 1), RightNeighbor = Neighbor(i + 1) });
+                return JsonSerializer.SerializeToUtf8Bytes(new { Description = new { GeneratedBy = "APDeviceStandIn", TopologySchemaVersion = 1, FileVersion = 1 }, NumberOfApDevices = new { Count = modules.Length }, ApDeviceList = devices });
+            }
+            if (file == 7)
+            {
+                // One box per module, the master at the right as 001 lists a line left of it; each
+                // box holds the image "dev_<AP index>" that 001 marks when the module is selected.
+                StringBuilder svg = new StringBuilder($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{modules.Length * 160}\" height=\"460\">");
+                foreach ((ushort m, int i) in modules.Reverse().Select((m, i) => (m, i)))
+                    svg.Append($"<rect x=\"{i * 160}\" y=\"0\" width=\"150\" height=\"450\" fill=\"none\" stroke=\"black\"/><text x=\"{i * 160 + 10}\" y=\"30\">AP {m}: {BitConverter.ToUInt32(Parameters[(m, 20000, 0)])}</text><image id=\"dev_{m}\" x=\"{i * 160}\" y=\"0\"/>");
+                return Encoding.UTF8.GetBytes(svg.Append("</svg>").ToString());
+            }
+            return null;
         }
 
         private byte[] FirmwareStatus()

@@ -1,6 +1,7 @@
 // Stand-in for an IO-Link master's SMI service, which can't be had here. It listens on loopback
-// (an ephemeral port, set as SMIClient.Port) and answers SMIClient's READ and WRITE frames (layout
-// at the top of SMIClient.cs) from a table of ports: each port of an AP module holds ISDU values
+// (the port it is given, by default an ephemeral one; set as SMIClient.Port) and answers
+// SMIClient's READ and WRITE frames (layout at the top of SMIClient.cs) from a table of ports:
+// each port of an AP module holds ISDU values
 // by index and subindex, its port configuration and its device's direct parameter page; port 0
 // is the master itself. An ISDU index not in a port's table is refused with
 // SMI_RESULT_IDX_NOTAVAIL, a module and port not in the table with SMI_RESULT_PORT_NUM_INVALID.
@@ -20,7 +21,7 @@ namespace IOLinkMasterStandIn
 
     public sealed class IOLinkMaster : IDisposable
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
 
         /// <summary>
         /// The table of ports, by AP module index and port.
@@ -29,8 +30,9 @@ namespace IOLinkMasterStandIn
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
-        public IOLinkMaster()
+        public IOLinkMaster(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Task.Run(Accept);
         }

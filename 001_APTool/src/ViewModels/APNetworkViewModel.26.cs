@@ -733,7 +733,7 @@ namespace AP_Tool.ViewModels
                 // The thread only starts the async scan and does not await the returned task, so
                 // it can end before the scan finishes. The IsAlive check therefore does not fully
                 // serialize scans.
-                updateAPSystemThread = new Thread(()=>UpdateAPSystemThread(_slow_mode, ENGxParallel));
+                updateAPSystemThread = new Thread(()=>UpdateAPSystem(_slow_mode, ENGxParallel));
                 updateAPSystemThread.IsBackground = true;
                 updateAPSystemThread.Name = nameof(UpdateAPSystem);
                 updateAPSystemThread.Start();

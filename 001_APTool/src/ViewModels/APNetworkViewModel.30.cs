@@ -40,10 +40,13 @@ namespace AP_Tool.ViewModels
             {
                 // skip entries beyond the history position unless the history trace has to be updated
                 byte[] data = null;
+                string msg = "";
+                // The master module, as UpdateDiagTrace finds it.
+                APModule APMasterModule = APList.Where(e => e.APIndex == APIndexMaster).FirstOrDefault();
                 // A zero or negative xPosHistory disables skipping, so every index is read; an
                 // index equal to xPosHistory is still read, which lets a restart event at that
                 // position be seen again.
-                if ((xPosHistory > 0) && (traceIndex > xPosHistory) && (!updateHistoryTrace))
+                if ((xPosHistory > 0) && (traceIndex > xPosHistory) && (!ShowHistoryTrace))
                 {
                     // ignore
                     tmpDiagArray[traceIndex - 1] = new APDiagnosticTraceEntry();
@@ -51,7 +54,7 @@ namespace AP_Tool.ViewModels
                 }
 
                 // read AP Parameter
-                if (_engpclient.ReadAPParameter(tmpID, 20192 /* AP Diagnosis Trace*/, (ushort)traceIndex, out data, out msg) == 0)
+                if (_engpclient.ReadAPParameter(_apindexmaster, 20192 /* AP Diagnosis Trace*/, (ushort)traceIndex, ref data, ref msg) == 0)
                 {
                     // The first 32 bytes hold the fixed notification frame; anything shorter
                     // cannot be mapped onto APNotificationFrame and counts as an empty slot.

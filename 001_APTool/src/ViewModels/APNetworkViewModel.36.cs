@@ -62,8 +62,8 @@ namespace AP_Tool.ViewModels
                 sw_update_ap_system.Start();
 
                 // Declare variables
-                byte[]? topology_json_data = null;
-                byte[]? topology_svg_data = null;
+                topology_json_data = null;
+                topology_svg_data = null;
                 string msg = "";
 
                 // Clear list content for updating
@@ -385,17 +385,16 @@ namespace AP_Tool.ViewModels
                         var concurrencySemaphore = new Semaphore(parallel_accesses, 10);
                         tasks_module_infos = new List<Task<int>>();
 
-                        // One slot is taken here before the loop, so only parallel_accesses - 1
-                        // module reads can run together; a value of 1 leaves no slot and the first
-                        // WaitOne in the loop does not return.
+                        // One slot is taken here for the topology file task, which gives it back
+                        // when it ends; with one access the module loop waits for it.
                         if (concurrencySemaphore is not null)
                             concurrencySemaphore.WaitOne();
 
-                        // Get APDD infos only, when it is no emergency stop module!
+                        // Get topology files only, when it is no emergency stop module!
                         if (_apindexmaster != 502)
                         {
-                            // In parallel start get ap dd file task
-                            t_files = Task.Factory.StartNew(() => GetAPDDFiles(copyList, token), token);
+                            // In parallel start get topology files task, off any UI context
+                            t_files = Task.Run(() => ReadApTopologyFilesAsync(concurrencySemaphore, token));
                         }
 
                         // With gateway access the loop covers moduleStatus.Length - 1 slots, as
@@ -702,12 +701,12 @@ namespace AP_Tool.ViewModels
                                 // logged and parsing continues.
                                 if (!t_files.Wait(10_000))
                                 {
-                                    CreateLogEntry(LogLevel.Error, "APDD file task not finished.");
+                                    CreateLogEntry(LogLevel.Error, "Topology file task not finished.");
                                 }
                             }
                             catch (AggregateException ex)
                             {
-                                CreateLogEntry(LogLevel.Error, "Task exception for APDD file task: " + ex.Message);
+                                CreateLogEntry(LogLevel.Error, "Task exception for topology file task: " + ex.Message);
                             }
                         }
 

@@ -336,6 +336,18 @@ namespace AP_Tool.ViewModels
         private List<Task> tasks_ea_data;
         private Task t_apdd;
         private Task t_files;
+        /// <summary>
+        /// The topology files of the master that ReadApTopologyFilesAsync reads for the scan.
+        /// </summary>
+        private byte[] topology_json_data;
+        private byte[] topology_svg_data;
+        /// <summary>
+        /// State shared by the ReadTraceDiagnosis calls of one trace read: the entries, the first
+        /// restart position and the semaphore each call releases.
+        /// </summary>
+        private APDiagnosticTraceEntry[] tmpDiagArray = null;
+        private int xPosHistory;
+        private Semaphore concurrencySemaphore = null;
         private Task t_module_infos;
         private bool xENGTviaGD;
         private Stopwatch sw_update_ap_system;
