@@ -203,7 +203,7 @@ namespace AP_Tool.ExportImport
                                                         
                                                         // Invalid slot counters sit at columns 32 to 34 and
                                                         // are read only for master modules.
-                                                        if (APHelpers.IsAPMasterModule(tmpAPLog.ModuleCode) && splitLine.Length >= 34)
+                                                        if (APHelpers.IsAPMasterModule(tmpAPLog.ModuleCode) && splitLine.Length >= 35)
                                                         {
                                                             if (splitLine[32 + channel] == "" || !(ushort.TryParse(splitLine[32 + channel], out tmpAPLog.LogDataInvalidSlotCounter[channel, i - 1])))
                                                             {
