@@ -471,7 +471,10 @@ namespace AP_Tool.Helper
                 {
                     // No virtual check here, so a virtual module in this stretch gets a counter
                     // value and not 0 as in the other loops.
-                    last_module.PU1ID = ++actual_pu_id;
+                    if (last_module != last_pu1_module)
+                    {
+                        last_module.PU1ID = ++actual_pu_id;
+                    }
                     last_module = aPModules.Where(p => p.APIndex == last_module.Neighbors[(int)APPort.IN]).FirstOrDefault();
                 }
                 var t_port_module_ref = aPModules.Where(p => p.APIndex == t_port_module.Neighbors[(int)APPort.T]).FirstOrDefault();
@@ -3030,7 +3033,7 @@ namespace AP_Tool.Helper
                     {
                         folder = folders.First();
                     }
-                    else
+                    else if (!string.IsNullOrEmpty(type))
                     {
                         // The S range falls back to a search by type name; the P range above has
                         // no such fallback in this method.
@@ -3553,7 +3556,7 @@ namespace AP_Tool.Helper
                     }
                     // The CTED ranges add the matches for the type name as well, so the same file
                     // can appear twice if it matches both patterns.
-                    folders = Directory.GetFiles(path, type + "*", SearchOption.AllDirectories).Where(s => s.EndsWith(".ffwp", StringComparison.OrdinalIgnoreCase));
+                    folders = string.IsNullOrEmpty(type) ? null : Directory.GetFiles(path, type + "*", SearchOption.AllDirectories).Where(s => s.EndsWith(".ffwp", StringComparison.OrdinalIgnoreCase));
                     if (folders != null && folders.Count() > 0)
                     {
                         return_folders.AddRange(folders);
@@ -3579,7 +3582,7 @@ namespace AP_Tool.Helper
                     {
                         return_folders.AddRange(folders);
                     }
-                    folders = Directory.GetFiles(path, type + "*", SearchOption.AllDirectories).Where(s => s.EndsWith(".ffwp", StringComparison.OrdinalIgnoreCase));
+                    folders = string.IsNullOrEmpty(type) ? null : Directory.GetFiles(path, type + "*", SearchOption.AllDirectories).Where(s => s.EndsWith(".ffwp", StringComparison.OrdinalIgnoreCase));
                     if (folders != null && folders.Count() > 0)
                     {
                         return_folders.AddRange(folders);
