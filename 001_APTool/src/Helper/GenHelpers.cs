@@ -130,7 +130,7 @@ namespace AP_Tool.Helper
             int len = Marshal.SizeOf(obj);
             var arr = new byte[len];
             IntPtr ptr = Marshal.AllocHGlobal(len);
-            Marshal.StructureToPtr(obj, ptr, true);
+            Marshal.StructureToPtr(obj, ptr, false);
             Marshal.Copy(ptr, arr, 0, len);
             Marshal.FreeHGlobal(ptr);
             return arr;
@@ -170,7 +170,7 @@ namespace AP_Tool.Helper
         {
             var keyLoc = "SOFTWARE";
 
-            // HKCU is tried first; HKLM is used only if HKCU has no SOFTWARE key.
+            // HKCU is tried first; HKLM is used if HKCU has no SOFTWARE key or no Python registration.
             var c_key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(keyLoc);
             if (c_key == null)
                 c_key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyLoc);
@@ -183,6 +183,13 @@ namespace AP_Tool.Helper
             // Wow6432Node holds registrations made by 32-bit installers on 64-bit Windows.
             if (PythonCoreKey == null)
                 PythonCoreKey = c_key.OpenSubKey(@"Wow6432Node\Python\PythonCore");
+
+            if (PythonCoreKey == null)
+            {
+                c_key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyLoc);
+                if (c_key != null)
+                    PythonCoreKey = c_key.OpenSubKey(@"Python\PythonCore") ?? c_key.OpenSubKey(@"Wow6432Node\Python\PythonCore");
+            }
 
             if (PythonCoreKey == null)
                 return null;
@@ -416,8 +423,8 @@ namespace AP_Tool.Helper
                             if (!string.IsNullOrEmpty(name)
                                 && !string.IsNullOrEmpty(value))
                             {
-                                name = name.Trim(' ');
-                                value = value.Trim(' ');
+                                name = name.Trim();
+                                value = value.Trim();
 
                                 // Checked again because a capture of only spaces becomes empty
                                 // after trimming, such as the blank before a closing brace.
