@@ -419,8 +419,9 @@ namespace AP_Tool.Helper
                 Myrequest.Timeout = 2000;
                 Myrequest.ReadWriteTimeout = 15000;
 
-                WebResponse myResp = Myrequest.GetResponse();
-                Stream downStream = myResp.GetResponseStream();
+                using (WebResponse myResp = Myrequest.GetResponse())
+                using (Stream downStream = myResp.GetResponseStream())
+                {
 
                 int downloadBufferSize = 1024;
                 byte[] downloadBuffer = new byte[downloadBufferSize];
@@ -435,6 +436,7 @@ namespace AP_Tool.Helper
                         zipArchiveStream.Flush();
 
                     }
+                }
                 }
             }
             catch (Exception ex)
@@ -476,10 +478,10 @@ namespace AP_Tool.Helper
 
             var sb = new System.Text.StringBuilder();
             // Steps two units over a surrogate pair so supplementary characters are kept whole; an
-            // unpaired surrogate makes ConvertToUtf32 throw.
+            // unpaired surrogate is dropped.
             for (int i = 0; i < input.Length; i += char.IsSurrogatePair(input, i) ? 2 : 1)
             {
-                int codePoint = char.ConvertToUtf32(input, i);
+                int codePoint = char.IsSurrogate(input[i]) && !char.IsSurrogatePair(input, i) ? -1 : char.ConvertToUtf32(input, i);
                 if (IsValidXmlCodePoint(codePoint))
                 {
                     sb.Append(char.ConvertFromUtf32(codePoint));
