@@ -751,7 +751,7 @@ namespace AP_Tool.Helper
                 // raw_data.
                 case IOLinkSimpleDataTypeE.UIntegerT:
                     if (bit_length > 32)
-                        tmp_return = BitConverter.ToUInt64(tmp_buffer, 0) & ((ulong)Math.Pow(2, bit_length) - 1);
+                        tmp_return = BitConverter.ToUInt64(tmp_buffer, 0) & (bit_length >= 64 ? ulong.MaxValue : ((1UL << bit_length) - 1));
                     else if (bit_length > 16)
                         tmp_return = BitConverter.ToUInt32(tmp_buffer, 0) & ((uint)Math.Pow(2, bit_length) - 1);
                     else if (bit_length > 8)
@@ -766,7 +766,7 @@ namespace AP_Tool.Helper
                     if (bit_length > 32)
                         tmp_return = BitConverter.ToInt64(tmp_buffer, 0) & ((long)Math.Pow(2, bit_length) - 1);
                     else if (bit_length > 16)
-                        tmp_return = BitConverter.ToInt32(tmp_buffer, 0) & ((int)Math.Pow(2, bit_length) - 1);
+                        tmp_return = BitConverter.ToInt32(tmp_buffer, 0) & unchecked((int)((1L << bit_length) - 1));
                     else if (bit_length > 8)
                         tmp_return = BitConverter.ToInt16(tmp_buffer, 0) & ((short)Math.Pow(2, bit_length) - 1);
                     else
@@ -815,7 +815,7 @@ namespace AP_Tool.Helper
                         // The value is masked to bit_length before it is encoded in little-endian
                         // order. For example, the value 300 with bit_length 8 becomes 300 & 255 =
                         // 44.
-                        tmp_value = BitConverter.GetBytes(Convert.ToUInt64(value) & Convert.ToUInt64(Math.Pow(2, bit_length) - 1));
+                        tmp_value = BitConverter.GetBytes(Convert.ToUInt64(value) & (bit_length >= 64 ? ulong.MaxValue : ((1UL << bit_length) - 1)));
                     }
                     else if (bit_length > 16)
                     {
@@ -835,15 +835,15 @@ namespace AP_Tool.Helper
                 case IOLinkSimpleDataTypeE.IntegerT:
                     if (bit_length > 32)
                     {
-                        tmp_value = BitConverter.GetBytes(Convert.ToInt64(value) & Convert.ToInt64(Math.Pow(2, bit_length) - 1));
+                        tmp_value = BitConverter.GetBytes(Convert.ToInt64(value) & (bit_length >= 64 ? -1L : ((1L << bit_length) - 1)));
                     }
                     else if (bit_length > 16)
                     {
-                        tmp_value = BitConverter.GetBytes(Convert.ToInt32(value) & Convert.ToInt32(Math.Pow(2, bit_length) - 1));
+                        tmp_value = BitConverter.GetBytes(unchecked((int)(Convert.ToInt32(value) & ((1L << bit_length) - 1))));
                     }
                     else if (bit_length > 8)
                     {
-                        tmp_value = BitConverter.GetBytes((Int16)(Convert.ToInt16(value) & Convert.ToInt16(Math.Pow(2, bit_length) - 1)));
+                        tmp_value = BitConverter.GetBytes(unchecked((Int16)(Convert.ToInt16(value) & ((1 << bit_length) - 1))));
                     }
                     else
                     {
@@ -859,10 +859,10 @@ namespace AP_Tool.Helper
                     Array.Copy(tmp_value, tmp_buffer, tmp_value.Length);
                     break;
                 case IOLinkSimpleDataTypeE.Float32T:
-                    // This replaces the scratch buffer with a 4-byte array, so from here on it can
-                    // be shorter or longer than raw_data. The merge loop below bounds itself by
-                    // the smaller of the two lengths.
-                    tmp_buffer = BitConverter.GetBytes((float)value);
+                    // The 4 float bytes go to the start of the scratch buffer, like the integer
+                    // types, so the reversal below moves them to the end.
+                    tmp_value = BitConverter.GetBytes((float)value);
+                    Array.Copy(tmp_value, tmp_buffer, Math.Min(tmp_value.Length, tmp_buffer.Length));
                     break;
                 case IOLinkSimpleDataTypeE.StringT:
                     // value must be a byte[] that is no longer than raw_data, or Array.Copy
@@ -1726,15 +1726,15 @@ namespace AP_Tool.Helper
                                                             (tmp == null ? "" : tmp.value), AP_Tool.ObjectModels.APIODD.IODDVersion.IODD_1_1);
                     existingIODD.Add(fileData);
                     iODDItem = fileData;
-                    AP_Tool.ObjectModels.APIODD.IODDDBFile.AppendToFile(ioddDBPath, existingIODD, minorVersion);
                     Directory.CreateDirectory(foldernamePath);
-                    // File.Copy does not overwrite, so a file left in the target folder makes this
-                    // throw after the library entry has already been written.
-                    File.Copy(ioddFilePath, Path.Combine(foldernamePath, Path.GetFileName(ioddFilePath)));
+                    // Files left in the target folder by an import that failed are overwritten, and
+                    // a failed copy throws before the library entry is written.
+                    File.Copy(ioddFilePath, Path.Combine(foldernamePath, Path.GetFileName(ioddFilePath)), true);
                     //copy reference files
-                    File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol));
-                    File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon));
-                    File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name));
+                    File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), true);
+                    File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), true);
+                    File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), true);
+                    AP_Tool.ObjectModels.APIODD.IODDDBFile.AppendToFile(ioddDBPath, existingIODD, minorVersion);
                     // The connection symbol is optional, and a failed copy of it is ignored. The
                     // files copied before it are required.
                     try
