@@ -19,6 +19,7 @@ namespace AP_Tool.Helper
         SemaphoreSlim sema;
         private CancellationToken _token;
         private CancellationTokenSource _source = new CancellationTokenSource();
+        private readonly object writeLock = new object();
 
         /// <summary>
         /// BinaryHandles is a struct array, so every access below goes through handles[i] and
@@ -59,11 +60,19 @@ namespace AP_Tool.Helper
             // cancellation and exit.
             sema.Release(1);
 
-            for (Int32 i = 0; i < fileHandles; i++)
+            lock (writeLock)
             {
-                // Streams are closed from this thread while the writer task may still hold a
-                // queued block for them.
-                RemoveFileStream(i);
+                Tuple<byte[], int> pending;
+                while (queue.TryDequeue(out pending))
+                {
+                    try { WriteBlock(pending); } catch { }
+                }
+
+                for (Int32 i = 0; i < fileHandles; i++)
+                {
+                    // Queued blocks are written above before the streams are closed.
+                    RemoveFileStream(i);
+                }
             }
         }
 
@@ -108,19 +117,39 @@ namespace AP_Tool.Helper
         public void RemoveFileStream(int handle)
         {
             // No bounds check; the handle must be an index from AddFileStream.
-            if (handles[handle].is_free == true)
-                return;
-
-            if (handles[handle].fs != null)
+            lock (writeLock)
             {
-                try
+                if (handles[handle].is_free == true)
+                    return;
+
+                if (handles[handle].fs != null)
                 {
-                    handles[handle].fs.Flush();
-                    handles[handle].fs.Close();
+                    try
+                    {
+                        handles[handle].fs.Flush();
+                        handles[handle].fs.Close();
+                    }
+                    catch { }
+                    handles[handle].is_free = true;
+                    handles[handle].fs = null;
                 }
-                catch { }
-                handles[handle].is_free = true;
-                handles[handle].fs = null;
+            }
+        }
+
+        private void WriteBlock(Tuple<byte[], int> bytes)
+        {
+            // Blocks for a slot that was already removed are dropped without error.
+            if (handles[bytes.Item2].is_free == false && handles[bytes.Item2].fs != null)
+            {
+                handles[bytes.Item2].fs.Write(bytes.Item1, 0, bytes.Item1.Length);
+
+                // check if flush is needed
+                handles[bytes.Item2].flush_count--;
+                if (handles[bytes.Item2].flush_count <= 0)
+                {
+                    handles[bytes.Item2].flush_count = flushCount;
+                    handles[bytes.Item2].fs.Flush();
+                }
             }
         }
 
@@ -128,7 +157,7 @@ namespace AP_Tool.Helper
         /// Runs until cancelled; any write exception is swallowed and the loop continues with the
         /// next block.
         /// </summary>
-        private async void WriteToFiles()
+        private void WriteToFiles()
         {
             while (true)
             {
@@ -140,24 +169,15 @@ namespace AP_Tool.Helper
                     // wait until gets signaled
                     sema.Wait();
 
-                    Tuple<byte[], int> bytes;
-                    if (queue.TryDequeue(out bytes))
+                    lock (writeLock)
                     {
-                        // Blocks for a slot that was already removed are dropped without error.
-                        if (handles[bytes.Item2].is_free == false && handles[bytes.Item2].fs != null)
+                        Tuple<byte[], int> bytes;
+                        if (queue.TryDequeue(out bytes))
                         {
-                            await handles[bytes.Item2].fs.WriteAsync(bytes.Item1, 0, bytes.Item1.Length);
-
-                            // check if flush is needed
-                            handles[bytes.Item2].flush_count--;
-                            if(handles[bytes.Item2].flush_count <= 0)
-                            {
-                                handles[bytes.Item2].flush_count = flushCount;
-                                handles[bytes.Item2].fs.Flush();
-                            }
+                            WriteBlock(bytes);
                         }
+                        bytes = null;
                     }
-                    bytes = null;
                 }
                 catch (Exception)
                 {
