@@ -1192,9 +1192,9 @@ namespace AP_Tool
 
                 if (await fileDialogService.ShowFolderBrowserDialogAsync(folderBrowserDialogViewModel) != DialogResult.OK)
                     return;
-                // The parent of the chosen folder is stored, and that parent is what gets searched
+                // The chosen folder is stored, and that folder is what gets searched
                 // recursively below.
-                last_iodd_path = Path.GetDirectoryName(folderBrowserDialogViewModel.SelectedPath);
+                last_iodd_path = folderBrowserDialogViewModel.SelectedPath;
 
                 // parse all iodd io-link version 1.1 files in the given input folder
                 foreach (string fileName in Directory.GetFiles(last_iodd_path, @"*IODD1.1.xml", SearchOption.AllDirectories))
