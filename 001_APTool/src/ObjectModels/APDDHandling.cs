@@ -410,9 +410,9 @@ namespace AP_Tool.ObjectModels
                                         data += string.Format("         Description     : {0}\n", par_list.DataDefinition.Description.Replace("\n", "\n                         "));
                                         data += string.Format("         DataType        : {0}\n", par_list.DataDefinition.DataType);
                                         // Unlike the channel section, DefaultValue is also
-                                        // re-indented here, so a null default value throws at
-                                        // ToString.
-                                        data += string.Format("         DefaultValue    : {0}\n", par_list.DataDefinition.DefaultValue.ToString().Replace("\n", "\n                          "));
+                                        // re-indented here; a null default value prints
+                                        // empty.
+                                        data += string.Format("         DefaultValue    : {0}\n", par_list.DataDefinition.DefaultValue?.ToString()?.Replace("\n", "\n                          "));
                                         data += string.Format("       IsWriteable       : {0}\n", par_list.IsWritable);
                                         data += string.Format("       StorageLocation   : {0}\n", par_list.StorageLocation);
                                         data += string.Format("       ParameterInstances\n");
