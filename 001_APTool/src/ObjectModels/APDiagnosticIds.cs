@@ -365,6 +365,7 @@ namespace AP_Tool.ObjectModels
             APDiagnostics.Add(new APDiagnosticId(50397569, "PHY overtemperature", "IO-Link PHY exceeds permissable temperature", "- Clear source of heat"));
             APDiagnostics.Add(new APDiagnosticId(67174947, "Supply pressure diagnostic", "Indicates fluctuations in the supply pressure.", "- Check the tubing between the supply and the valve."));
             APDiagnostics.Add(new APDiagnosticId(67174982, "Vacuum not reached", "The vacuum could not be established.", "- Check for leakage."));
+            APDiagnostics.Add(new APDiagnosticId(67174983, "Fault in controlling function or fault in air saving function"));
             APDiagnostics.Add(new APDiagnosticId(67175182, "Supply pressure range violated", "Supply pressure is outside range of 4..7 bar.", "- Smart Functions are operated out of spec.  Expect limited performance or accuracy"));
             APDiagnostics.Add(new APDiagnosticId(67175183, "Supply pressure drops", "Frequent supply pressure drops.  Accuracy may be limited.", "- If accuracy is insufficient, improve supply crossections"));
             APDiagnostics.Add(new APDiagnosticId(67175184, "Supply pressure missing", "Supply pressure missing, valve cannot actuate.", " - Switch on pressure supply"));
