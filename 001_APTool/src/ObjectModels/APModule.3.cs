@@ -517,9 +517,7 @@ namespace AP_Tool.ObjectModels
                 if (!Object.Equals(_pd_data_input, value))
                 {
                     _pd_data_input = value;
-                    // This notifies "LogDataInput" instead of "PDDataInput". Bindings to
-                    // PDDataInput are not refreshed by name from this setter.
-                    OnPropertyChanged("LogDataInput");
+                    OnPropertyChanged("PDDataInput");
                 }
             }
         }
@@ -533,8 +531,7 @@ namespace AP_Tool.ObjectModels
                 if (!Object.Equals(_pd_data_output, value))
                 {
                     _pd_data_output = value;
-                    // This notifies "LogDataOutput" instead of "PDDataOutput".
-                    OnPropertyChanged("LogDataOutput");
+                    OnPropertyChanged("PDDataOutput");
                 }
             }
         }
@@ -682,9 +679,8 @@ namespace AP_Tool.ObjectModels
                     }
                     else
                     {
-                        // The field is set before the adapter call. If Init fails or the write
-                        // throws, the property still reports the new value and no PropertyChanged
-                        // is raised for it.
+                        // The field is set before the adapter call. If Init fails, the property
+                        // still reports the new value and no PropertyChanged is raised for it.
                         _enable_force_mode = value;
                         if (_engx_client != null)
                         {
@@ -748,7 +744,7 @@ namespace AP_Tool.ObjectModels
                                     if (_enable_force_mode == true)
                                     {//set force mode bit
                                         // A null resultByte from a failed read throws here. The
-                                        // empty catch swallows it with no log entry.
+                                        // catch below logs it.
                                         for (int i = 0; i < resultByte.Length; i++)
                                         {
                                             resultByte[i] = 255;
@@ -767,6 +763,8 @@ namespace AP_Tool.ObjectModels
                             }
                             catch (Exception ex)
                             {
+                                this.CreateLogEntry(LogLevel.Error, "Failed to set force mode for module with index " + APIndex + ": " + ex.Message);
+                                _enable_force_mode = !value;
                             }
                             finally
                             {
@@ -776,9 +774,8 @@ namespace AP_Tool.ObjectModels
                                 this._engx_client?.Close();
                             }
                         }
-                        // This is raised even when no client exists or the adapter write failed.
-                        // The UI then shows the requested state, not the state confirmed by the
-                        // device.
+                        // This is raised even when no client exists. The UI then shows the
+                        // requested state, not the state confirmed by the device.
                         OnPropertyChanged("EnableForceMode");
                     }
                 }
