@@ -52,7 +52,7 @@ namespace AP_Tool.ObjectModels
 
                             // A missing or locked side-loaded file throws here. The outer handler
                             // logs it, and none of the module's info is changed.
-                            using (apddFile = new FileStream(internalFilePath, FileMode.Open))
+                            using (apddFile = new FileStream(internalFilePath, FileMode.Open, FileAccess.Read))
                             using (StreamReader reader = new StreamReader(apddFile))
                             {
                                 string jsonString = reader.ReadToEnd();
@@ -569,9 +569,10 @@ namespace AP_Tool.ObjectModels
                         // Adding directly from this thread would race with that reset.
                         if (Application.Current is not null)
                         {
+                            uint startupParameterSize = (uint)apddobject.basic.Parameters.StartupParameterSize;
                             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                                this.StartupParameterSize = (uint)apddobject.basic.Parameters.StartupParameterSize;
+                                this.StartupParameterSize = startupParameterSize;
                                 Parameters = new ObservableCollection<ParameterGroup>();
                             }));
                         }
