@@ -191,7 +191,7 @@ namespace AP_Tool.ObjectModels
                                         bool[] boolValues = new bool[tmpIO.Channels.Count * tmpIO.Channels[0].Bools.Count];
                                         for (int i = 0; i < tmpIO.Channels.Count; i++)
                                             for (int j = 0; j < tmpIO.Channels[i].Bools.Count; j++)
-                                                boolValues[i] = tmpIO.Channels[i].Bools[j].BoolValue;
+                                                boolValues[byteCounter++] = tmpIO.Channels[i].Bools[j].BoolValue;
 
                                         // The bools are packed into bytes and copied from the
                                         // block's start byte. The copy stops with a log entry at
