@@ -241,8 +241,8 @@ namespace AP_Tool.ObjectModels
                             // ReadToEnd returns only once the tool closes stdout. The 30 s
                             // WaitForExit after it therefore mostly waits for the process to end,
                             // not for output.
-                            string errorf = process1.StandardOutput.ReadToEnd();
                             process1.PriorityClass = System.Diagnostics.ProcessPriorityClass.RealTime;
+                            string errorf = process1.StandardOutput.ReadToEnd();
                             process1.WaitForExit(30000);
                             output += errorf;
                             CreateLogEntry(LogLevel.Info, errorf);
@@ -383,10 +383,11 @@ namespace AP_Tool.ObjectModels
                     using (var process2 = System.Diagnostics.Process.Start(process))
                     {
                         process2.PriorityClass = System.Diagnostics.ProcessPriorityClass.RealTime;
-                        // Stdout is read to the end before stderr. Both must be redirected, as set
-                        // above, or ReadToEnd throws.
+                        // Stderr is read in the background while stdout is read to the end. Both
+                        // must be redirected, as set above, or the reads throw.
+                        var errorTask = process2.StandardError.ReadToEndAsync();
                         output = process2.StandardOutput.ReadToEnd();
-                        error = process2.StandardError.ReadToEnd();
+                        error = errorTask.Result;
                         // Allows the script up to 100 s after its output streams have closed.
                         process2.WaitForExit(100000);
                         // Success is detected only by this exact text, spelled as written, in the
@@ -411,6 +412,8 @@ namespace AP_Tool.ObjectModels
                 {
                     apNetworkModelRef.WaitingFWUpdate = false;
                     CreateLogEntry(LogLevel.Error, "Exception occured at UpdateFirmware method: " + ex.Message);
+                    FirmwareUpdateStatus = 2;
+                    aerr = true;
                 }
             }
             CreateLogEntry(LogLevel.Info, output);
