@@ -439,8 +439,9 @@ namespace AP_Tool.ObjectModels
                         this.IOLDeviceList = tempIOLDevList;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    CreateLogEntry(LogLevel.Error, "Failed to update AP parameters at module with index '" + this.APIndex + "': " + ex.Message);
                 }
 
                 //Done. Deinit ENGP.
