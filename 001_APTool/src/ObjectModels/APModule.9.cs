@@ -329,6 +329,8 @@ namespace AP_Tool.ObjectModels
 
                         if (result != 0)
                         {
+                            FirmwareUpdateStatus = (int)AP_Tool.ViewModels.FirmwareStates.fw_update_failed;
+
                             CreateLogEntry(LogLevel.Error, "Failed to update firmware for module with index " + APIndex.ToString() +
                                 " with module code " + ModuleCode + " at UpdateFirmwareMethod. " + strErrorMsg);
                         }
