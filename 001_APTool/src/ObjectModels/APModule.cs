@@ -26,6 +26,7 @@ namespace AP_Tool.ObjectModels
             get => cpx_additional_infos;
             set
             {
+                cpx_additional_infos = value;
                 // Only a module whose code is still 157 takes the code, order text and image from
                 // the incoming info. Once that happens, ModuleCode holds the new code, so a later
                 // assignment no longer overwrites these three values.
