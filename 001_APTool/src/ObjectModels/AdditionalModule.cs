@@ -202,9 +202,9 @@ namespace AP_Tool.ObjectModels
         public object Clone()
         {
             // The clone goes through the full constructor, so it rereads the APDD file and
-            // recomputes Name instead of copying it. The outer offset array is copied but the
-            // inner pairs are shared.
-            AdditionalModule cloned_model = new AdditionalModule(ModuleCode, Type, ImagePath, APDDPath, (double[][])ConnectorOffset.Clone(), SystemType);
+            // recomputes Name instead of copying it. The outer offset array and each inner pair
+            // are copied.
+            AdditionalModule cloned_model = new AdditionalModule(ModuleCode, Type, ImagePath, APDDPath, ConnectorOffset.Select(o => (double[])o?.Clone()).ToArray(), SystemType);
             return cloned_model;
         }
     }
