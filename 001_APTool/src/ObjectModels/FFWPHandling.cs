@@ -72,8 +72,13 @@ namespace AP_Tool.ObjectModels
                         {
                             return pImage;
                         }
-                        foreach (cFFWPImageCompatibilityListEntryMCHV mchv in pImage.pImageMeta.pCompatibilityList.pCompatibilityList)
+                        foreach (IFFWPImageCompatibilityListEntry entry in pImage.pImageMeta.pCompatibilityList.pCompatibilityList)
                         {
+                            cFFWPImageCompatibilityListEntryMCHV mchv = entry as cFFWPImageCompatibilityListEntryMCHV;
+                            if (mchv == null)
+                            {
+                                continue;
+                            }
                             // A hardware revision of 65535 in an entry matches every revision; the
                             // module code must still match exactly.
                             if (mchv.cHWRev.Equals((ushort)65535) || mchv.cHWRev.Equals(hw_rev))
