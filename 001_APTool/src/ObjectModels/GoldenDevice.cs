@@ -264,6 +264,7 @@ namespace AP_Tool.ObjectModels
                 else if (retVal == 11)
                 {
                     ConnectStatus = 2;
+                    xBlocked = false;
                     return retVal;
                 }
                 else
@@ -320,6 +321,7 @@ namespace AP_Tool.ObjectModels
                 else if (retVal == 11)
                 {
                     ConnectStatus = 2;
+                    xBlocked = false;
                     return retVal;
                 }
                 else
@@ -376,6 +378,7 @@ namespace AP_Tool.ObjectModels
                 else if (retVal == 11)
                 {
                     ConnectStatus = 2;
+                    xBlocked = false;
                     return retVal;
                 }
                 else
@@ -424,6 +427,7 @@ namespace AP_Tool.ObjectModels
                 else if (retVal == 11)
                 {
                     ConnectStatus = 2;
+                    xBlocked = false;
                     return retVal;
                 }
                 else
@@ -481,6 +485,7 @@ namespace AP_Tool.ObjectModels
                 else if (retVal == 11)
                 {
                     ConnectStatus = 2;
+                    xBlocked = false;
                     return retVal;
                 }
                 else
@@ -541,7 +546,7 @@ namespace AP_Tool.ObjectModels
                 byte len = (byte)(byte)values.Count();
                 retVal = SetInputs(handle, values, ref len, sb);
                 // xBlocked is cleared right after the native call, before the result is checked.
-                // So code 11 does not leave it set on this path.
+                // So code 11 does not leave it set.
                 xBlocked = false;
                 if (retVal == 0)
                 {
@@ -1470,12 +1475,18 @@ namespace AP_Tool.ObjectModels
                     }
                     using (Process myProcess = Process.Start(start))
                     { 
+                        try
+                        {
+                            myProcess.PriorityClass = ProcessPriorityClass.RealTime;
+                        }
+                        catch (InvalidOperationException)
+                        {
+                        }
                         // Both redirected streams are read to the end before WaitForExit. So the
                         // 3-minute timeout only starts counting once the tool has closed its
                         // output.
                         string output = myProcess.StandardOutput.ReadToEnd();
                         string err = myProcess.StandardError.ReadToEnd();
-                        myProcess.PriorityClass = ProcessPriorityClass.RealTime;
                         // 180000 ms is 3 minutes, which matches the timeout text logged below.
                         if (myProcess.WaitForExit(180000))
                         {
