@@ -621,7 +621,7 @@ namespace AP_Tool.ObjectModels
 
 
         /// <summary>
-        /// Closes the client whether or not Connect ran, and leaves xConnected unchanged.
+        /// Closes the client whether or not Connect ran, and clears xConnected.
         /// </summary>
         public int Disconnect()
         {
@@ -629,6 +629,7 @@ namespace AP_Tool.ObjectModels
             {
                 //1. first close this instance
                 engx_client.Close();
+                xConnected = false;
             }
             return 0;
         }
@@ -1579,9 +1580,8 @@ namespace AP_Tool.ObjectModels
 
             try
             {
-                // Initializes every time regardless of xConnected, and the Disconnect calls below
-                // close the client even when a persistent session was open.
-                if (engx_client.Init(ref errorMessage, engtOption, ref certificationInfo) != 0)
+                // Initializes and disconnects only when no persistent session is open.
+                if (!xConnected && engx_client.Init(ref errorMessage, engtOption, ref certificationInfo) != 0)
                 {
                     return 1;
                 }
@@ -1590,13 +1590,19 @@ namespace AP_Tool.ObjectModels
                 // still gives 0 here.
                 if (this.ExecCmd(cmd, out errorMessage) != 0)
                 {
-                    Disconnect();
+                    if (!xConnected)
+                    {
+                        Disconnect();
+                    }
 
                     return 2;
                 }
                 else
                 {
-                    Disconnect();
+                    if (!xConnected)
+                    {
+                        Disconnect();
+                    }
 
                     return 0;
                 }
