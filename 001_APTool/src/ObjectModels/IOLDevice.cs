@@ -1567,6 +1567,9 @@ namespace AP_Tool.ObjectModels
                     if (!Directory.Exists(Path.GetTempPath() + "AP_Tool\\IOL\\DeviceUpdate\\"))
                         Directory.CreateDirectory(Path.GetTempPath() + "AP_Tool\\IOL\\DeviceUpdate\\");
 
+                    if (Path.GetExtension(vm.FileName).Equals(".xml", StringComparison.OrdinalIgnoreCase))
+                        folderIOLDeviceUpdate = Path.GetDirectoryName(vm.FileName) + Path.DirectorySeparatorChar;
+                    else
                     using (FileStream fs = File.OpenRead(vm.FileName))
                     {
                         using (ZipArchive archive = new ZipArchive(fs))
@@ -2106,7 +2109,7 @@ namespace AP_Tool.ObjectModels
                         FirmwareUpdateStatus = 2;
                     }
                 }
-                catch { }
+                catch { throw; }
             }
             catch (Exception ex)
             {
@@ -2780,19 +2783,19 @@ namespace AP_Tool.ObjectModels
 
                                     if (data.Length <= 8)
                                     {
-                                        data.Value = (sbyte)(tmparray[0] & ((sbyte)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (sbyte)((sbyte)(tmparray[0] << (8 - (int)data.Length)) >> (8 - (int)data.Length));
                                     }
                                     else if (data.Length <= 16)
                                     {
-                                        data.Value = (short)(BitConverter.ToInt16(tmparray, 0) & ((short)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (short)((short)(BitConverter.ToInt16(tmparray, 0) << (16 - (int)data.Length)) >> (16 - (int)data.Length));
                                     }
                                     else if (data.Length <= 32)
                                     {
-                                        data.Value = (int)(BitConverter.ToInt32(tmparray, 0) & ((int)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (int)((BitConverter.ToInt32(tmparray, 0) << (32 - (int)data.Length)) >> (32 - (int)data.Length));
                                     }
                                     else if (data.Length <= 64)
                                     {
-                                        data.Value = (long)(BitConverter.ToInt64(tmparray, 0) & ((long)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (long)((BitConverter.ToInt64(tmparray, 0) << (64 - (int)data.Length)) >> (64 - (int)data.Length));
                                     }
 
                                     if (data.IsSingleValue)
@@ -2953,21 +2956,30 @@ namespace AP_Tool.ObjectModels
                                 }
                                 else
                                 {
+                                    byte[] tmparray = new byte[(int)(Math.Ceiling(data.Length / 8.0))];
+
+                                    int dp = (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0);
+
+                                    for (int j = 0; j < tmparray.Length; j++)
+                                    {
+                                        tmparray[j] = tmpData_raw_out[dp - j];
+                                    }
+
                                     if (data.Length <= 8)
                                     {
-                                        data.Value = tmpData_raw_out[(int)Math.Floor((bitlength - 1 - data.Offset) / 8.0)];
+                                        data.Value = tmparray[0];
                                     }
                                     else if (data.Length <= 16)
                                     {
-                                        data.Value = BitConverter.ToUInt16(tmpData_raw_out, (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0));
+                                        data.Value = BitConverter.ToUInt16(tmparray, 0);
                                     }
                                     else if (data.Length <= 32)
                                     {
-                                        data.Value = BitConverter.ToUInt32(tmpData_raw_out, (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0));
+                                        data.Value = BitConverter.ToUInt32(tmparray, 0);
                                     }
                                     else if (data.Length <= 64)
                                     {
-                                        data.Value = BitConverter.ToUInt64(tmpData_raw_out, (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0));
+                                        data.Value = BitConverter.ToUInt64(tmparray, 0);
                                     }
 
                                     if (data.IsSingleValue)
@@ -2991,19 +3003,19 @@ namespace AP_Tool.ObjectModels
 
                                     if (data.Length <= 8)
                                     {
-                                        data.Value = (sbyte)(tmparray[0] & ((sbyte)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (sbyte)((sbyte)(tmparray[0] << (8 - (int)data.Length)) >> (8 - (int)data.Length));
                                     }
                                     else if (data.Length <= 16)
                                     {
-                                        data.Value = (short)(BitConverter.ToInt16(tmparray, 0) & ((short)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (short)((short)(BitConverter.ToInt16(tmparray, 0) << (16 - (int)data.Length)) >> (16 - (int)data.Length));
                                     }
                                     else if (data.Length <= 32)
                                     {
-                                        data.Value = (int)(BitConverter.ToInt32(tmparray, 0) & ((int)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (int)((BitConverter.ToInt32(tmparray, 0) << (32 - (int)data.Length)) >> (32 - (int)data.Length));
                                     }
                                     else if (data.Length <= 64)
                                     {
-                                        data.Value = (long)(BitConverter.ToInt64(tmparray, 0) & ((long)Math.Pow(2, data.Length) - 1));
+                                        data.Value = (long)((BitConverter.ToInt64(tmparray, 0) << (64 - (int)data.Length)) >> (64 - (int)data.Length));
                                     }
 
                                     if (data.IsSingleValue)
@@ -3013,21 +3025,30 @@ namespace AP_Tool.ObjectModels
                                 }
                                 else
                                 {
+                                    byte[] tmparray = new byte[(int)(Math.Ceiling(data.Length / 8.0))];
+
+                                    int dp = (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0);
+
+                                    for (int j = 0; j < tmparray.Length; j++)
+                                    {
+                                        tmparray[j] = tmpData_raw_out[dp - j];
+                                    }
+
                                     if (data.Length <= 8)
                                     {
-                                        data.Value = (sbyte)tmpData_raw_out[(int)Math.Floor((bitlength - 1 - data.Offset) / 8.0)];
+                                        data.Value = (sbyte)tmparray[0];
                                     }
                                     else if (data.Length <= 16)
                                     {
-                                        data.Value = BitConverter.ToInt16(tmpData_raw_out, (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0));
+                                        data.Value = BitConverter.ToInt16(tmparray, 0);
                                     }
                                     else if (data.Length <= 32)
                                     {
-                                        data.Value = BitConverter.ToInt32(tmpData_raw_out, (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0));
+                                        data.Value = BitConverter.ToInt32(tmparray, 0);
                                     }
                                     else if (data.Length <= 64)
                                     {
-                                        data.Value = BitConverter.ToInt64(tmpData_raw_out, (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0));
+                                        data.Value = BitConverter.ToInt64(tmparray, 0);
                                     }
 
                                     if (data.IsSingleValue)
@@ -3064,9 +3085,18 @@ namespace AP_Tool.ObjectModels
                                 }
                                 else
                                 {
+                                    byte[] tmparray = new byte[(int)(Math.Ceiling(data.Length / 8.0))];
+
+                                    int dp = (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0);
+
+                                    for (int j = 0; j < tmparray.Length; j++)
+                                    {
+                                        tmparray[j] = tmpData_raw_out[dp - j];
+                                    }
+
                                     if (data.Length == 32)
                                     {
-                                        data.Value = BitConverter.ToSingle(tmpData_raw_out, (int)Math.Floor((bitlength - 1 - data.Offset) / 8.0));
+                                        data.Value = BitConverter.ToSingle(tmparray, 0);
                                     }
                                     else
                                     {
