@@ -195,7 +195,7 @@ namespace AP_Tool.ObjectModels
                 this.SimpleDataType = IOLinkSimpleDataTypeE.Float32T;
                 // Float32 always occupies 32 bits, whatever the description states.
                 this.BitLength = 32;
-                this.Value = Convert.ToUInt64(0);
+                this.Value = Convert.ToSingle(0);
 
                 if (float32_item.Items != null)
                 {
