@@ -189,7 +189,7 @@ namespace AP_Tool.ObjectModels
                 if (this.Instances != null)
                 {
                     int idx = this.Instances.IndexOf(this._selected_instance);
-                    if ((idx != -1) && (this.RawDataInstances.Count() > idx))
+                    if ((this.RawDataInstances != null) && (idx != -1) && (this.RawDataInstances.Count() > idx))
                     {
                         this.RawDataInstances[this.Instances.IndexOf(this._selected_instance)] = this._raw_data;
                     }
@@ -498,6 +498,9 @@ namespace AP_Tool.ObjectModels
                                         break;
                                     case APDDParamDataType.APDD_UINT64:
                                         tmpArray = BitConverter.GetBytes((UInt64)this.SelectedValue.Value); //Create Byte array/string collection from value
+                                        break;
+                                    case APDDParamDataType.APDD_INT64:
+                                        tmpArray = BitConverter.GetBytes((Int64)this.SelectedValue.Value); //Create Byte array/string collection from value
                                         break;
                                     default:
                                         CreateLogEntry(LogLevel.Error, "Missing convert function for ENUM parameter " + this.ParamId.ToString() + " with ENUM type " + this.EnumParamType.ToString() + " for module with index " + this.ap_network_model.SelectedItem.APIndex.ToString());
