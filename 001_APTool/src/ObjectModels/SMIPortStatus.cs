@@ -227,9 +227,9 @@ namespace AP_Tool.ObjectModels
             this.DiagEntries.Clear();
             for (int i = 0; i < this.NumberDiagEntries; i++)
             {
-                // Event codes are read in host byte order, unlike the reversed vendor and device
-                // IDs.
-                this.DiagEntries.Add(new SMIDiagEntry(rawDataContent[14 + (i * 3)], BitConverter.ToUInt16(rawDataContent, 15 + (i * 3))));
+                // Event codes are stored big-endian, so their bytes are reversed like the vendor and
+                // device IDs.
+                this.DiagEntries.Add(new SMIDiagEntry(rawDataContent[14 + (i * 3)], BitConverter.ToUInt16(rawDataContent.Skip(15 + (i * 3)).Take(2).Reverse().ToArray(), 0)));
             }
 
             // update current parsing pos
