@@ -230,11 +230,14 @@ namespace AP_Tool.ViewModels
                 { }
                 try
                 {
-                    // An export failure is swallowed here, and the backstage still closes.
+                    // An export failure is logged here, and the backstage stays open.
                     ExportAPNetwork.ExportAPNetworkConfiguration(ParentModel.APNetworkModel, vm.FileName, "", false);
                 }
-                catch (ExportImport.ExportFailedException)
-                { }
+                catch (ExportImport.ExportFailedException ex)
+                {
+                    ParentModel.CreateLogEntry(ParentModel.APNetworkModel.InstanceNumber, LogLevel.Error, "Export of configuration failed: " + ex.Message);
+                    return;
+                }
 
                 this.IsBackstageVisible = false;
             }
