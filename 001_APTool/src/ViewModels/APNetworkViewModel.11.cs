@@ -123,6 +123,8 @@ namespace AP_Tool.ViewModels
                         // The sample is queued even while the module is lost, so the rate window
                         // keeps advancing.
                         list[i].old_ap_health_data.Enqueue(list[i].new_ap_health_data.Clone());
+                        while (list[i].old_ap_health_data.Count > healthCheckPerMin)
+                            list[i].old_ap_health_data.Dequeue();
 
                     }
                     else
@@ -414,9 +416,8 @@ namespace AP_Tool.ViewModels
                                 TimeSpan time = list[i].new_ap_health_data.EllapsedTime;
                                 // A log entry is suppressed if a matching error for this module
                                 // and port was recorded within the last 60 s of uptime. That check
-                                // matches SupposedError, while the entry added below is
-                                // ProbableError.
-                                if (occuredErrors.FirstOrDefault(e => e.APIndex == ap_index && (int)e.APPort == port && e.ErrorPossibilityType == APHealthPossibilityErrorType.SupposedError && e.ErrorType == APHealthErrorType.DeviceError && time - e.Time <= new TimeSpan(0, 0, 60)) == null)
+                                // matches ProbableError, the same type as the entry added below.
+                                if (occuredErrors.FirstOrDefault(e => e.APIndex == ap_index && (int)e.APPort == port && e.ErrorPossibilityType == APHealthPossibilityErrorType.ProbableError && e.ErrorType == APHealthErrorType.DeviceError && time - e.Time <= new TimeSpan(0, 0, 60)) == null)
                                 {
                                     CreateLogEntry(LogLevel.Info, string.Format("[Health Analysis] Probable error (red) - Module ID={0} Port={1} Errors/min={2} MaxEvm={3} AvgEvm={4:0.0}  Uptime={5}s",
                                         list[i].APIndex, port == 0 ? "IN" : port == 1 ? "OUT" : "T", list[i].ActualAPHealthStatus.ErrorsPerMinute[port],
