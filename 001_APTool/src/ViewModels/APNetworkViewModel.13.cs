@@ -603,6 +603,8 @@ namespace AP_Tool.ViewModels
                             {
                                 try
                                 {
+                                    if (ct.IsCancellationRequested) { return; }
+
                                     int err = 0;
                                     byte[] buf = null;
                                     string errmsg = "";
@@ -653,7 +655,7 @@ namespace AP_Tool.ViewModels
                                     {
                                     }
                                 }
-                            }, ct);
+                            }, CancellationToken.None);
 
                             tasks_ea_data.Add(newtask);
                         }
