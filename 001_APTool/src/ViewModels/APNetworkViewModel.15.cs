@@ -402,7 +402,7 @@ namespace AP_Tool.ViewModels
                         }
                     }
 
-                    if (AnalysisInvSlotCounter && APHelpers.IsAPMasterModule(apModData.Item1))
+                    if (AnalysisInvSlotCounter && APHelpers.IsAPMasterModule(SelectedItem.ModuleCode))
                     {
                         uint curValueInvSlot = apModData.Item2.InvalidSlotCounter.Last()[i];
                         if (SelectedAPAnalysisModuleAxisView.Equals(APAxisView.Logarithmic) && curValueInvSlot == 0)
@@ -676,7 +676,7 @@ namespace AP_Tool.ViewModels
                     {
                         APAnalysisModel[0].Series.Add(seriesListErrorCountCRC[i]);
                     }
-                    if (AnalysisInvSlotCounter && APHelpers.IsAPMasterModule(apModData.Item1))
+                    if (AnalysisInvSlotCounter && APHelpers.IsAPMasterModule(SelectedItem.ModuleCode))
                     {
                         APAnalysisModel[0].Series.Add(seriesListErrorCountInvSlot[i]);
                     }
