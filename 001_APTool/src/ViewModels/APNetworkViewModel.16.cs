@@ -269,9 +269,9 @@ namespace AP_Tool.ViewModels
                     }
                 }
 
-                // This loop covers every module, not only the visible ones, so hidden modules
-                // still add bars and count toward the maxima.
-                foreach (APModule apModule in APList)
+                // This loop covers only the visible modules, so hidden modules add no bars and
+                // do not count toward the maxima.
+                foreach (APModule apModule in APList.Where(e => e.Visible == true))
                 {
                     // These hold one count per port: index 0 is IN, 1 is OUT and 2 is T, matching
                     // the chart index.
