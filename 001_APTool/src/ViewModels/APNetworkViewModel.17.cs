@@ -461,11 +461,19 @@ public partial class APNetworkViewModel : ObservableObject
             //show 10% more on Y Axis ;
             plotCRCError.Title = "Errors (PU)";
 
-            // Only crcBarSeries and the scatter series are attached here; decodeBarSeries and
-            // protocolBarSeries are filled above but are not added to this plot.
+            // Each bar series is attached when its error type is shown, followed by the scatter
+            // series.
             if (ShowCRCError)
             {
                 plotCRCError.Series.Add(crcBarSeries);
+            }
+            if (ShowDecodeError)
+            {
+                plotCRCError.Series.Add(decodeBarSeries);
+            }
+            if (ShowProtocolError)
+            {
+                plotCRCError.Series.Add(protocolBarSeries);
             }
             if (ShowCRCError || ShowDecodeError || ShowProtocolError)
             {
