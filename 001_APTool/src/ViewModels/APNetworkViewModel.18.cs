@@ -426,7 +426,7 @@ namespace AP_Tool.ViewModels
                                     }
 
                                     //check if reset or diag buffer full
-                                    if (tmp.DiagnosticId == 0xb000140 || tmp.DiagnosticId == 0xc0101dd)
+                                    if (tmp.DiagnosticId == 0xb000140 || tmp.DiagnosticId == 0xd0101dd)
                                     {
                                         if (APMasterModule != null)
                                         {
