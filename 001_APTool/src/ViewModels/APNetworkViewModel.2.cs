@@ -335,6 +335,10 @@ public partial class APNetworkViewModel : ObservableObject
                     case 1:
                         break;
                     case 2:
+                        if (_usedipaddress == null)
+                        {
+                            UsedIPAddress = APMasterAddress;
+                        }
                         _engpclient = new ENGTClientv2(_usedipaddress.ToString(), ENGT_Logging);
 
                         _engpclient.OnTrace += ENGxOnTrace;
@@ -782,6 +786,8 @@ public partial class APNetworkViewModel : ObservableObject
             // yields 150px by 200px.
             string width = "150px";
             string height = "450px";
+            string selected_x = "0";
+            string selected_y = "0";
 
             XmlNodeList image_nodes = svg_node.SelectNodes("ns:image", nsmgr);
             XmlNodeList style_nodes = svg_node.SelectNodes("ns:style", nsmgr);    
@@ -815,6 +821,8 @@ public partial class APNetworkViewModel : ObservableObject
                             {
                                 var x = node.Attributes["x"].Value;
                                 var y = node.Attributes["y"].Value;
+                                selected_x = x;
+                                selected_y = y;
                             }
                             catch
                             {
@@ -855,6 +863,8 @@ public partial class APNetworkViewModel : ObservableObject
                             {
                                 var x = node.Attributes["x"].Value;
                                 var y = node.Attributes["y"].Value;
+                                selected_x = x;
+                                selected_y = y;
                             }
                             catch
                             {
@@ -877,8 +887,8 @@ public partial class APNetworkViewModel : ObservableObject
 
             List < KeyValuePair<string, string >> attributes = new List<KeyValuePair<string, string>>();
             attributes.Add(new KeyValuePair<string, string>("id", "selected_module"));
-            attributes.Add(new KeyValuePair<string, string>("x", "0"));
-            attributes.Add(new KeyValuePair<string, string>("y", "0"));
+            attributes.Add(new KeyValuePair<string, string>("x", selected_x));
+            attributes.Add(new KeyValuePair<string, string>("y", selected_y));
             attributes.Add(new KeyValuePair<string, string>("rx", "20"));
             attributes.Add(new KeyValuePair<string, string>("ry", "20"));
             attributes.Add(new KeyValuePair<string, string>("width", width));
