@@ -155,11 +155,11 @@ namespace AP_Tool.ViewModels
                         // through a predecessor's connector 1 (parallel chain), a three-connector
                         // start through connector 2; the flag chosen here decides which connector
                         // index later steps follow.
-                        actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors[1].TargetKoKaID == device.KoKaID);
+                        actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors.Count > 1 && p.Connectors[1].TargetKoKaID == device.KoKaID);
                         break;
                     case 3:
                         parallel_topology = false;
-                        actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors[2].TargetKoKaID == device.KoKaID);
+                        actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors.Count > 2 && p.Connectors[2].TargetKoKaID == device.KoKaID);
                         break;
                     default: actualElement = null; break;
                 }
@@ -238,22 +238,22 @@ namespace AP_Tool.ViewModels
                             actualElement = null;
                             break;
                         case 2:
-                            if (!parallel_topology)
-                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors[1].TargetKoKaID == actualElement.KoKaID);
+                            if (parallel_topology)
+                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors.Count > 1 && p.Connectors[1].TargetKoKaID == actualElement.KoKaID);
                             else
-                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors[2].TargetKoKaID == actualElement.KoKaID);
+                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors.Count > 2 && p.Connectors[2].TargetKoKaID == actualElement.KoKaID);
                             break;
                         case 3:
                             t_port_junctions.Add(actualElement.KoKaID);
                             if (!parallel_topology)
-                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors[1].TargetKoKaID == actualElement.KoKaID);
+                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors.Count > 1 && p.Connectors[1].TargetKoKaID == actualElement.KoKaID);
                             else
                             {
                                 // Clearing this flag at a T-port in a parallel chain means later
                                 // elements of module code 12000 or above no longer split off as
                                 // AP-A junctions.
                                 is_cted_master = false;
-                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors[2].TargetKoKaID == actualElement.KoKaID);
+                                actualElement = topology.ApDeviceList.FirstOrDefault(p => p.Connectors.Count > 2 && p.Connectors[2].TargetKoKaID == actualElement.KoKaID);
                             }
                                 
                             break;
