@@ -54,8 +54,8 @@ namespace AP_Tool.ViewModels
                     waited = waited - 100;
                 } while ((waited > 0) && (reply.Status != System.Net.NetworkInformation.IPStatus.Success));
 
-                // If the device never answers, error stays false and the method still returns 0,
-                // with only a log entry written.
+                // If the device never answers, error is set and the method returns 1,
+                // with a log entry written.
                 if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
                 {
                     if (ENGPClient.Init(DevMode, ref msg, ENGTOption, ref certificationInfo) != 0)
@@ -199,6 +199,7 @@ namespace AP_Tool.ViewModels
                 else
                 {
                     CreateLogEntry(LogLevel.Error, "Failed to reach AP main device after restart. Try later or delete ARP cache.");
+                    error = true;
                 }
             }
             else
