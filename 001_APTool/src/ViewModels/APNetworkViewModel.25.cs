@@ -277,9 +277,9 @@ namespace AP_Tool.ViewModels
                             }
                             else
                             {
-                                // A hash mismatch is logged without setting status 2, so
-                                // SafetyType2Status stays 0 in this case.
+                                // A hash mismatch is logged and sets status 2.
                                 CreateLogEntry(LogLevel.Error, "MD5 Hash (param 100223) read back from device not equal to written one. Something did go wrong...");
+                                SafetyType2Status = 2;
                             }
                         }
                     }
@@ -322,6 +322,9 @@ namespace AP_Tool.ViewModels
                     return;
                 }
 
+
+                // Wait for a previous run to see its cancelled token and finish.
+                testLEDsRunningThread?.Join();
 
                 // The module address is taken once at start, so changing ENGP_Address while the
                 // test runs does not move it to another module.
