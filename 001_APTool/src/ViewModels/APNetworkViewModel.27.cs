@@ -786,7 +786,7 @@ namespace AP_Tool.ViewModels
                 {
                     // A newline is written when the cursor is not at the line start, so the entry
                     // never continues a progress line already on the console.
-                    if (Console.GetCursorPosition().Item1 > 1)
+                    if (!Console.IsOutputRedirected && Console.GetCursorPosition().Item1 > 1)
                     {
                         Console.Write("\n");
                     }
