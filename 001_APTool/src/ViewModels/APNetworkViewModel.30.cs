@@ -110,7 +110,7 @@ namespace AP_Tool.ViewModels
                                      APMasterModule.ModuleCode.Equals(12419)) && // fbe
                                      GenHelpers.IsVersionEqualLater(APMasterModule.SWRevision, "v1.4.23")) || // after firmware update
                                     (APHelpers.IsAPMasterModule(APMasterModule.ModuleCode) &&
-                                     !(new List<int>(new int[] { 8321, 8322, 8323, 8325, 12417, 21418, 21419, 12421, 12422 })).Contains(APMasterModule.ModuleCode))) // all other CPX AP masters
+                                     !(new List<int>(new int[] { 8321, 8322, 8323, 8324, 8325, 12417, 12418, 12419, 12421, 12422 })).Contains(APMasterModule.ModuleCode))) // all other CPX AP masters
                                 {
                                     // Lowering to this index makes entries after it skipped on
                                     // later calls unless updateHistoryTrace is set; Math.Min keeps
