@@ -20,7 +20,7 @@ namespace AP_Tool.ViewModels
         public byte[] tempStatusBytes;
         public byte[] moduleStatus;
         public int tmpModuleCount;
-        public ConcurrentBag<APModule> copyListConcurrent;
+        public ConcurrentBag<APModule> copyListConcurrent = new ConcurrentBag<APModule>();
     }
 
     /// <summary>
@@ -74,7 +74,10 @@ namespace AP_Tool.ViewModels
             conn.copyListConcurrent.Add(apModule);
             // Each module adds an equal share, e.g. 4 modules add 25 each to reach 100;
             // tmpModuleCount of zero would add infinity.
-            SystemUpdateProgress += (100.0f / conn.tmpModuleCount);
+            lock (conn)
+            {
+                SystemUpdateProgress += (100.0f / conn.tmpModuleCount);
+            }
             
         }
         catch (Exception e)
@@ -147,6 +150,8 @@ namespace AP_Tool.ViewModels
                 return new Tuple<int, bool>(ret, error);
             }
 
+            conn.moduleStatus = conn.tempStatusBytes;
+            conn.tmpModuleCount = APList.Count();
             var concurrencySemaphore = new SemaphoreSlim(ENGxParallel ? 6 : 1);
             var tasks = new List<Task>();
 
@@ -155,9 +160,9 @@ namespace AP_Tool.ViewModels
                 // Blocks the calling thread until a slot frees; GetAndProcessAPInfo releases it in
                 // its finally, so at most 6 (parallel) or 1 module reads run at once.
                 concurrencySemaphore.Wait();
-                // StartNew with an async lambda returns a Task<Task>, so WhenAll below waits only
-                // until each worker reaches its first await, not until it finishes.
-                var task = Task.Factory.StartNew(async () => await GetAndProcessAPInfo(conn, module.APIndex, concurrencySemaphore));
+                // Task.Run unwraps the async lambda, so WhenAll below waits until each worker
+                // finishes.
+                var task = Task.Run(async () => await GetAndProcessAPInfo(conn, module.APIndex, concurrencySemaphore));
                 tasks.Add(task);
             }
 
