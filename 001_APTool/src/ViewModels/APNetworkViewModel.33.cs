@@ -83,6 +83,7 @@ namespace AP_Tool.ViewModels
             // An aborted read ends the whole run, while any other error only skips this module.
             if (response_t.return_value == (int)ENGPv2_Handling.err_codes_e.Aborted)
             {
+              this.ENGPClient?.Close();
               Mouse.OverrideCursor = prevCursor;
               return false;
             }
@@ -119,7 +120,7 @@ namespace AP_Tool.ViewModels
               startInfo.WindowStyle = ProcessWindowStyle.Hidden;
               // The "d" argument and the shared path make the helper replace the compressed file
               // in place.
-              startInfo.Arguments = $"d {apdd_decomp_tempPath} {apdd_decomp_tempPath}";
+              startInfo.Arguments = $"d \"{apdd_decomp_tempPath}\" \"{apdd_decomp_tempPath}\"";
 
               try
               {
@@ -163,7 +164,7 @@ namespace AP_Tool.ViewModels
         }
       }
 
-      // The channel is closed only on the normal path, including after cancellation inside the
+      // The channel is closed here on the normal path, including after cancellation inside the
       // loop.
       this.ENGPClient?.Close();
 
