@@ -168,12 +168,13 @@ namespace AP_Tool.ViewModels
                         {
                             // Convert & Store new Raw Data
                             _engp_data_raw = GenericHelpers.StringToByteArray(ENGP_Data.Split('\n')[1].Replace("0x", ""));
+                            Array.Reverse(_engp_data_raw);
 
                             // Convert data string from decimal to selected format
                             if (value == "byte array")
                             {
                                 var sb = new System.Text.StringBuilder(_engp_data_raw.Length * 2);
-                                foreach (byte b in _engp_data_raw.Reverse())
+                                foreach (byte b in _engp_data_raw)
                                     sb.AppendFormat("0x{0:x2} ", b);
                                 ENGP_Data = (sb.ToString()).TrimEnd();
                             }
@@ -218,12 +219,13 @@ namespace AP_Tool.ViewModels
                         {
                             // Convert & Store new Raw Data
                             _engp_data_raw = GenericHelpers.StringToByteArray(ENGP_Data.Split('\n')[1].Replace("0x", ""));
+                            Array.Reverse(_engp_data_raw);
 
                             // Convert data string from float to selected format
                             if (value == "byte array")
                             {
                                 var sb = new System.Text.StringBuilder(_engp_data_raw.Length * 2);
-                                foreach (byte b in _engp_data_raw.Reverse())
+                                foreach (byte b in _engp_data_raw)
                                     sb.AppendFormat("0x{0:x2} ", b);
                                 ENGP_Data = (sb.ToString()).TrimEnd();
                             }
