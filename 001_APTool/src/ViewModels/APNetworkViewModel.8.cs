@@ -228,9 +228,8 @@ namespace AP_Tool.ViewModels
                                 // this AP is not connected, stop trying to read data 
                                 OptionItem option_item = (from o in log_options where o.Identifier == 7 select o).FirstOrDefault();
 
-                                // FirstOrDefault gives null when option 7 is not in log_options.
-                                // Reading Identifier on it then throws, which the outer catch
-                                // logs.
+                                // FirstOrDefault gives an empty item (Identifier 0) when option 7 is
+                                // not in log_options. No record is written for the module then.
                                 if (option_item.Identifier == 7)
                                 {
                                     // MSER value layout: 2 bytes module index, then 4 bytes Unix
@@ -255,11 +254,10 @@ namespace AP_Tool.ViewModels
                             }
                             else
                             {
-                                // StartNew with an async lambda gives back a Task<Task>. WhenAll
-                                // below then waits only until each lambda reaches its first await,
-                                // not until it finishes. The semaphore still limits how many
-                                // lambdas are running at once, and the time measured below does
-                                // not include the reads that are still going on.
+                                // StartNew with an async lambda gives back a Task<Task>. Unwrap
+                                // gives a task that ends when the lambda finishes, so WhenAll
+                                // below waits for all reads. The semaphore limits how many
+                                // lambdas are running at once.
                                 triggerOnSendDataTasks[i] = Task.Factory.StartNew(async () =>
                                 {
                                     try
@@ -661,7 +659,7 @@ namespace AP_Tool.ViewModels
                                             // semaphore might already be disposed when function returns -> catch otherwise unhandled exception
                                         }
                                     }
-                                }, token);
+                                }, token).Unwrap();
                             }
                         }
 
@@ -694,11 +692,12 @@ namespace AP_Tool.ViewModels
                             }
                             lock (temp_update_values_old)
                             {
-                                // The snapshot is only replaced when the number of modules
-                                // changes. With an equal length, the old array is kept.
-                                if (temp_update_values != null && temp_update_values.Length != temp_update_values_old.Length)
+                                // The snapshot array is only replaced when the number of modules
+                                // changes. The values are copied into it on every run.
+                                if (temp_update_values != null)
                                 {
-                                    temp_update_values_old = new ap_module_update_values[temp_update_values.Length];
+                                    if (temp_update_values.Length != temp_update_values_old.Length)
+                                        temp_update_values_old = new ap_module_update_values[temp_update_values.Length];
                                     temp_update_values.CopyTo(temp_update_values_old, 0);
                                 }
                             }
