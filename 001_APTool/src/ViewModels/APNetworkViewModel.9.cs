@@ -27,10 +27,9 @@ namespace AP_Tool.ViewModels
             {
                 version = log_data_bytes[4];
                 List<TLV> tlvs;
-                // Records start after the four tag bytes, so the version byte at index 4 is handed
-                // to the TLV parser as the first byte; only OPTS, MSER, PDIN and PDOU records are
-                // kept.
-                TLVParser.ParseTLVArray(ref log_data_bytes, 4, (uint)log_data_bytes.Length - 4, 2, 4, new List<string>
+                // Records start after the four tag bytes and the version byte at index 4; only
+                // OPTS, MSER, PDIN and PDOU records are kept.
+                TLVParser.ParseTLVArray(ref log_data_bytes, 5, (uint)log_data_bytes.Length - 5, 2, 4, new List<string>
                 {
                     "OPTS", "MSER", "PDIN", "PDOU"
                 }, out tlvs);
