@@ -465,6 +465,7 @@ namespace AP_Tool.ViewModels
                         {
                             protErrorValues[module] = new LineSeries() { LineStyle = LineStyle.Dash, Color = color, Title = "Prot " + title };
                             decEvErrorValues[module] = new LineSeries() { LineStyle = LineStyle.Dot, Color = color, Title = "Dec " + title };
+                            PUAlignValues[module] = new LineSeries() { LineStyle = LineStyle.DashDot, Color = color, Title = "PUAlign " + title };
                         }
                     }
                     #endregion
@@ -693,10 +694,10 @@ namespace AP_Tool.ViewModels
                     // The voltage x axis uses timestamps only if the time array is at least as
                     // long as the U(elsen) array. U(load) is added only for cycles it actually
                     // covers.
+                    UelsenValue[1] = new LineSeries() { Title = "U(load)" };
                     if (SelectedItem.LogDataUelsen != null)
                     {
                         UelsenValue[0] = new LineSeries() { Title = "U(elsen)" };
-                        UelsenValue[1] = new LineSeries() { Title = "U(load)" };
                         for (int cycle = 0; cycle < SelectedItem.LogDataUelsen.Length; cycle++)
                         {
                             if (SelectedItem.LogDataTime != null && SelectedItem.LogDataTime.Length >= SelectedItem.LogDataUelsen.Length)
@@ -716,6 +717,16 @@ namespace AP_Tool.ViewModels
                                     UelsenValue[1].Points.Add(new DataPoint(cycle, SelectedItem.LogDataUload[cycle]));
                                 }
                             }
+                        }
+                    }
+                    else if (SelectedItem.LogDataUload != null)
+                    {
+                        for (int cycle = 0; cycle < SelectedItem.LogDataUload.Length; cycle++)
+                        {
+                            if (SelectedItem.LogDataTime != null && SelectedItem.LogDataTime.Length >= SelectedItem.LogDataUload.Length)
+                                UelsenValue[1].Points.Add(new DataPoint((LogTimeRef ? SelectedItem.LogDataTime[cycle] - SelectedItem.LogDataTime[0] : SelectedItem.LogDataTime[cycle]), SelectedItem.LogDataUload[cycle]));
+                            else
+                                UelsenValue[1].Points.Add(new DataPoint(cycle, SelectedItem.LogDataUload[cycle]));
                         }
                     }
 
