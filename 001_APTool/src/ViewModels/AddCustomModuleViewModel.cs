@@ -139,11 +139,14 @@ namespace AP_Tool.ViewModels
                         Directory.CreateDirectory(folderPath);
                     }
 
-                    // File.Copy without overwrite throws if the target file already exists; the
-                    // catch then logs the error, but the old list entries are already gone by
-                    // then.
-                    File.Copy(ModuleToAddEdit.ImagePath, Path.Combine(new string[] { folderPath + Path.GetFileName(ModuleToAddEdit.ImagePath) }));
-                    File.Copy(ModuleToAddEdit.APDDPath, Path.Combine(new string[] { folderPath + Path.GetFileName(ModuleToAddEdit.APDDPath) }));
+                    // Existing target files are overwritten, and files already in the target
+                    // folder are not copied onto themselves.
+                    String imageTarget = Path.Combine(new string[] { folderPath + Path.GetFileName(ModuleToAddEdit.ImagePath) });
+                    String apddTarget = Path.Combine(new string[] { folderPath + Path.GetFileName(ModuleToAddEdit.APDDPath) });
+                    if (!string.Equals(Path.GetFullPath(ModuleToAddEdit.ImagePath), Path.GetFullPath(imageTarget), StringComparison.OrdinalIgnoreCase))
+                        File.Copy(ModuleToAddEdit.ImagePath, imageTarget, true);
+                    if (!string.Equals(Path.GetFullPath(ModuleToAddEdit.APDDPath), Path.GetFullPath(apddTarget), StringComparison.OrdinalIgnoreCase))
+                        File.Copy(ModuleToAddEdit.APDDPath, apddTarget, true);
 
                     // 3. Update source path to new location
                     ModuleToAddEdit.ImagePath = Path.Combine(new string[] { folderPath + Path.GetFileName(ModuleToAddEdit.ImagePath) });
