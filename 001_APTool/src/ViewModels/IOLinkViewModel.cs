@@ -783,6 +783,9 @@ namespace AP_Tool.ViewModels
             string error_msg = "";
             byte[] inputBytes = null;
 
+            if (this.SMIClient == null)
+                return;
+
             if (this.SMIClient.Init(false, out error_msg) != 0)
             {
                 this.ISDU_Data = "Write failed. No connection available.";
