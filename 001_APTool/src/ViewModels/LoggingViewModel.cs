@@ -154,7 +154,12 @@ namespace AP_Tool.ViewModels
                     }
                 }
                 catch { }
-                await System.IO.File.AppendAllTextAsync(logFilePath, msg);
+                try
+                {
+                    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(logFilePath));
+                    await System.IO.File.AppendAllTextAsync(logFilePath, msg);
+                }
+                catch { }
 
                 // The document is bound to the UI, so text is appended on the dispatcher thread.
                 // Invoke waits until that is done.
