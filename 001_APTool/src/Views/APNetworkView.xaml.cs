@@ -943,7 +943,8 @@ namespace AP_Tool.Views
                                                 }
                                             }
 
-                                            neighbor_error[j] = neigh_module.ActualAPHealthStatus.ErrorProbabilty[port_index];
+                                            if (neigh_module.ActualAPHealthStatus != null && neigh_module.ActualAPHealthStatus.ErrorProbabilty != null && neigh_module.ActualAPHealthStatus.ErrorProbabilty.Count > port_index)
+                                                neighbor_error[j] = neigh_module.ActualAPHealthStatus.ErrorProbabilty[port_index];
                                             txt[j] = "Port Name:   " + neigh_module.APPortName[port_index] + "\nNeighbor ID: " + module.APIndex.ToString();
                                             subsystems[j] = neigh_module.APSubSystem;
                                             GetPortPostion(ref neigh_module, port_index, out port_pos[j]);
@@ -1166,7 +1167,8 @@ namespace AP_Tool.Views
                                                 }
                                             }
 
-                                            neighbor_error[j] = neigh_module.ActualAPHealthStatus.ErrorProbabilty[port_index];
+                                            if (neigh_module.ActualAPHealthStatus != null && neigh_module.ActualAPHealthStatus.ErrorProbabilty != null && neigh_module.ActualAPHealthStatus.ErrorProbabilty.Count > port_index)
+                                                neighbor_error[j] = neigh_module.ActualAPHealthStatus.ErrorProbabilty[port_index];
                                             txt[j] = "Port Name:   " + neigh_module.APPortName[port_index] + "\nNeighbor ID: " + module.APIndex.ToString();
                                             subsystems[j] = neigh_module.APSubSystem;
                                             GetPortPostion(ref neigh_module, port_index, out port_pos[j]);
@@ -1381,7 +1383,8 @@ namespace AP_Tool.Views
                                             else
                                             {
                                                 sport[j] = true;
-                                                neighbor_error[j] = neigh_module.ActualAPHealthStatus.ErrorProbabilty[port_index];
+                                                if (neigh_module.ActualAPHealthStatus != null && neigh_module.ActualAPHealthStatus.ErrorProbabilty != null && neigh_module.ActualAPHealthStatus.ErrorProbabilty.Count > port_index)
+                                                    neighbor_error[j] = neigh_module.ActualAPHealthStatus.ErrorProbabilty[port_index];
                                                 txt[j] = "Port Name:\t" + neigh_module.APPortName[port_index] + "\nPU ID:\t\t" + APHelpers.GetPUID(neigh_module, port_index).ToString() + "\nNeighbor ID:\t" + module.APIndex.ToString();
 
                                                 neigh_pu_id[j] = APHelpers.GetPUID(neigh_module, port_index);
@@ -2833,8 +2836,8 @@ namespace AP_Tool.Views
                 {
                     if (aPModuleIds == null)
                     {
-                        // ParentModel is dereferenced here before the null check on the next line.
-                        aPModuleIds = new ObservableCollection<APModuleId>(new APModuleIds(apnview.ParentModel.AdditionalModuleConfiguration).AP_Modules);
+                        // Without a ParentModel the catalogue is built without additional configuration.
+                        aPModuleIds = new ObservableCollection<APModuleId>(new APModuleIds(apnview.ParentModel != null ? apnview.ParentModel.AdditionalModuleConfiguration : null).AP_Modules);
                         if (apnview.ParentModel != null && apnview.ParentModel.AdditionalModuleConfiguration != null && apnview.ParentModel.AdditionalModuleConfiguration.AdditionalModulesV1 != null)
                         {
                             foreach (var am in apnview.ParentModel.AdditionalModuleConfiguration.AdditionalModulesV1)
@@ -2904,7 +2907,7 @@ namespace AP_Tool.Views
                             // Matches on the configurator ident code. Types with no ident code can
                             // never be chosen.
                             var idents = aPModuleIds.Where(z => z.IdentCode != null && z.IdentCode.Equals(mod.IdentCode));
-                            if (idents != null)
+                            if (idents != null && idents.Any())
                             {
                                 // One ident code can belong to several catalogue entries. The
                                 // system type of the code picks "AP-I" for AP_I or "AP-A" for
