@@ -167,7 +167,7 @@ namespace AP_Tool.Views
             bool default_iol_display = false;
             double width_main_module = (view as FrameworkElement).ActualHeight * max_width_relation_main_module;
             double iol_size = 0;
-            List<Point> startpoints = new List<Point>();
+            Dictionary<int, Point> startpoints = new Dictionary<int, Point>();
             // The image always takes 80% of the list view height, so the port offsets scale with
             // it.
             if (module_image != null)
@@ -202,7 +202,7 @@ namespace AP_Tool.Views
                                 // Converted from image coordinates to canvas coordinates so that
                                 // markers and cables share one origin.
                                 Point tp = module_image.TranslatePoint(p, cvIOLItems);
-                                startpoints.Add(tp);
+                                startpoints[i] = tp;
                                 var node_ell = new Ellipse()
                                 {
                                     Stroke = Brushes.Black,
@@ -277,7 +277,7 @@ namespace AP_Tool.Views
                     Canvas.SetTop(node_ell, startpoint.Y + 5);
                     Canvas.SetLeft(node_ell, startpoint.X + 8);
                     // Deactivated ports get a gray dot but no cable.
-                    if (!(viewModel.SelectedIOLMaster.IOLDeviceList[i].Status == IOLPortStatus.DEACTIVATED))
+                    if (!(viewModel.SelectedIOLMaster.IOLDeviceList[i].Status == IOLPortStatus.DEACTIVATED) && startpoints.ContainsKey(i))
                     {
                         // Shifts the cable end toward the dot's horizontal centre.
                         startpoint.X = startpoint.X + (3 + iol_size / 2);
