@@ -69,7 +69,7 @@ namespace AP_Tool.Views
                             IOLinkViewModel ioLinkView = (tabViewItem.Content as IOLinkView).DataContext as IOLinkViewModel;
                             // Tabs are matched by network reference, so a single tab serves every
                             // module of that network.
-                            if (ioLinkView.SelectedIOLMaster.ApNetworkModelRef.Equals(module.ApNetworkModelRef))
+                            if ((ioLinkView.SelectedIOLMaster ?? ioLinkView.IOLMasterList?.FirstOrDefault())?.ApNetworkModelRef?.Equals(module.ApNetworkModelRef) == true)
                             {
                                 module.ApNetworkModelRef.ParentModel.SelectedTab = tabViewItem;
                                 // If the module isn't in that tab's list, the selection becomes
