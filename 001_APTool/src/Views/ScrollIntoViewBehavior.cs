@@ -68,7 +68,7 @@ namespace AP_Tool.Views
         {
             // The property is read by reflection, so the view model must expose a public property
             // named exactly SelectedItem.
-            if (e.PropertyName.Equals("SelectedItem") && Grid is not null)
+            if (e.PropertyName == "SelectedItem" && Grid is not null)
             {
                 var pi = sender.GetType().GetProperty(e.PropertyName);
                 var scrollIntoViewObject = pi.GetValue(sender, null);
