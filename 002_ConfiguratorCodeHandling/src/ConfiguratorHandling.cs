@@ -59,7 +59,8 @@ namespace ConfiguratorCode_Handling
 				requestStream.Close();
 
                 // Response
-                HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+                using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
+                {
                 if (webResponse.StatusCode == HttpStatusCode.OK)
                 {
                     StreamReader reader = new StreamReader(webResponse.GetResponseStream());
@@ -130,6 +131,7 @@ namespace ConfiguratorCode_Handling
                         }
                     }
 
+                }
                 }
             }
             catch
