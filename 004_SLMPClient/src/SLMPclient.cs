@@ -63,6 +63,8 @@ namespace SLMP_Client
             if (!ipAddrInterface.Equals(new IPAddress(0)))
             {
                 slmp_client_close();
+                ipAddrInterface = new IPAddress(0);
+                macAddr = new byte[6];
             }
 
             if ((ret = slmp_client_init(BitConverter.ToUInt32(ip_addr_iface.GetAddressBytes(), 0), mac_addr)) != 0)
@@ -101,7 +103,7 @@ namespace SLMP_Client
         {
             node = new SLMPServer();
 
-            if (index > slmp_client_node_search_count())
+            if (index >= slmp_client_node_search_count())
             {
                 return 1;
             }
