@@ -38,13 +38,18 @@ namespace Json_Handling
         }
 
         /// <summary>
-        /// Runs for every assembly the runtime cannot resolve, whatever its name, and always
-        /// answers with Newtonsoft.Json, either the loaded copy or the one from the fixed folder.
+        /// Runs for every assembly the runtime cannot resolve, but answers only a request for
+        /// Newtonsoft.Json, with either the loaded copy or the one from the fixed folder.
         /// </summary>
         private Assembly MyResolveEventHandler(object sender, ResolveEventArgs args)
         {
             try
             {
+                if (new AssemblyName(args.Name).Name != "Newtonsoft.Json")
+                {
+                    return null;
+                }
+
                 // Try to find the assembly in the current AppDomain
                 var alreadyLoadedAssembly = AppDomain.CurrentDomain.GetAssemblies()
                     .Where(a => a.GetName().Name == "Newtonsoft.Json")
