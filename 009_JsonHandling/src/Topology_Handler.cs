@@ -118,11 +118,11 @@ namespace Json_Handling
         }
 
         /// <summary>
-        /// Bytes are decoded as ASCII, so every byte above 127 becomes '?' before parsing.
+        /// Bytes are decoded as UTF-8 and a leading byte order mark is dropped before parsing.
         /// </summary>
         public int ReadTopologyArray(byte[] array, out object topobject, out int version, out string msg)
         {
-            string text = Encoding.ASCII.GetString(array);
+            string text = Encoding.UTF8.GetString(array).TrimStart('\uFEFF');
 
 
             return ReadTopologyText(text, out topobject, out version, out msg);
