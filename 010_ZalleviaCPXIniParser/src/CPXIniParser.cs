@@ -357,7 +357,7 @@ public class CPXIniParser
                         var iniText = new CPXIniText();
                         var description1 = s.Substring(1, s.IndexOf("\",") - 1);
                         iniText.Add("gb", this.GetChannelDescription(description1.Trim()));
-                        s = iniModule.ReadKey($"Channels({index1})", "de");
+                        s = iniModule.ReadKey($"Channels({index1})", "gb") == "" ? s : iniModule.ReadKey($"Channels({index1})", "de");
                         // The "de" line must have a Channels(n) entry whenever "gb" does; if it is
                         // missing, IndexOf returns -1 and Substring throws.
                         var description2 = s.Substring(1, s.IndexOf("\",") - 1);
