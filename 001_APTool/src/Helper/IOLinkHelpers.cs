@@ -753,7 +753,7 @@ namespace AP_Tool.Helper
                     if (bit_length > 32)
                         tmp_return = BitConverter.ToUInt64(tmp_buffer, 0) & (bit_length >= 64 ? ulong.MaxValue : ((1UL << bit_length) - 1));
                     else if (bit_length > 16)
-                        tmp_return = BitConverter.ToUInt32(tmp_buffer, 0) & ((uint)Math.Pow(2, bit_length) - 1);
+                        tmp_return = BitConverter.ToUInt32(tmp_buffer, 0) & (uint)((1UL << bit_length) - 1);
                     else if (bit_length > 8)
                         tmp_return = BitConverter.ToUInt16(tmp_buffer, 0) & ((ushort)Math.Pow(2, bit_length) - 1);
                     else
@@ -764,7 +764,7 @@ namespace AP_Tool.Helper
                 // example, a 12-bit field holding all ones reads as 4095, not -1.
                 case IOLinkSimpleDataTypeE.IntegerT:
                     if (bit_length > 32)
-                        tmp_return = BitConverter.ToInt64(tmp_buffer, 0) & ((long)Math.Pow(2, bit_length) - 1);
+                        tmp_return = BitConverter.ToInt64(tmp_buffer, 0) & (bit_length >= 64 ? -1L : ((1L << bit_length) - 1));
                     else if (bit_length > 16)
                         tmp_return = BitConverter.ToInt32(tmp_buffer, 0) & unchecked((int)((1L << bit_length) - 1));
                     else if (bit_length > 8)
@@ -1766,13 +1766,13 @@ namespace AP_Tool.Helper
                                                             (tmp == null ? "" : tmp.value), AP_Tool.ObjectModels.APIODD.IODDVersion.IODD_1_1);
                 existingIODD.Add(fileData);
                 iODDItem = fileData;
-                AP_Tool.ObjectModels.APIODD.IODDDBFile.WriteNewFile(ioddDBPath, existingIODD, minorVersion);
                 Directory.CreateDirectory(foldernamePath);
-                File.Copy(ioddFilePath, Path.Combine(foldernamePath, Path.GetFileName(ioddFilePath)));
+                File.Copy(ioddFilePath, Path.Combine(foldernamePath, Path.GetFileName(ioddFilePath)), true);
                 //copy reference files
-                File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol));
-                File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon));
-                File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name));
+                File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), true);
+                File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), true);
+                File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), true);
+                AP_Tool.ObjectModels.APIODD.IODDDBFile.WriteNewFile(ioddDBPath, existingIODD, minorVersion);
                 try
                 {
                     File.Copy(CombineWithinFolder(Path.GetDirectoryName(ioddFilePath), ioLinkCommNetworkProfile?.TransportLayers.PhysicalLayer.Connection[0].connectionSymbol), CombineWithinFolder(foldernamePath, ioLinkCommNetworkProfile?.TransportLayers.PhysicalLayer.Connection[0].connectionSymbol));
@@ -1816,13 +1816,13 @@ namespace AP_Tool.Helper
                                                             firstVar, AP_Tool.ObjectModels.APIODD.IODDVersion.IODD_1_0_1);
                     existingIODD.Add(fileData);
                     iODDItem = fileData;
-                    AP_Tool.ObjectModels.APIODD.IODDDBFile.AppendToFile(ioddDBPath, existingIODD, minorVersion);
                     System.IO.Directory.CreateDirectory(foldernamePath);
-                    System.IO.File.Copy(ioddFilePath, System.IO.Path.Combine(foldernamePath, System.IO.Path.GetFileName(ioddFilePath)));
+                    System.IO.File.Copy(ioddFilePath, System.IO.Path.Combine(foldernamePath, System.IO.Path.GetFileName(ioddFilePath)), true);
                     //copy reference files
-                    System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol));
-                    System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon));
-                    System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name));
+                    System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), true);
+                    System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), true);
+                    System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), true);
+                    AP_Tool.ObjectModels.APIODD.IODDDBFile.AppendToFile(ioddDBPath, existingIODD, minorVersion);
                     return 0;
                 }
                 else
@@ -1845,13 +1845,13 @@ namespace AP_Tool.Helper
                                                             firstVar, AP_Tool.ObjectModels.APIODD.IODDVersion.IODD_1_0_1);
                 existingIODD.Add(fileData);
                 iODDItem = fileData;
-                AP_Tool.ObjectModels.APIODD.IODDDBFile.WriteNewFile(ioddDBPath, existingIODD, minorVersion);
                 System.IO.Directory.CreateDirectory(foldernamePath);
-                System.IO.File.Copy(ioddFilePath, System.IO.Path.Combine(foldernamePath, System.IO.Path.GetFileName(ioddFilePath)));
+                System.IO.File.Copy(ioddFilePath, System.IO.Path.Combine(foldernamePath, System.IO.Path.GetFileName(ioddFilePath)), true);
                 //copy reference files
-                System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol));
-                System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon));
-                System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name));
+                System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceSymbol), true);
+                System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.DeviceVariantCollection.DeviceVariant[0].deviceIcon), true);
+                System.IO.File.Copy(CombineWithinFolder(System.IO.Path.GetDirectoryName(ioddFilePath), ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), CombineWithinFolder(foldernamePath, ioDevice.ProfileBody.DeviceIdentity.VendorLogo.name), true);
+                AP_Tool.ObjectModels.APIODD.IODDDBFile.WriteNewFile(ioddDBPath, existingIODD, minorVersion);
                 return 0;
             }
         }
