@@ -96,7 +96,7 @@ namespace AP_Tool.ObjectModels
             {
                 Json_Handling.APDD_Handler APDD_Handler = new Json_Handling.APDD_Handler(false);
 
-                using (FileStream fs = new FileStream(apdd_path, FileMode.Open))
+                using (FileStream fs = new FileStream(apdd_path, FileMode.Open, FileAccess.Read))
                 {
                     using (StreamReader sr = new StreamReader(fs))
                     {
