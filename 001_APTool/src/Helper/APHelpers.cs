@@ -3861,7 +3861,7 @@ namespace AP_Tool.Helper
                             is_custom = true;
                             // The user file is opened here and closed when the StreamReader is
                             // disposed.
-                            stream = new FileStream(fileName, FileMode.Open);
+                            stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                             using (StreamReader sr = new StreamReader(stream))
                             {
                                 string json = sr.ReadToEnd();
