@@ -1482,11 +1482,12 @@ namespace AP_Tool.ObjectModels
                         catch (InvalidOperationException)
                         {
                         }
-                        // Both redirected streams are read to the end before WaitForExit. So the
-                        // 3-minute timeout only starts counting once the tool has closed its
-                        // output.
+                        // Both redirected streams are read to the end before WaitForExit, stderr
+                        // in the background. So the 3-minute timeout only starts counting once the
+                        // tool has closed its output.
+                        var errTask = myProcess.StandardError.ReadToEndAsync();
                         string output = myProcess.StandardOutput.ReadToEnd();
-                        string err = myProcess.StandardError.ReadToEnd();
+                        string err = errTask.Result;
                         // 180000 ms is 3 minutes, which matches the timeout text logged below.
                         if (myProcess.WaitForExit(180000))
                         {
