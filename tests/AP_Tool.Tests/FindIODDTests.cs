@@ -57,4 +57,36 @@ public class FindIODDTests
             }
         }
     }
+
+    // A signed 4-bit input at bit offset 4 holding -1, and a 16-bit output at offset 0.
+    [Fact]
+    public void ProcessDataShowsSignedAndByteAlignedValues()
+    {
+        var signed = new IOLinkSimpleDataType { Type = IOLinkSimpleDataTypeE.IntegerT, Offset = 4, Length = 4 };
+        var word = new IOLinkSimpleDataType { Type = IOLinkSimpleDataTypeE.UIntegerT, Offset = 0, Length = 16 };
+        var device = new IOLDevice
+        {
+            ProcessDataIODD = new IOLinkProcessData
+            {
+                PDIn = new() { new IOLinkData { BitLength = 8, DataCollection = new() { signed } } },
+                PDOut = new() { new IOLinkData { BitLength = 16, DataCollection = new() { word } } },
+            },
+            ProcessDataInRawValue = new byte[] { 0xF0 },
+            ProcessDataOutRawValue = new byte[] { 0x12, 0x34 },
+        };
+
+        device.UpdateSingleIO(true);
+
+        Assert.Equal(-1L, signed.Value);
+        Assert.Equal(0x1234UL, word.Value);
+    }
+
+    // One diagnosis entry with qualifier 0x10 and event code 0x1800, sent big-endian.
+    [Fact]
+    public void PortStatusReadsEventCodesBigEndian()
+    {
+        var status = new SMIPortStatus();
+        Assert.Equal(0, status.ParseRawDataContent(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0x01, 0x02, 0, 0, 0, 0x03, 1, 0x10, 0x18, 0x00 }));
+        Assert.Equal((ushort)0x1800, Assert.Single(status.DiagEntries).EventCode);
+    }
 }
