@@ -659,7 +659,7 @@ namespace AP_Tool.ViewModels
                                             // semaphore might already be disposed when function returns -> catch otherwise unhandled exception
                                         }
                                     }
-                                }, token).Unwrap();
+                                }, CancellationToken.None).Unwrap();
                             }
                         }
 
