@@ -276,7 +276,7 @@ namespace AP_Tool.ViewModels
                                                         if (((APMasterModule.ModuleCode.Equals(8323) || APMasterModule.ModuleCode.Equals(12421)) && GenHelpers.IsVersionEqualLater(APMasterModule.SWRevision, "v1.4.42"))
                                                             || ((APMasterModule.ModuleCode.Equals(8324) || APMasterModule.ModuleCode.Equals(8325) || APMasterModule.ModuleCode.Equals(12422)) && GenHelpers.IsVersionEqualLater(APMasterModule.SWRevision, "v1.5.41"))
                                                             || ((APMasterModule.ModuleCode.Equals(8321) || APMasterModule.ModuleCode.Equals(12417) || APMasterModule.ModuleCode.Equals(12418) || APMasterModule.ModuleCode.Equals(12419)) && GenHelpers.IsVersionEqualLater(APMasterModule.SWRevision, "v1.4.23"))
-                                                            || ((APHelpers.IsAPMasterModule(APMasterModule.ModuleCode) && !(new List<int>() { 8321, 8322, 8323, 8325, 12417, 21418, 21419, 12421, 12422 }.Contains(APMasterModule.ModuleCode)))))
+                                                            || ((APHelpers.IsAPMasterModule(APMasterModule.ModuleCode) && !(new List<int>() { 8321, 8322, 8323, 8324, 8325, 12417, 12418, 12419, 12421, 12422 }.Contains(APMasterModule.ModuleCode)))))
                                                         {
                                                             // Tasks finish in any order, so Math.Min keeps the
                                                             // earliest marker seen.
@@ -367,7 +367,7 @@ namespace AP_Tool.ViewModels
                         || APMasterModule.ModuleCode.Equals(8325) || APMasterModule.ModuleCode.Equals(8326)
                         || APMasterModule.ModuleCode.Equals(12421) || APMasterModule.ModuleCode.Equals(12422)
                         || ((APMasterModule.ModuleCode.Equals(8321) || APMasterModule.ModuleCode.Equals(12417) || APMasterModule.ModuleCode.Equals(12418) || APMasterModule.ModuleCode.Equals(12419)) && GenHelpers.IsVersionEqualLater(APMasterModule.SWRevision, "v1.4.23"))
-                        || ((APHelpers.IsAPMasterModule(APMasterModule.ModuleCode) && !(new List<int>() { 8321, 8322, 8323, 8325, 12417, 21418, 21419, 12421, 12422 }.Contains(APMasterModule.ModuleCode)))))
+                        || ((APHelpers.IsAPMasterModule(APMasterModule.ModuleCode) && !(new List<int>() { 8321, 8322, 8323, 8324, 8325, 12417, 12418, 12419, 12421, 12422 }.Contains(APMasterModule.ModuleCode)))))
                         {
                             // The marker entry stays in diagTrace. Example: 10 entries with the
                             // marker at 4 give entries 1 to 4 here and 5 to 10 in historyTrace.
@@ -434,7 +434,7 @@ namespace AP_Tool.ViewModels
                                             || APMasterModule.ModuleCode.Equals(8325) || APMasterModule.ModuleCode.Equals(8326)
                                             || APMasterModule.ModuleCode.Equals(12421) || APMasterModule.ModuleCode.Equals(12422)
                                             || ((APMasterModule.ModuleCode.Equals(8321) || APMasterModule.ModuleCode.Equals(12417) || APMasterModule.ModuleCode.Equals(12418) || APMasterModule.ModuleCode.Equals(12419)) && GenHelpers.IsVersionEqualLater(APMasterModule.SWRevision, "v1.4.23"))
-                                            || ((APHelpers.IsAPMasterModule(APMasterModule.ModuleCode) && !(new List<int>() { 8321, 8322, 8323, 8325, 12417, 21418, 21419, 12421, 12422 }.Contains(APMasterModule.ModuleCode)))))
+                                            || ((APHelpers.IsAPMasterModule(APMasterModule.ModuleCode) && !(new List<int>() { 8321, 8322, 8323, 8324, 8325, 12417, 12418, 12419, 12421, 12422 }.Contains(APMasterModule.ModuleCode)))))
                                             {
                                                 if (updateHistoryTrace)
                                                 {
