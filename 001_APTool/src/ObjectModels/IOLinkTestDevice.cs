@@ -1070,14 +1070,15 @@ namespace AP_Tool.ObjectModels
                         try
                         {
                             // Decimal text is "value\n0xHEX". Only the hex line is parsed, so it
-                            // comes back in big-endian order. The byte-array output reverses it to
-                            // restore the little-endian order used for decimal conversion, e.g.
-                            // "0x1234" becomes "0x34 0x12".
+                            // comes back in big-endian order. It is reversed to restore the
+                            // little-endian order used for decimal conversion, e.g. "0x1234"
+                            // becomes "0x34 0x12".
                             _isdu_data_raw = StringToByteArray(ISDU_Data.Split('\n')[1].Replace("0x", ""));
+                            Array.Reverse(_isdu_data_raw);
                             if (value == "byte array")
                             {
                                 var sb = new System.Text.StringBuilder(_isdu_data_raw.Length * 2);
-                                foreach (byte b in _isdu_data_raw.Reverse<byte>())
+                                foreach (byte b in _isdu_data_raw)
                                 {
                                     sb.AppendFormat("0x{0:x2} ", b);
                                 }
@@ -1085,9 +1086,6 @@ namespace AP_Tool.ObjectModels
                             }
                             else if (value == "string")
                             {
-                                // The string conversion does not reverse the bytes, so characters
-                                // come out in the hex line's order, not in the original byte
-                                // order.
                                 foreach (var b in _isdu_data_raw)
                                 {
                                     if (b > 127)
