@@ -1077,15 +1077,16 @@ namespace AP_Tool.ViewModels
                             // Only the second line, the hex form, is parsed. Decimal text without
                             // a "\n0x..." line throws here and is logged.
                             this._isdu_data_raw = GenericHelpers.StringToByteArray(ISDU_Data.Split('\n')[1].Replace("0x", ""));
+                            // The bytes are reversed because the hex line is written most
+                            // significant first, while BitConverter produced them in host
+                            // order. This gives the bytes back in the order the device sent
+                            // them, e.g. "0x0201" becomes "0x01 0x02".
+                            Array.Reverse(this._isdu_data_raw);
                             if (value == "byte array")
                             {
                                 StringBuilder sb = new StringBuilder(this._isdu_data_raw.Length * 2);
 
-                                // The bytes are reversed because the hex line is written most
-                                // significant first, while BitConverter produced them in host
-                                // order. This gives the byte array back in the order the device
-                                // sent it, e.g. "0x0201" becomes "0x01 0x02".
-                                foreach (byte b in this._isdu_data_raw.Reverse())
+                                foreach (byte b in this._isdu_data_raw)
                                 {
                                     sb.AppendFormat("0x{0:x2} ", b);
                                 }
