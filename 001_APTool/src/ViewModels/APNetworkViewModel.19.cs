@@ -553,9 +553,9 @@ namespace AP_Tool.ViewModels
                     object topologyObject = null;
                     int topologyVersion = 0;
 
-                    // The blob is decoded as ASCII text. Whether the parse succeeds is judged only
+                    // The blob is decoded as UTF-8 text. Whether the parse succeeds is judged only
                     // by topologyObject being non-null. The returned error text is not used.
-                    topologyHandler.ReadTopologyText(Encoding.ASCII.GetString(apnetwork_data, 0, apnetwork_data.Length), out topologyObject, out topologyVersion, out error);
+                    topologyHandler.ReadTopologyArray(apnetwork_data, out topologyObject, out topologyVersion, out error);
                     if (topologyObject == null) return;
 
                     // First throws when the master index is missing from APList. The catch below
