@@ -165,7 +165,7 @@ namespace AP_Tool.ViewModels
 
                                     object readtext = null;
                                     int topologyversion = -1;
-                                    topology_Handler.ReadTopologyText(System.Text.Encoding.ASCII.GetString(output, 0, output.Length), out readtext, out topologyversion, out msg);
+                                    topology_Handler.ReadTopologyArray(output, out readtext, out topologyversion, out msg);
                                     if (readtext == null)
                                     {
                                         CreateLogEntry(LogLevel.Error, "Failed to parse AP topology File: " + msg);
