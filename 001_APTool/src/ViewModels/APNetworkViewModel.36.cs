@@ -733,7 +733,7 @@ namespace AP_Tool.ViewModels
                             Topology_Handler topo = new Topology_Handler();
                             object? topology = null;
                             int version = -1;
-                            topo.ReadTopologyText(Encoding.ASCII.GetString(topology_json_data, 0, topology_json_data.Length), out topology, out version, out msg);
+                            topo.ReadTopologyArray(topology_json_data, out topology, out version, out msg);
 
                             if (topology == null)
                             {
