@@ -121,6 +121,14 @@ public class CPXIniParserTests
     }
 
     [Fact]
+    public void ModuleWithoutChannelsGetsDefaultChannel()
+    {
+        var parser = Parse(Ini + "\n[Module21]\nde_Text=\"Ohne Kanaele\"\ngb_Text=\"No channels\"\n");
+        CPXIniModuleChannel channel = Assert.Single(parser.Modules.Single(m => m.Id == 21).Channels);
+        Assert.Equal("Standard", channel.Description["de"]);
+    }
+
+    [Fact]
     public void MissingRequiredKeyOrSectionThrows()
     {
         var parser = Parse(Ini + "\n[Param7]\ngb_Text=\"No format\"\nde_Text=\"Kein Format\"\n");
