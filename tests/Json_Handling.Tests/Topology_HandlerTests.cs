@@ -44,6 +44,17 @@ public class Topology_HandlerTests
     }
 
     [Fact]
+    public void ReadTopologyArray_Utf8WithBom_GivesV1()
+    {
+        byte[] bytes = new byte[] { 0xEF, 0xBB, 0xBF }.Concat(File.ReadAllBytes("Data/topology_v1.json")).ToArray();
+
+        int rc = handler.ReadTopologyArray(bytes, out object topology, out _, out _);
+
+        Assert.Equal(0, rc);
+        Assert.Equal(8001u, Assert.IsType<APTopology_v1>(topology).ApDeviceList.Single().ModuleCode);
+    }
+
+    [Fact]
     public void ReadTopologyFile_MissingFile_Returns1()
     {
         int rc = handler.ReadTopologyFile("Data/missing.json", out object topology, out int version, out string msg);
