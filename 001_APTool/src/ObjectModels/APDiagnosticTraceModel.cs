@@ -233,27 +233,27 @@ namespace AP_Tool.ObjectModels
                         // than the bytes left, is swallowed by the outer catch. Diagnosis then
                         // keeps whatever text was appended so far.
                         Diagnosis += "\r\n  - ICP Fieldbus ID: " + ICP_Datatypes.ToFriendly_FBIE_ID(fieldbus_type) + "\r\n";
-                        string druid = "0x";
+                        string diagIdHex = "0x";
                         // arguments[2] is the width in bytes of the value. Widths 1, 2, 4 and 8
                         // are read little-endian from offset 3. Width 3 and any other width leave
                         // the text as a bare "0x".
                         switch (arguments[2])
                         {
                             case 1:
-                                druid += arguments[3].ToString("X2");
+                                diagIdHex += arguments[3].ToString("X2");
                                 break;
                             case 2:
-                                druid += BitConverter.ToUInt16(arguments.ToArray(), 3).ToString("X4");
+                                diagIdHex += BitConverter.ToUInt16(arguments.ToArray(), 3).ToString("X4");
                                 // Only a two-byte value is taken as an IO-Link event code. With
                                 // any other width the code stays 0xFFFF, and the lookup falls back
                                 // to "Unknown".
                                 iol_event_code = BitConverter.ToUInt16(arguments.ToArray(), 3);
                                 break;
                             case 4:
-                                druid += BitConverter.ToUInt32(arguments.ToArray(), 3).ToString("X8");
+                                diagIdHex += BitConverter.ToUInt32(arguments.ToArray(), 3).ToString("X8");
                                 break;
                             case 8:
-                                druid += BitConverter.ToUInt64(arguments.ToArray(), 3).ToString("X16");
+                                diagIdHex += BitConverter.ToUInt64(arguments.ToArray(), 3).ToString("X16");
                                 break;
                             case 3:
                                 break;
@@ -272,23 +272,23 @@ namespace AP_Tool.ObjectModels
                             }
                             if (iol_event == null)
                             {
-                                Diagnosis += "  - IO-Link Event: Unknown error/Reserved (" + druid + ")";
+                                Diagnosis += "  - IO-Link Event: Unknown error/Reserved (" + diagIdHex + ")";
                             }
                             else
                             {
-                                Diagnosis += "  - IO-Link Event: " + iol_event.Description + " (" + druid + ")";
+                                Diagnosis += "  - IO-Link Event: " + iol_event.Description + " (" + diagIdHex + ")";
                             }
                         }
                         else
                         {
-                            Diagnosis += "  - Fieldbus Diagnosis ID: " + druid;
+                            Diagnosis += "  - Fieldbus Diagnosis ID: " + diagIdHex;
                         }
 
 
                         try
                         {
                             List<AP_ICP_Argument> ap_arguments = new List<AP_ICP_Argument>();
-                            // we're skipping the druid in the arguments....
+                            // we're skipping the diagnosis id in the arguments....
                             byte[] args = arguments.Skip(3 + arguments[2]).Take(ecp_length - (2 + arguments[2])).ToArray();
                             // Flag bit 0x40 marks the bytes as typed ICP arguments. Without it
                             // they are dumped as raw hex.

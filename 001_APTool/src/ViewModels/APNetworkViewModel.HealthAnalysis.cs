@@ -573,15 +573,15 @@ namespace AP_Tool.ViewModels
                 else
                     delta = "Unlimited";
 
-                TimeSpan ats = healthAnalysisStopWatch.Elapsed;
-                String ats_ = "";
+                TimeSpan elapsed = healthAnalysisStopWatch.Elapsed;
+                String elapsedText = "";
 
-                if (ats.Days > 0)
-                    ats_ = ats.ToString(@"dd\.hh\:mm\:ss") + " days";
+                if (elapsed.Days > 0)
+                    elapsedText = elapsed.ToString(@"dd\.hh\:mm\:ss") + " days";
                 else
-                    ats_ = ats.ToString(@"hh\:mm\:ss") + " hours";
+                    elapsedText = elapsed.ToString(@"hh\:mm\:ss") + " hours";
 
-                this.ModelStatus = "Health Analysis  -  Time elapsed: " + ats_ + " - Time remaining: " + delta;
+                this.ModelStatus = "Health Analysis  -  Time elapsed: " + elapsedText + " - Time remaining: " + delta;
             }
             catch { }
             // The duration check sits outside the try block, so it still runs when formatting the

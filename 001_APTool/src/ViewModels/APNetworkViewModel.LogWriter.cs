@@ -17,7 +17,7 @@ namespace AP_Tool.ViewModels
       /// Starts process-data diagnostics for the current online session by passing its onlineToken
       /// to threadPDDiag.
       /// </summary>
-      private void qa()
+      private void RunPDDiagnostics()
       {
          threadPDDiag(onlineToken);
       }

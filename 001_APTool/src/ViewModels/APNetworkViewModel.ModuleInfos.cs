@@ -35,7 +35,7 @@ namespace AP_Tool.ViewModels
         public void GetModuleSMIInfos(ushort apindex, ref APModule module, CancellationToken ct)
         {
             string sResponse = null;
-            byte[] invar = null;
+            byte[] isduData = null;
             Direct_Parameter_Page dpPage = new Direct_Parameter_Page();
             if (module.IOLDeviceList == null)
                 return;
@@ -56,25 +56,25 @@ namespace AP_Tool.ViewModels
                     module.IOLDeviceList[apSlot].DPPage = dpPage;
                     // A failed ISDU read leaves the earlier string in place, for example the "n/a"
                     // default.
-                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 16, 0, ref invar, ref sResponse) == 0)
+                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 16, 0, ref isduData, ref sResponse) == 0)
                     {
-                        module.IOLDeviceList[apSlot].VendorName = System.Text.Encoding.UTF8.GetString(invar);
+                        module.IOLDeviceList[apSlot].VendorName = System.Text.Encoding.UTF8.GetString(isduData);
                     }
-                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 18, 0, ref invar, ref sResponse) == 0)
+                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 18, 0, ref isduData, ref sResponse) == 0)
                     {
-                        module.IOLDeviceList[apSlot].ProductName = System.Text.Encoding.UTF8.GetString(invar);
+                        module.IOLDeviceList[apSlot].ProductName = System.Text.Encoding.UTF8.GetString(isduData);
                     }
-                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 21, 0, ref invar, ref sResponse) == 0)
+                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 21, 0, ref isduData, ref sResponse) == 0)
                     {
-                        module.IOLDeviceList[apSlot].SerialNumber = System.Text.Encoding.UTF8.GetString(invar);
+                        module.IOLDeviceList[apSlot].SerialNumber = System.Text.Encoding.UTF8.GetString(isduData);
                     }
-                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 22, 0, ref invar, ref sResponse) == 0)
+                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 22, 0, ref isduData, ref sResponse) == 0)
                     {
-                        module.IOLDeviceList[apSlot].HWRevision = System.Text.Encoding.UTF8.GetString(invar);
+                        module.IOLDeviceList[apSlot].HWRevision = System.Text.Encoding.UTF8.GetString(isduData);
                     }
-                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 23, 0, ref invar, ref sResponse) == 0)
+                    if (SMIClient.ReadISDU(apindex, (byte)(apSlot + 1), 23, 0, ref isduData, ref sResponse) == 0)
                     {
-                        module.IOLDeviceList[apSlot].FWRevision = System.Text.Encoding.UTF8.GetString(invar);
+                        module.IOLDeviceList[apSlot].FWRevision = System.Text.Encoding.UTF8.GetString(isduData);
                     }
                 }
             }

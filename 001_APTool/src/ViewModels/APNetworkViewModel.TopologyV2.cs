@@ -337,10 +337,10 @@ namespace AP_Tool.ViewModels
                     // Every extra line gets the next sub-system number; the main line keeps 0.
                     ap_sub_system++;
                     res = null;
-                    var aaa = topology.ApDeviceList.FirstOrDefault(q => q.KoKaID == ap_a_junctions[0]);
-                    if (aaa != null)
+                    var lineStartDevice = topology.ApDeviceList.FirstOrDefault(q => q.KoKaID == ap_a_junctions[0]);
+                    if (lineStartDevice != null)
                     {
-                        res = BuildUpLine(aaa, topology, ref t_port_junctions, ref ap_a_junctions, true, backupCopy, masterClone, ap_sub_system);
+                        res = BuildUpLine(lineStartDevice, topology, ref t_port_junctions, ref ap_a_junctions, true, backupCopy, masterClone, ap_sub_system);
                         if (res != null && res.Count > 0)
                             additional_lines.Add(res);
                     }
@@ -370,10 +370,10 @@ namespace AP_Tool.ViewModels
                     res = null;
                     // A T-port branch starts at the device on connector 2 of the junction, the
                     // same port the forward walk follows.
-                    var aaa = topology.ApDeviceList.FirstOrDefault(q => q.KoKaID == topology.ApDeviceList.FirstOrDefault(p => p.KoKaID == t_port_junctions[0]).Connectors[2].TargetKoKaID);
-                    if (aaa != null)
+                    var lineStartDevice = topology.ApDeviceList.FirstOrDefault(q => q.KoKaID == topology.ApDeviceList.FirstOrDefault(p => p.KoKaID == t_port_junctions[0]).Connectors[2].TargetKoKaID);
+                    if (lineStartDevice != null)
                     {
-                        res = BuildUpLine(aaa, topology, ref t_port_junctions, ref ap_a_junctions, true, backupCopy, masterClone, ap_sub_system);
+                        res = BuildUpLine(lineStartDevice, topology, ref t_port_junctions, ref ap_a_junctions, true, backupCopy, masterClone, ap_sub_system);
                         if (res != null && res.Count > 0)
                             additional_lines.Add(res);
                     }

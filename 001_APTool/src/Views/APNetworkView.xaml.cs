@@ -170,17 +170,17 @@ namespace AP_Tool.Views
 
             if (grid == null) return;
 
-            foreach (Button uie in grid.Children.OfType<Button>())
+            foreach (Button button in grid.Children.OfType<Button>())
             {
                 if (grid.ActualHeight < 300)
                 {
-                    uie.Width = grid.ActualWidth / 2.1;
-                    uie.HorizontalAlignment = HorizontalAlignment.Center;
+                    button.Width = grid.ActualWidth / 2.1;
+                    button.HorizontalAlignment = HorizontalAlignment.Center;
                 }
                 else
                 {
-                    uie.Width = 32;
-                    uie.HorizontalAlignment = HorizontalAlignment.Center;
+                    button.Width = 32;
+                    button.HorizontalAlignment = HorizontalAlignment.Center;
                 }
             }
 
@@ -201,17 +201,17 @@ namespace AP_Tool.Views
                     if (grid.ActualHeight < 200) Grid.SetRowSpan(wrap, 2);
                     else Grid.SetRowSpan(wrap, 1);
 
-                    foreach (Button uie in wrap.Children.OfType<Button>())
+                    foreach (Button button in wrap.Children.OfType<Button>())
                     {
                         if (grid.ActualHeight < 300)
                         {
-                            uie.Width = grid.ActualWidth / 2.1;
-                            uie.HorizontalAlignment = HorizontalAlignment.Left;
+                            button.Width = grid.ActualWidth / 2.1;
+                            button.HorizontalAlignment = HorizontalAlignment.Left;
                         }
                         else
                         {
-                            uie.Width = 32;
-                            uie.HorizontalAlignment = HorizontalAlignment.Center;
+                            button.Width = 32;
+                            button.HorizontalAlignment = HorizontalAlignment.Center;
                         }
                     }
                 }
@@ -2898,11 +2898,11 @@ namespace AP_Tool.Views
                     }
 
                     // decode configurator code
-                    ConfiguratorCode_Handling.ConfiguratorSystem csys = null;
-                    int res = new ConfiguratorCode_Handling.ConfiguratorHandling().DecryptConfiguratorCode(apnview.ConfiguratorCode, out csys);
+                    ConfiguratorCode_Handling.ConfiguratorSystem configuratorSystem = null;
+                    int res = new ConfiguratorCode_Handling.ConfiguratorHandling().DecryptConfiguratorCode(apnview.ConfiguratorCode, out configuratorSystem);
                     if (res == 0)
                     {
-                        foreach (var mod in csys.modules)
+                        foreach (var mod in configuratorSystem.modules)
                         {
                             // Matches on the configurator ident code. Types with no ident code can
                             // never be chosen.
@@ -2916,7 +2916,7 @@ namespace AP_Tool.Views
                                 if (idents.Count() > 1)
                                 {
                                     string sys_text = "Undefined";
-                                    switch (csys.type)
+                                    switch (configuratorSystem.type)
                                     {
                                         case ConfiguratorCode_Handling.ConfiguratorSystemType.AP_I:
                                             sys_text = "AP-I";
@@ -2929,11 +2929,11 @@ namespace AP_Tool.Views
                                     }
                                     var identsys = idents.FirstOrDefault(y => y.System.Equals(sys_text));
                                     if (identsys != null)
-                                        apnview.AddAPModule(identsys.Code, csys.type == ConfiguratorCode_Handling.ConfiguratorSystemType.AP_A ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
+                                        apnview.AddAPModule(identsys.Code, configuratorSystem.type == ConfiguratorCode_Handling.ConfiguratorSystemType.AP_A ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
                                 }
                                 else
                                 {
-                                    apnview.AddAPModule(idents.First().Code, csys.type == ConfiguratorCode_Handling.ConfiguratorSystemType.AP_A ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
+                                    apnview.AddAPModule(idents.First().Code, configuratorSystem.type == ConfiguratorCode_Handling.ConfiguratorSystemType.AP_A ? mod.Id + 1 : mod.Id, null, APPort.OUT, false, false, 0);
                                 }
                             }
                         }
