@@ -5,7 +5,7 @@ using IODD_Parser.IODD1_1;
 namespace AP_Tool.Tests;
 
 /// <summary>
-/// The IO-Link device database (jobs 19 and 20): IOLinkHelpers.AddToDataBase, as the IODD import
+/// The IO-Link device database: IOLinkHelpers.AddToDataBase, as the IODD import
 /// calls it for each description file, and IODDDBFile, which writes and reads the database file.
 /// </summary>
 public class IODDDatabaseTests : IDisposable

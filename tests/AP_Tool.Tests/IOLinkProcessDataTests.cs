@@ -4,7 +4,7 @@ using AP_Tool.ObjectModels;
 namespace AP_Tool.Tests;
 
 /// <summary>
-/// IO-Link process data and parameter fields (job 7): IOLinkHelpers.SetSimpleDataTypeValue writes a
+/// IO-Link process data and parameter fields: IOLinkHelpers.SetSimpleDataTypeValue writes a
 /// field at its bit offset, GetSimpleDataTypeValue reads it back.
 /// </summary>
 public class IOLinkProcessDataTests

@@ -3,7 +3,7 @@ using AP_Tool.Helper;
 namespace AP_Tool.Tests;
 
 /// <summary>
-/// The system-analysis log (job 12) is written through MultiThreadBinaryWriter and closed by
+/// The system-analysis log is written through MultiThreadBinaryWriter and closed by
 /// StopFileWriter at the end of the recording.
 /// </summary>
 public class SystemAnalysisLogTests
