@@ -362,7 +362,7 @@ namespace AP_Tool.ObjectModels
                                                     // gives a width of 8, so the channel shows four
                                                     // bytes. Widths other than 1, 8 and 16 get no Bools,
                                                     // Bytes or Words view in the switches below.
-                                                    tmpIOData[dataDirection].Channels[i].ChannelWidth = (int)channel.Bits / (int)channel.ArraySize;
+                                                    tmpIOData[dataDirection].Channels[i].ChannelWidth = channel.Bits / channel.ArraySize;
                                                     tmpIOData[dataDirection].Channels[i].ChannelName = channel.Name.Replace("%d", i.ToString());
                                                     tmpIOData[dataDirection].Channels[i].Direction = tmpIOData[dataDirection].Direction;
 

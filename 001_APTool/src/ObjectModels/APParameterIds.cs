@@ -316,13 +316,13 @@ namespace AP_Tool.ObjectModels
             APParameters.Add(new APParameterId(1130125, "Bootloader version"));
 
             //PROFIError, just to show correct name
-            APParameters.Add(new APParameterId((uint)PROFINET_REGISTER_OFFSET + 1, "Name of Station"));
+            APParameters.Add(new APParameterId(PROFINET_REGISTER_OFFSET + 1, "Name of Station"));
             // Each name sits at a fixed step above PROFINET_REGISTER_OFFSET. Changing the constant
             // shifts all five IDs together.
-            APParameters.Add(new APParameterId((uint)PROFINET_REGISTER_OFFSET + 2, "I&M 1 System identification"));
-            APParameters.Add(new APParameterId((uint)PROFINET_REGISTER_OFFSET + 3, "I&M 1 location marking"));
-            APParameters.Add(new APParameterId((uint)PROFINET_REGISTER_OFFSET + 4, "I&M 2 installation date"));
-            APParameters.Add(new APParameterId((uint)PROFINET_REGISTER_OFFSET + 5, "I&M 3 additional name"));
+            APParameters.Add(new APParameterId(PROFINET_REGISTER_OFFSET + 2, "I&M 1 System identification"));
+            APParameters.Add(new APParameterId(PROFINET_REGISTER_OFFSET + 3, "I&M 1 location marking"));
+            APParameters.Add(new APParameterId(PROFINET_REGISTER_OFFSET + 4, "I&M 2 installation date"));
+            APParameters.Add(new APParameterId(PROFINET_REGISTER_OFFSET + 5, "I&M 3 additional name"));
 
             // Service and diagnostic entries, added only on request. Their IDs fall between and
             // among the standard IDs, which is why the final sort is needed to keep the list

@@ -543,7 +543,7 @@ namespace AP_Tool.ObjectModels
             {
                 // The element count is cast to a byte, so an array of 256 or more entries wraps
                 // around. For example, 300 becomes 44.
-                byte len = (byte)(byte)values.Count();
+                byte len = (byte)values.Count();
                 retVal = SetInputs(handle, values, ref len, sb);
                 // xBlocked is cleared right after the native call, before the result is checked.
                 // So code 11 does not leave it set.

@@ -1749,7 +1749,7 @@ namespace AP_Tool.ObjectModels
 
                     //Just a warning somethings wrong if crc is not matching - continue anyway
                     
-                    if ((uint)fwDataXml.crc != GenericHelpers.Crc32.Get(GenericHelpers.ConcatArrays(fwXmlRawDataWithoutCRC, fwData)))
+                    if (fwDataXml.crc != GenericHelpers.Crc32.Get(GenericHelpers.ConcatArrays(fwXmlRawDataWithoutCRC, fwData)))
                     {
                         APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Warning, string.Format("IOLDeviceFirmwareUpdate: CRC checksum does not match. CRC(xml)={0} CRC(bin)={1}. Try to continue as there maybe some fw files with incorrect crc...", fwDataXml.crc, GenericHelpers.Crc32.Get(GenericHelpers.ConcatArrays(fwXmlRawDataWithoutCRC, fwData))));
                         IOLFWUpdateString += string.Format("Warning: CRC checksum does not match. CRC(xml)={0} CRC(bin)={1}. Try to continue as there maybe some fw files with incorrect crc...\n", fwDataXml.crc, GenericHelpers.Crc32.Get(GenericHelpers.ConcatArrays(fwXmlRawDataWithoutCRC, fwData)));

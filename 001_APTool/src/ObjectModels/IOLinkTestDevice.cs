@@ -1215,7 +1215,7 @@ namespace AP_Tool.ObjectModels
                 return;
             }
 
-            ISDUAdd((ushort)_iol_isdu_index_id, (ushort)_iol_isdu_subindex_id, _iol_isdu_readerrorcode, _iol_isdu_writeerrorcode, data);
+            ISDUAdd(_iol_isdu_index_id, (ushort)_iol_isdu_subindex_id, _iol_isdu_readerrorcode, _iol_isdu_writeerrorcode, data);
         }
 
         [RelayCommand]

@@ -67,9 +67,7 @@ namespace AP_Tool.ViewModels
                 {
                     _selectedItem = value;
 
-                    // APIndex is narrowed to ushort, so an index above 65535 would wrap rather
-                    // than fail.
-                    ENGP_Address = (ushort)value.APIndex;
+                    ENGP_Address = value.APIndex;
                     // App.Current is null when no WPF application is running, for example outside
                     // the UI. The plot update is then skipped.
                     if (App.Current != null)

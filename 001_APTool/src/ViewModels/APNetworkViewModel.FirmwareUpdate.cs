@@ -798,8 +798,8 @@ namespace AP_Tool.ViewModels
                                         // The master uses the same 6-byte layout as a group with
                                         // one target: address APIndex + 32768, then the image
                                         // offset.
-                                        Array.Copy(BitConverter.GetBytes((ushort)masterModule.APIndex + 32768), 0, meta, 0, 2);
-                                        Array.Copy(BitConverter.GetBytes((uint)image.pImageMeta.iImageOffset), 0, meta, 2, 4);
+                                        Array.Copy(BitConverter.GetBytes(masterModule.APIndex + 32768), 0, meta, 0, 2);
+                                        Array.Copy(BitConverter.GetBytes(image.pImageMeta.iImageOffset), 0, meta, 2, 4);
 
 
                                         ENGPv2_Handling.engp_firmware_update_states update_state = 0;

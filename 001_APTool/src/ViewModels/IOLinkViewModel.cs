@@ -569,7 +569,7 @@ namespace AP_Tool.ViewModels
                 // With no cycle time chosen, 0x00 is written.
                 if (SelectedIOLDevice.TargetCycleTime != null)
                 {
-                    port_configuration.PortCycleTime = (byte)SelectedIOLDevice.TargetCycleTime.RawValue;
+                    port_configuration.PortCycleTime = SelectedIOLDevice.TargetCycleTime.RawValue;
                 }
                 else
                 {
