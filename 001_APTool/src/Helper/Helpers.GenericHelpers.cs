@@ -291,8 +291,7 @@ namespace AP_Tool.Helper
                 crc = (crc >> 8) ^ (crc_lut[((crc) & 0x00FF) ^ d]);
             }
             /* invert to get final value */
-            var result = ~crc;
-            return result;
+            return ~crc;
         }
         public static byte[] ComputeIOLChecksumBytes(byte[] bytes)
         {
