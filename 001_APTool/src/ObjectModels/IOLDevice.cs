@@ -1867,7 +1867,7 @@ namespace AP_Tool.ObjectModels
 
                             //Start BLOB transfer
                             IOLFWProgress = 10.0f;
-                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { 0xF1, 0x00, 0x01 }, ref error_msg);
+                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { IOL_BLOB_START, 0x00, 0x01 }, ref error_msg);
 
                             if (error_code != 0)
                             {
@@ -1886,7 +1886,7 @@ namespace AP_Tool.ObjectModels
                             {
                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Error, string.Format("IOLDeviceFirmwareUpdate: Failed to read BLOB Id. ISDU=0x{0:X4} result=0x{1:X4}", 0x0031, error_code));
                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to abort BLOB transfer...");
-                                APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { 0xF0 }, ref error_msg);
+                                APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { IOL_BLOB_ABORT }, ref error_msg);
                                 Thread.Sleep(100);
                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to reset IOL device...");
                                 IOLFWUpdateString += string.Format("Error: Failed to read BLOB Id. ISDU=0x{0:X4} result=0x{1:X4} --> Try to reset IOL device\n", 0x0031, error_code);
@@ -1908,7 +1908,7 @@ namespace AP_Tool.ObjectModels
                                     {
                                         APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Error, string.Format("IOLDeviceFirmwareUpdate: Check BLOB Info failed. ISDU=0x{0:X4} result=0x{1:X4}", 0x0032, error_code));
                                         APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to abort BLOB transfer...");
-                                        APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { 0xF0 }, ref error_msg);
+                                        APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { IOL_BLOB_ABORT }, ref error_msg);
                                         Thread.Sleep(100);
                                         APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to reset IOL device...");
                                         IOLFWUpdateString += string.Format("Error: Check BLOB Info failed. ISDU=0x{0:X4} result=0x{1:X4} --> Try to reset IOL device...\n", 0x0032, error_code);
@@ -1932,7 +1932,7 @@ namespace AP_Tool.ObjectModels
                                         {
                                             APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Error, string.Format("IOLDeviceFirmwareUpdate: Check BLOB Info failed. Cmd=0x{0:X2}. Should be 0x11", cmd));
                                             APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to abort BLOB transfer...");
-                                            APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { 0xF0 }, ref error_msg);
+                                            APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { IOL_BLOB_ABORT }, ref error_msg);
                                             Thread.Sleep(100);
                                             APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to reset IOL device...");
                                             IOLFWUpdateString += string.Format("Error: Check BLOB Info failed. Cmd=0x{0:X2}. Should be 0x11 --> Try to reset IOL device...\n", cmd);
@@ -1954,7 +1954,7 @@ namespace AP_Tool.ObjectModels
                                         while (remain > 0 && errorcounting > 0)
                                         {
                                             int chunk = Math.Min(remain, maxContent - 1);
-                                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, GenericHelpers.ConcatArrays(new byte[] { (byte)(remain > chunk ? (byte)(0x20 | cnt) : (byte)0x30) }, fwData.Skip(pos).Take(chunk).ToArray()), ref error_msg);
+                                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, GenericHelpers.ConcatArrays(new byte[] { remain > chunk ? (byte)(IOL_BLOB_SEGMENT | cnt) : IOL_BLOB_LAST }, fwData.Skip(pos).Take(chunk).ToArray()), ref error_msg);
                                             if (error_code != 0)
                                             {
                                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Error, string.Format("IOLDeviceFirmwareUpdate: Write BLOB of binary failed. ISDU=0x{0:X4} Offset={1} result=0x{2:X4}", 0x0032, pos, error_code));
@@ -1975,12 +1975,12 @@ namespace AP_Tool.ObjectModels
 
                                         if (remain <= 0)
                                         {
-                                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, GenericHelpers.ConcatArrays(new byte[] { (byte)0x40 }, GenericHelpers.ComputeIOLChecksumBytes(fwData)), ref error_msg);
+                                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, GenericHelpers.ConcatArrays(new byte[] { IOL_BLOB_CRC }, GenericHelpers.ComputeIOLChecksumBytes(fwData)), ref error_msg);
                                             if (error_code != 0)
                                             {
                                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Error, string.Format("IOLDeviceFirmwareUpdate: Write BLOB_CRC failed. ISDU={0} result={1}", 0x0032, error_code));
                                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to abort BLOB transfer...");
-                                                APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { 0xF0 }, ref error_msg);
+                                                APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { IOL_BLOB_ABORT }, ref error_msg);
                                                 Thread.Sleep(100);
                                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Info, "Try to reset IOL device...");
                                                 IOLFWUpdateString += string.Format("Error: Write BLOB_CRC failed. ISDU={0} result={1} --> Try to reset IOL device...\n", 0x0032, error_code);
@@ -1991,7 +1991,7 @@ namespace AP_Tool.ObjectModels
                                                 return;
                                             }
 
-                                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { 0xF2 }, ref error_msg);
+                                            error_code = APModuleRef.ApNetworkModelRef.SMIClient.WriteISDU(ap_addr, 0, 0x0032, (byte)port_nr, new byte[] { IOL_BLOB_FINISH }, ref error_msg);
                                             if (error_code != 0)
                                             {
                                                 APModuleRef.ApNetworkModelRef.CreateLogEntry(LogLevel.Error, string.Format("IOLDeviceFirmwareUpdate: Write BLOB_Finish. ISDU=0x{0:X4} result=0x{1:X4}", 0x0032, error_code));
