@@ -262,8 +262,8 @@ namespace AP_Tool.ViewModels
 								{
 									if (dataBytes != null && dataBytes.Count() == 1)
 									{
-										// Here 20074 is interpreted as the port status, while the
-										// restart path stores the same parameter as the port mode.
+										// 20074 is the port status. The restart path reads it into a local
+										// named iolmode but also passes it to IOLDevice as the status.
 										iolDev.Status = (IOLPortStatus)dataBytes[0];
 									}
 								}
