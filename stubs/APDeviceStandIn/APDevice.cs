@@ -147,7 +147,7 @@ namespace APDeviceStandIn
         }
 
         /// <summary>
-        /// A module with four IO-Link ports; per port (instance 0-3) the values 001's IOLDevice
+        /// A module with four IO-Link ports; per port (instance 0-3) the values AP_Tool's IOLDevice
         /// takes, in the order it takes them: port mode (20071), port status (20074), baud rate
         /// (20076), cycle time (20077), vendor id (20078), device id (20079) and the extended port
         /// status (20777). Port 1 holds the device IOLinkVendorId/IOLinkDeviceId in OPERATE, the
@@ -415,8 +415,8 @@ namespace APDeviceStandIn
             }
             if (file == 7)
             {
-                // One box per module, the master at the right as 001 lists a line left of it; each
-                // box holds the image "dev_<AP index>" that 001 marks when the module is selected.
+                // One box per module, the master at the right as AP_Tool lists a line left of it; each
+                // box holds the image "dev_<AP index>" that AP_Tool marks when the module is selected.
                 StringBuilder svg = new StringBuilder($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{modules.Length * 160}\" height=\"460\">");
                 foreach ((ushort m, int i) in modules.Reverse().Select((m, i) => (m, i)))
                     svg.Append($"<rect x=\"{i * 160}\" y=\"0\" width=\"150\" height=\"450\" fill=\"none\" stroke=\"black\"/><text x=\"{i * 160 + 10}\" y=\"30\">AP {m}: {BitConverter.ToUInt32(Parameters[(m, 20000, 0)])}</text><image id=\"dev_{m}\" x=\"{i * 160}\" y=\"0\"/>");

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native golden device library (APGoldenDevice.dll), which cannot be had.
- * It exports the functions 001_APTool/src/ObjectModels/GoldenDevice.cs calls and keeps a plain
+ * It exports the functions AP_Tool/src/ObjectModels/GoldenDevice.cs calls and keeps a plain
  * golden device in memory instead of talking to one: Create hands out a handle (1 to 255) for
  * a device address, each handle keeps an input and an output image of 8 bytes (SetInputs
  * writes the inputs, GetInputs/GetOutputs read them back), uploadFTPFile checks that the local

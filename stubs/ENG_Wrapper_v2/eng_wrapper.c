@@ -1,6 +1,6 @@
 /*
  * Stand-in for the maker's native engineering export library (ENG_Wrapper_v2.dll), which cannot
- * be had. It exports the functions 001_APTool/src/ViewModels/APNetworkViewModel.cs imports and
+ * be had. It exports the functions AP_Tool/src/ViewModels/APNetworkViewModel.cs imports and
  * writes plain export files: EP_Export_SetExchangeValues keeps a copy of the module list and the
  * two callbacks; each export asks the APDD callback for every module's description, takes the
  * variant name and the parameter references ("ParameterId", "ParameterInstance") from it and,

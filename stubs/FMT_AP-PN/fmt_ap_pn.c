@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native PROFINET firmware transfer library (FileService\FMT_AP-PN.dll), which
- * cannot be had. It exports the five functions 001_APTool/src/Helper/GenHelpers.cs imports and
+ * cannot be had. It exports the five functions AP_Tool/src/Helper/GenHelpers.cs imports and
  * does their work over TCP: FMT_DLL_Connect connects to the IPv4 address after "TCPIP " (port
  * 4000, or the one given as "TCPIP <address>:<port>"; the tests use loopback) and reads the
  * module information of module 0, FMT_DLL_GetModuleEx that of another module; FMT_DLL_StartEx

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native SLMP client library (libslmpClient.dll), which cannot be had.
- * It exports the six functions 004_SLMPClient/src/SLMPclient.cs imports and does their work
+ * It exports the six functions SLMP_Client/src/SLMPclient.cs imports and does their work
  * over UDP with the SLMP node search (0x0E30) and IP address set (0x0E31) commands:
  * slmp_client_init binds a UDP socket to the given interface address, the node search
  * broadcasts a search request to 255.255.255.255 port 45237 (bound to 127.0.0.1 it stays on

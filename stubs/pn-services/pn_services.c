@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native PROFINET DCP library (pn-services.dll), which cannot be had.
- * It exports the functions 001_APTool/src/PROFINET/DCP.cs calls and does their work with
+ * It exports the functions AP_Tool/src/PROFINET/DCP.cs calls and does their work with
  * PROFINET DCP, each Ethernet frame carried in one UDP datagram from its destination MAC on
  * (destination MAC, source MAC, EtherType 0x8892, DCP PDU) instead of going out raw:
  * getPNDevices sends an Identify-All request to the DCP multicast MAC 01:0E:CF:00:00:00 and

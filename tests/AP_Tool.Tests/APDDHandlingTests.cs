@@ -3,7 +3,7 @@ using AP_Tool.ObjectModels;
 namespace AP_Tool.Tests;
 
 /// <summary>
-/// Device description inspection (a .json file) through 001's APDDHandling, as
+/// Device description inspection (a .json file) through AP_Tool's APDDHandling, as
 /// APNetworkViewModel.ParseFFWP calls it.
 /// </summary>
 public class APDDHandlingTests

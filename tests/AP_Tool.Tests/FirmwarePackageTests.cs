@@ -8,7 +8,7 @@ using libFFWP.FFWP_Types;
 namespace AP_Tool.Tests;
 
 /// <summary>
-/// Firmware package inspection and image choice through 001's FFWPHandling, on a
+/// Firmware package inspection and image choice through AP_Tool's FFWPHandling, on a
 /// package built here from the layout described at libFFWP's cFFWPContainer.
 /// </summary>
 public class FirmwarePackageTests

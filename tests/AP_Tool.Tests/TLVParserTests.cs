@@ -3,7 +3,7 @@ using AP_Tool.Helper;
 namespace AP_Tool.Tests;
 
 /// <summary>
-/// 001's TLV parser, which reads the IODD database, the system-analysis log and the diagnosis and
+/// AP_Tool's TLV parser, which reads the IODD database, the system-analysis log and the diagnosis and
 /// device-information records of an imported archive.
 /// </summary>
 public class TLVParserTests

@@ -63,7 +63,7 @@ public class ENGTClientTests : IDisposable
         client.ENGxLogCallback(ref callback);
         try
         {
-            // as 001 makes a new client on a change of target
+            // as AP_Tool makes a new client on a change of target
             ENGTClientv2 next = new ENGTClientv2("127.0.0.1");
             CertificationInfo cert = new CertificationInfo();
             Assert.Equal(0, next.Init(false, ref msg, ENGTOption.Unsecure, ref cert));

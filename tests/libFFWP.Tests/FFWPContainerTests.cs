@@ -11,7 +11,7 @@ using libFFWP.Image.Compatibility;
 namespace libFFWP.Tests;
 
 /// <summary>
-/// Reads packages built here from the layout described at cFFWPContainer, the way 001's
+/// Reads packages built here from the layout described at cFFWPContainer, the way AP_Tool's
 /// FFWPHandling reads them.
 /// </summary>
 public class FFWPContainerTests

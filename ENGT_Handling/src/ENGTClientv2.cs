@@ -358,7 +358,7 @@ namespace ENGT_Handling
         }
 
         /// <summary>
-        /// diag_state is the module's status byte (001's DiagStateT.Complete); it is left as it was
+        /// diag_state is the module's status byte (AP_Tool's DiagStateT.Complete); it is left as it was
         /// when the read fails.
         /// </summary>
         public int GetDiagnosisImage(ushort ap, out string msg, ref byte diag_state, out uint current_diagnosis, out string diagnosis_text)

@@ -151,7 +151,7 @@ namespace ENGPv2_Handling
     }
 
     /// <summary>
-    /// Numbers of the AP files (001's APFileIds names them all).
+    /// Numbers of the AP files (AP_Tool's APFileIds names them all).
     /// </summary>
     public enum APFileKind : ushort
     {
@@ -165,7 +165,7 @@ namespace ENGPv2_Handling
     }
 
     /// <summary>
-    /// Parameters the operating-parameter export leaves out. Health is 20329 (001's APParameterIds);
+    /// Parameters the operating-parameter export leaves out. Health is 20329 (AP_Tool's APParameterIds);
     /// the id of the security parameter is not in the repository, so -1 matches no parameter.
     /// </summary>
     public enum APParameters
@@ -182,7 +182,7 @@ namespace ENGPv2_Handling
 
     /// <summary>
     /// System state the analysis asks for when no PLC holds the system; 1 to 5 are the states of
-    /// 001's APSystemState.
+    /// AP_Tool's APSystemState.
     /// </summary>
     public enum ENGPAPState : ushort
     {
