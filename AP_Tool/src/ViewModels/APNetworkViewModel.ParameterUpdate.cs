@@ -262,8 +262,7 @@ namespace AP_Tool.ViewModels
 								{
 									if (dataBytes != null && dataBytes.Count() == 1)
 									{
-										// 20074 is the port status. The restart path reads it into a local
-										// named iolmode but also passes it to IOLDevice as the status.
+										// 20074 is the port status, as in the restart path.
 										iolDev.Status = (IOLPortStatus)dataBytes[0];
 									}
 								}
@@ -547,8 +546,8 @@ namespace AP_Tool.ViewModels
 						// port number used by SMI and by IOLDevice.
 						for (int pI = 0; pI < 4; pI++)
 						{
-							byte iolstatus = 0;
 							byte iolmode = 0;
+							byte iolstatus = 0;
 							byte iolbaudrate = 0;
 							string vendorName = "n/a";
 							string productName = "n/a";
@@ -566,7 +565,7 @@ namespace AP_Tool.ViewModels
 							{
 								if (dataBytes != null && dataBytes.Count() == 1)
 								{
-									iolstatus = dataBytes[0];
+									iolmode = dataBytes[0];
 								}
 								else
 								{
@@ -582,7 +581,7 @@ namespace AP_Tool.ViewModels
 							{
 								if (dataBytes != null && dataBytes.Count() == 1)
 								{
-									iolmode = dataBytes[0];
+									iolstatus = dataBytes[0];
 								}
 								else
 								{
@@ -661,7 +660,7 @@ namespace AP_Tool.ViewModels
 							{
 								// Only ports in mode 3 or 4 are queried for the direct parameter
 								// page and the identification strings.
-								if (iolmode == 4 || iolmode == 3)
+								if (iolstatus == 4 || iolstatus == 3)
 								{
 									if (SMIClient.ReadDirectParameterPage((uint)mod.APIndex, (byte)(pI + 1), ref ps, ref errorDescription) != 0)
 									{
@@ -769,7 +768,7 @@ namespace AP_Tool.ViewModels
 								}
 							}
 
-							iolDevices.Add(new IOLDevice((pI + 1), iolstatus, iolmode, iolbaudrate, vendorid, deviceid, cycletime
+							iolDevices.Add(new IOLDevice((pI + 1), iolmode, iolstatus, iolbaudrate, vendorid, deviceid, cycletime
 																										, ps, vendorName, "", productName, serialNumber, hwRevision, productKey
 																										, portStatusExt, mod));
 						}
