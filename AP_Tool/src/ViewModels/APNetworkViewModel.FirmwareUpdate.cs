@@ -450,13 +450,13 @@ namespace AP_Tool.ViewModels
                                                                                   ref update_state, ref type, ref percent, ref recvdSize, ref result_data_length,
                                                                                   ref result_bufferSize, 5, ref strRet);
                                         bytesTransferred = (uint)result_data_length;
-                                        // If this write fails there is no break. The loop ends
-                                        // only when the device-reported offset reaches the file
-                                        // length.
+                                        // A failed write leaves the device-reported offset where
+                                        // it was, so the loop is left here.
                                         if (retval != 0)
                                         {
                                             CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + APList[iMod].ModuleCode + " at WriteFirmwareFileDataMethod. " + strRet);
                                             bError = true;
+                                            break;
                                         }
                                     }
                                     else
