@@ -845,6 +845,7 @@ namespace AP_Tool.ViewModels
                                                         {
                                                             CreateLogEntry(AP_Tool.LogLevel.Error, "Failed to update firmware for modules with code " + masterModule.ModuleCode + " at WriteFirmwareFileDataMethod. Error code: " + retval);
                                                             bError = true;
+                                                            break;
                                                         }
                                                     }
                                                     else
