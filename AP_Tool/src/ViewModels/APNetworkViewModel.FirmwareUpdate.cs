@@ -597,11 +597,13 @@ namespace AP_Tool.ViewModels
                                 ushort addinfo = 0;
                                 // The log is read in blocks with addinfo as a running block
                                 // counter. readLenRet bytes are copied each time until the
-                                // reported size is reached.
+                                // reported size is reached, or until a read fails or returns
+                                // nothing; the handle is closed below either way.
                                 while (bytesRead < logFileSize)
                                 {
                                     ushort readLenRet = 0;
                                     retval = ENGPClient.FileRead(0, fileHandle, addinfo, ref readLenRet, ref recvBuffer, ref strRet);
+                                    if (retval != 0 || readLenRet == 0) break;
                                     addinfo++;
                                     Array.Copy(recvBuffer, 0, logFileData, bytesRead, readLenRet);
                                     bytesRead += readLenRet;
@@ -949,15 +951,15 @@ namespace AP_Tool.ViewModels
                                         // get log file 
                                         uint logFileSize = 0;
                                         ushort fileHandle = 0;
-                                        byte[] recvBuffer = null;
+                                        byte[] recvBuffer = new byte[0];
                                         byte[] logPath = Encoding.ASCII.GetBytes("/var/tmp/ffwp_log.json\0");
                                         retval = ENGPClient.GetFileSize(0, (ushort)logPath.Length, logPath, ref logFileSize, ref strRet);
                                         byte[] logFileData = new byte[logFileSize];
                                         retval = ENGPClient.FileOpen(0, 0, 0, (ushort)logPath.Length, logPath, out fileHandle, out strRet);
 
                                         // Unlike the non-master pass, the log is read only if the
-                                        // file was opened, and more than 3 read errors stop the
-                                        // reading.
+                                        // file was opened, and more than 3 read errors, or an
+                                        // empty read, stop the reading.
                                         if (retval == 0)
                                         {
                                             int bytesRead = 0;
@@ -972,6 +974,7 @@ namespace AP_Tool.ViewModels
                                                     error++;
                                                     if (error > 3) break;
                                                 }
+                                                else if (readLenRet == 0) break;
                                                 addinfo++;
                                                 Array.Copy(recvBuffer, 0, logFileData, bytesRead, readLenRet);
                                                 bytesRead += readLenRet;
