@@ -426,7 +426,7 @@ namespace AP_Tool.ObjectModels
             // only when no .ffwp was used.
             if ((ModuleCode == 8321 || ModuleCode >= 12417 && ModuleCode <= 12419) && apNetworkModelRef.UseAPMaster && !filefound)
             {
-                if (aerr) { CreateLogEntry(LogLevel.Info, "AP Asic update failed. Skip ertec update."); }
+                if (aerr) { CreateLogEntry(LogLevel.Info, "AP Asic update failed. Skip ertec update."); apNetworkModelRef.WaitingFWUpdate = false; return; }
                 string pnfile = "";
                 System.Windows.Forms.OpenFileDialog fdp = new System.Windows.Forms.OpenFileDialog();
                 fdp.Title = "Select .bin file for CPX-AP-I-PN (ertec µc) ...";
@@ -451,8 +451,8 @@ namespace AP_Tool.ObjectModels
                 var checkstring = new System.Text.StringBuilder(Path.GetDirectoryName(pnfile));
                 bool pnerror = false;
                 UpdateProfinet(apNetworkModelRef.APMasterAddress.ToString(), checkstring, out pnerror);
-                // The ertec result overrides the status, including any failure status set by the
-                // first stage.
+                // The ertec result sets the status; a failed first stage returned above and
+                // keeps its failure status.
                 if (pnerror) { FirmwareUpdateStatus = 2; }
                 else { FirmwareUpdateStatus = 1; }
             }
