@@ -110,7 +110,9 @@ namespace AP_Tool.ViewModels
                 }
 
                 xHealthAnalysisInfoCollapsed = false;
-                while (_pTime_Period == 0)
+                // A zero period at sample 1 (e.g. a sub-second log interval with whole-second
+                // stamps) is valid; the replay below measures from sample 1 anyway.
+                if (_pTime_Period == 0)
                 {
                     Thread.Sleep(100);
                 }
