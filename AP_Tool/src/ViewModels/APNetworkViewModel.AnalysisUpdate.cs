@@ -151,21 +151,16 @@ namespace AP_Tool.ViewModels
                         linkInformationList[port] = new AP_Tool.ObjectModels.LinkInformation(data);
                     }
 
-                    // Unlike the port loop, this break leaves the module loop itself. No history
-                    // entry is added for this module, and the modules after it are not polled on
-                    // this tick. The plot update below still runs.
+                    // A failed read is only logged. The voltage stays 0, the module still gets its
+                    // entry appended below, and the modules after it are still polled on this
+                    // tick, so every list keeps the same number of entries.
                     if (_engpclient.ReadAPParameter(ap.Item1, 20087, 0, ref data, ref info) != 0)
                     {
                         CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20087 (U_elsen) at module with index '{ap.Item1.ToString()}': {info}");
-                        // Stop reading parameters, if one fails.
-                        // Break -> Write existing data from previous loop index to list
-                        // so numbers of entries is the same in each list for EVM, link information and diagnosis
-                        break;
                     }
-
                     // The supply voltage is accepted only from a payload of exactly 2 bytes. Any
                     // other length leaves it at 0.
-                    if (data != null && data.Count() == 2)
+                    else if (data != null && data.Count() == 2)
                     {
                         data_u_elsen = BitConverter.ToUInt16(data, 0);
                     }
@@ -174,19 +169,14 @@ namespace AP_Tool.ViewModels
                         CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20087 (U_elsen). Output Data Length is not equal to 2. Check module or ENGP implemenation.");
                     }
 
-                    // A failure here also ends the module loop. The voltage read just above is
-                    // discarded, because this module's entry is never appended.
+                    // A failure here is handled the same way: the load voltage stays 0 and the
+                    // entry is still appended.
                     if (_engpclient.ReadAPParameter(ap.Item1, 20088, 0, ref data, ref info) != 0)
                     {
                         CreateLogEntry(LogLevel.Error, $"Failed to read AP Parameter 20088 (U_load) at module with index '{ap.Item1.ToString()}': {info}");
-                        // Stop reading parameters, if one fails.
-                        // Break -> Write existing data from previous loop index to list
-                        // so numbers of entries is the same in each list for EVM, link information and diagnosis
-                        break;
                     }
-
                     // The same exact 2-byte rule applies to the load voltage.
-                    if (data != null && data.Count() == 2)
+                    else if (data != null && data.Count() == 2)
                     {
                         data_u_load = BitConverter.ToUInt16(data, 0);
                     }
@@ -199,7 +189,7 @@ namespace AP_Tool.ViewModels
                     // than a value from earlier.
                     data_temperature = 0;
 
-                    // Unlike the voltage reads, a failed temperature read does not break. The
+                    // Like the voltage reads, a failed temperature read does not break. The
                     // module still gets its entry, with a temperature of 0.
                     if (_engpclient.ReadAPParameter(ap.Item1, 20085, 0, ref data, ref info) != 0)
                     {
