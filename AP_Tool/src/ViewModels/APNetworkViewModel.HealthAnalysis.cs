@@ -102,7 +102,8 @@ namespace AP_Tool.ViewModels
                             APLogData.Value[(int)(6 + opt.Offset)] = APList[index].DiagState.Complete;
                             writer.WriteBytes(BackLogHandle, APLogData.ConvertToArray());
                         }
-                        concurrencySemaphore?.Release();
+                        // No slot was taken for this module (the update tasks take their own), so
+                        // none is released here.
                     }
 
                     else
