@@ -432,10 +432,12 @@ namespace AP_Tool.ViewModels
                                 if (first_health_analysis_done == true)
                                 {
                                     APList[index].new_ap_health_data.DiagState = APList[index].DiagState;
+                                    // A channel without link information (failed or short
+                                    // 20089 read) counts as 0, as in the analysis plots.
                                     APList[index].new_ap_health_data.MaxEvmArray.Add(new ushort[]{
-                                        temp_update_values[index].link_info[0].MaxEvm,
-                                        temp_update_values[index].link_info[1].MaxEvm,
-                                        temp_update_values[index].link_info[2].MaxEvm
+                                        temp_update_values[index].link_info?[0]?.MaxEvm ?? 0,
+                                        temp_update_values[index].link_info?[1]?.MaxEvm ?? 0,
+                                        temp_update_values[index].link_info?[2]?.MaxEvm ?? 0
                                     });
 
                                     APList[index].new_ap_health_data.EllapsedTime = healthAnalysisStopWatch.Elapsed;
