@@ -434,14 +434,9 @@ namespace AP_Tool.ViewModels
                                                     }
                                                     channel_id++;
                                                 }
-                                                // continue skips the step that files this slot into
-                                                // the output or input lists. So these safety slots
-                                                // are never put into IODataOut, IODataOutPLC or
-                                                // IODataIn.
-                                                continue;
                                             }
                                             // Safety Module, Output group = PLC Out, Input group = PLC In
-                                            if (module.ModuleCode == 12311 && channel.ChannelId == 1 && channel_group.Count == 4)
+                                            else if (module.ModuleCode == 12311 && channel.ChannelId == 1 && channel_group.Count == 4)
                                             {
                                                 int channel_id = 0;
                                                 foreach (APSafetyIO bit in new APSafetyIOMapping().APSafetyOutputs)
@@ -465,15 +460,12 @@ namespace AP_Tool.ViewModels
                                                     }
                                                     channel_id++;
                                                 }
-                                                // As above, this skips filing the slot into the
-                                                // output or input lists.
-                                                continue;
                                             }
                                             // This is the safety input channel mode. Each mode is
                                             // one 4-bit channel shown as one ByteView, and it is
                                             // marked OUTPUT even though the comment says input
                                             // group.
-                                            if (module.ModuleCode == 12311 && channel.ChannelId == 3 && channel_group.Count == 1) // Input channel group of Safety IO module
+                                            else if (module.ModuleCode == 12311 && channel.ChannelId == 3 && channel_group.Count == 1) // Input channel group of Safety IO module
                                             {
                                                 int channel_id = 0;
                                                 foreach (APSafetyIO channel_mode in new APSafetyIOMapping().APSafetyInputChannelsMode)
@@ -497,12 +489,9 @@ namespace AP_Tool.ViewModels
                                                    
                                                     channel_id++;
                                                 }
-                                                // As above, this skips filing the slot into the
-                                                // output or input lists.
-                                                continue;
                                             }
                                             // Parse normal channel
-                                            for (int j = 0; j < channel_group.Count; j++)
+                                            else for (int j = 0; j < channel_group.Count; j++)
                                             {
                                                 group[i].Channels.Add(new Channel());
                                                 group[i].Channels[j] = new Channel();
