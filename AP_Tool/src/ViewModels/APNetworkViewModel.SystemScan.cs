@@ -386,8 +386,9 @@ namespace AP_Tool.ViewModels
                         tasks_module_infos = new List<Task<int>>();
 
                         // One slot is taken here for the topology file task, which gives it back
-                        // when it ends; with one access the module loop waits for it.
-                        if (concurrencySemaphore is not null)
+                        // when it ends; with one access the module loop waits for it. An
+                        // emergency stop master starts no such task, so no slot is taken.
+                        if (concurrencySemaphore is not null && _apindexmaster != 502)
                             concurrencySemaphore.WaitOne();
 
                         // Get topology files only, when it is no emergency stop module!
