@@ -730,10 +730,9 @@ namespace AP_Tool.ViewModels
             if(updateAPSystemThread==null || !updateAPSystemThread.IsAlive)
             {
                 Clear();
-                // The thread only starts the async scan and does not await the returned task, so
-                // it can end before the scan finishes. The IsAlive check therefore does not fully
-                // serialize scans.
-                updateAPSystemThread = new Thread(()=>UpdateAPSystem(_slow_mode, ENGxParallel));
+                // The thread waits for the async scan to finish, so it stays alive for the whole
+                // scan and the IsAlive check above keeps a second scan from starting meanwhile.
+                updateAPSystemThread = new Thread(()=>UpdateAPSystem(_slow_mode, ENGxParallel).Wait());
                 updateAPSystemThread.IsBackground = true;
                 updateAPSystemThread.Name = nameof(UpdateAPSystem);
                 updateAPSystemThread.Start();
