@@ -51,8 +51,7 @@ namespace AP_Tool.ViewModels
                 var emRes = await _engpclient.GetFullDiagImageAsync(apModule.APIndex);
                 if (emRes.return_value == 0)
                 {
-                    // The frame is parsed from conn.tempData, which is shared by all workers.
-                    if (APDiagnosticHandling.ReadDiagnosticFrame(conn.tempData, out var diagFrame, out conn.msg) == 0)
+                    if (APDiagnosticHandling.ReadDiagnosticFrame(emRes.data, out var diagFrame, out conn.msg) == 0)
                     {
                         string diagMsg = "";
                         string mesFieldInstr = "";
