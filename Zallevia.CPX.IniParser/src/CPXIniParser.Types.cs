@@ -180,14 +180,12 @@ public class CPXIniModuleChannelAddress {
     private int number;
     /// <summary>
     /// Number folds the raw value back to a channel-relative index. For example, raw 5 gives 5 as
-    /// an output, and raw 133 gives 5 as an input.
+    /// an output, raw 70 gives 70 as an output, and raw 133 gives 5 as an input.
     /// </summary>
     public int Number {                     //Outputs CH0 -> 0 - 63, CH1 -> 64 - 127 ; Inputs CH0 -> 128 - 191, CH1 -> 192 - 255
 
         get {
-            // Any raw value from 64 to 127 falls through to the input branch and yields a negative
-            // Number. For example, raw 70 gives -58.
-            if (number <= 63)
+            if (number <= 127)
                 return number;
             else
                 return number - 128;
@@ -196,9 +194,9 @@ public class CPXIniModuleChannelAddress {
     public int ChannelSection { get; set; }
     public CPXIniModuleChannelType Type {
         get {
-            // The split is the same 63 boundary that Number uses, so Type and Number always agree
+            // The split is the same 127 boundary that Number uses, so Type and Number always agree
             // on the raw value.
-            if (number <= 63)
+            if (number <= 127)
                 return CPXIniModuleChannelType.Output;
             else
                 return CPXIniModuleChannelType.Input;

@@ -129,6 +129,18 @@ public class CPXIniParserTests
     }
 
     [Fact]
+    public void ChannelAddressesOfCh1OutputsAreOutputs()
+    {
+        // Channel(0) to Channel(70) are outputs (CH0 0-63, CH1 64-127), Channel(128) is the first CH0 input.
+        string channels = string.Concat(Enumerable.Range(0, 71).Append(128).Select(i => $"Channel({i})=1\n"));
+        var parser = Parse(Ini + "\n[Module21]\nde_Text=\"Zwei Kanaele\"\ngb_Text=\"Two channels\"\n" + channels);
+        List<CPXIniModuleChannelAddress> addresses = parser.Modules.Single(m => m.Id == 21).AdditionalChannelInfo;
+
+        Assert.Equal((CPXIniModuleChannelType.Output, 70), (addresses[70].Type, addresses[70].Number));
+        Assert.Equal((CPXIniModuleChannelType.Input, 0), (addresses[71].Type, addresses[71].Number));
+    }
+
+    [Fact]
     public void MissingRequiredKeyOrSectionThrows()
     {
         var parser = Parse(Ini + "\n[Param7]\ngb_Text=\"No format\"\nde_Text=\"Kein Format\"\n");
