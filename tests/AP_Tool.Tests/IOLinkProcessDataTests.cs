@@ -21,4 +21,13 @@ public class IOLinkProcessDataTests
         IOLinkHelpers.SetSimpleDataTypeValue(data, 16, 32, IOLinkSimpleDataTypeE.Float32T, 1.5f);
         Assert.Equal(1.5f, IOLinkHelpers.GetSimpleDataTypeValue(data, 16, 32, IOLinkSimpleDataTypeE.Float32T));
     }
+
+    [Fact]
+    public void ANegativeValueInANarrowSignedFieldReadsBackNegative()
+    {
+        // a 12-bit signed field 4 bits into 2 bytes
+        byte[] data = new byte[2];
+        IOLinkHelpers.SetSimpleDataTypeValue(data, 4, 12, IOLinkSimpleDataTypeE.IntegerT, -3);
+        Assert.Equal(-3, IOLinkHelpers.GetSimpleDataTypeValue(data, 4, 12, IOLinkSimpleDataTypeE.IntegerT));
+    }
 }

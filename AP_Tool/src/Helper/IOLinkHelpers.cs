@@ -760,17 +760,18 @@ namespace AP_Tool.Helper
                         tmp_return = tmp_buffer[0] & ((byte)Math.Pow(2, bit_length) - 1);
 
                     break;
-                // The same mask is applied to signed reads, so the sign is not extended. For
-                // example, a 12-bit field holding all ones reads as 4095, not -1.
+                // Signed reads shift the field up to the top of the read width and back down, so
+                // the bits above bit_length are dropped and the sign is extended. For example, a
+                // 12-bit field holding all ones reads as -1, not 4095.
                 case IOLinkSimpleDataTypeE.IntegerT:
                     if (bit_length > 32)
-                        tmp_return = BitConverter.ToInt64(tmp_buffer, 0) & (bit_length >= 64 ? -1L : ((1L << bit_length) - 1));
+                        tmp_return = (BitConverter.ToInt64(tmp_buffer, 0) << (64 - bit_length)) >> (64 - bit_length);
                     else if (bit_length > 16)
-                        tmp_return = BitConverter.ToInt32(tmp_buffer, 0) & unchecked((int)((1L << bit_length) - 1));
+                        tmp_return = (BitConverter.ToInt32(tmp_buffer, 0) << (32 - bit_length)) >> (32 - bit_length);
                     else if (bit_length > 8)
-                        tmp_return = BitConverter.ToInt16(tmp_buffer, 0) & ((short)Math.Pow(2, bit_length) - 1);
+                        tmp_return = (short)(BitConverter.ToInt16(tmp_buffer, 0) << (16 - bit_length)) >> (16 - bit_length);
                     else
-                        tmp_return = (sbyte)tmp_buffer[0] & ((sbyte)Math.Pow(2, bit_length) - 1);
+                        tmp_return = (sbyte)(tmp_buffer[0] << (8 - bit_length)) >> (8 - bit_length);
 
                     break;
                 case IOLinkSimpleDataTypeE.Float32T:
