@@ -155,8 +155,8 @@ namespace AP_Tool.Views
                             {
                                 // Example: offset 4, BitOffset 20, 32 bits: the start is 2+1=3,
                                 // the first register holds 12 bits, the other 20 need 2 more
-                                // registers, so "3..4".
-                                return $"{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0)}..{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0) + Math.Ceiling((channelOverall - (ch.BitOffset % 16)) / 16.0) - 1}";
+                                // registers, so "3..5".
+                                return $"{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0)}..{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0) + Math.Ceiling((channelOverall + (ch.BitOffset % 16)) / 16.0) - 1}";
                             }
                             return $"{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0)}";
 
@@ -167,7 +167,7 @@ namespace AP_Tool.Views
                             }
                             if (channelOverall > 16 - ch.BitOffset % 16)
                             {
-                                return $"{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0)}..{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0) + Math.Ceiling((channelOverall - (ch.BitOffset % 16)) / 16.0) - 1}";
+                                return $"{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0)}..{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0) + Math.Ceiling((channelOverall + (ch.BitOffset % 16)) / 16.0) - 1}";
                             }
                             return $"{registerOffset / 2 + Math.Floor(ch.BitOffset / 16.0)}";
                     }
