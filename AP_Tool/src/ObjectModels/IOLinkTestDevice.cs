@@ -1751,9 +1751,10 @@ namespace AP_Tool.ObjectModels
                         }
                     }
                     // Bits 4..5 of the M-sequence capability select the preoperate OD length: 0
-                    // gives 1, 1 gives 2, 2 gives 8 and 3 gives 32. The 1.0.1 branch leaves the OD
-                    // lengths unchanged.
+                    // gives 1, 1 gives 2, 2 gives 8 and 3 gives 32. Bits 1..3 select the operate
+                    // OD length. The 1.0.1 branch leaves the OD lengths unchanged.
                     byte mSequenceType = (byte)((commProfile.TransportLayers.PhysicalLayer.mSequenceCapability & 0b110000) >> 4);
+                    byte mSequenceTypeOperate = (byte)((commProfile.TransportLayers.PhysicalLayer.mSequenceCapability & 0b1110) >> 1);
                     switch (mSequenceType)
                     {
                         case 0:
@@ -1769,26 +1770,24 @@ namespace AP_Tool.ObjectModels
                             ODLengthPreoperate = 32;
                             break;
                     }
-                    // The value comes from two bits, so only 0..3 can occur. This second switch
-                    // assigns ODLengthPreoperate again with the same result for 0..2 and leaves it
-                    // unchanged for 3, overriding the 32 set above. ODLengthOperate is never
-                    // changed by an import.
-                    switch (mSequenceType)
+                    // The operate code comes from three bits: 0 and 4 give 1, 1 and 5 give 2, 2 and
+                    // 6 give 8, and 7 gives 32.
+                    switch (mSequenceTypeOperate)
                     {
                         case 0:
                         case 4:
-                            ODLengthPreoperate = 1;
+                            ODLengthOperate = 1;
                             break;
                         case 1:
                         case 5:
-                            ODLengthPreoperate = 2;
+                            ODLengthOperate = 2;
                             break;
                         case 2:
                         case 6:
-                            ODLengthPreoperate = 8;
+                            ODLengthOperate = 8;
                             break;
                         case 7:
-                            ODLengthPreoperate = 32;
+                            ODLengthOperate = 32;
                             break;
                     }
                 }
