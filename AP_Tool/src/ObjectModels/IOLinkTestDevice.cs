@@ -1407,12 +1407,11 @@ namespace AP_Tool.ObjectModels
                     }
 
                     // Vendor Text
+                    // A text id missing from the primary language is skipped like an empty one.
                     if (ioDevice.ProfileBody.DeviceIdentity.VendorText != null && ioDevice.ProfileBody.DeviceIdentity.VendorText.textId != null
-                        && ioDevice.ProfileBody.DeviceIdentity.VendorText.textId != "")
+                        && ioDevice.ProfileBody.DeviceIdentity.VendorText.textId != ""
+                        && ioDevice.ExternalTextCollection.PrimaryLanguage.Text.Any(e => e.id == ioDevice.ProfileBody.DeviceIdentity.VendorText.textId))
                     {
-                        // A text id missing from the primary language makes FirstOrDefault return
-                        // null, and the exception leaves the rest of the import undone. The catch
-                        // below is empty, so no log entry is made.
                         ISDUAdd(0x0011, 0x0000, 0x0000, 0x8023, System.Text.Encoding.UTF8.GetBytes(ioDevice.ExternalTextCollection.PrimaryLanguage.Text.Where(e => e.id == ioDevice.ProfileBody.DeviceIdentity.VendorText.textId).FirstOrDefault().value));
                     }
 
@@ -1513,19 +1512,22 @@ namespace AP_Tool.ObjectModels
                     }
 
                     // process device variables as parameter
-                    foreach (var variable in ioDevice.ProfileBody.DeviceFunction.VariableCollection.Variable)
+                    if (ioDevice.ProfileBody.DeviceFunction.VariableCollection.Variable != null)
                     {
-                        IOLParameter para = new IOLParameter(null, variable.id,
-                            variable.Name != null ? variable.Name.textId : "", variable.index, 0,
-                            variable.Item, variable.accessRights, ioDevice.ProfileBody.DeviceFunction.DatatypeCollection,
-                            ioDevice.ExternalTextCollection, variable.defaultValue);
-                        // Every variable gets a zero-filled buffer sized to its bit length rounded
-                        // up to whole bytes, e.g. 12 bits give 2 bytes. Default values are not
-                        // written.
-                        byte[] data = new byte[(int)Math.Ceiling(para.BitLength / 8.0)];
-                        // Write-only variables get 0x8023 as their read error, and read-only
-                        // variables get 0x8023 as their write error.
-                        ISDUAdd(variable.index, 0x00, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.wo ? (ushort)0x8023 : (ushort)0, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.ro ? (ushort)0x8023 : (ushort)0, data);
+                        foreach (var variable in ioDevice.ProfileBody.DeviceFunction.VariableCollection.Variable)
+                        {
+                            IOLParameter para = new IOLParameter(null, variable.id,
+                                variable.Name != null ? variable.Name.textId : "", variable.index, 0,
+                                variable.Item, variable.accessRights, ioDevice.ProfileBody.DeviceFunction.DatatypeCollection,
+                                ioDevice.ExternalTextCollection, variable.defaultValue);
+                            // Every variable gets a zero-filled buffer sized to its bit length rounded
+                            // up to whole bytes, e.g. 12 bits give 2 bytes. Default values are not
+                            // written.
+                            byte[] data = new byte[(int)Math.Ceiling(para.BitLength / 8.0)];
+                            // Write-only variables get 0x8023 as their read error, and read-only
+                            // variables get 0x8023 as their write error.
+                            ISDUAdd(variable.index, 0x00, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.wo ? (ushort)0x8023 : (ushort)0, variable.accessRights == IODD_Parser.IODD_Common_101.AccessRightsT.ro ? (ushort)0x8023 : (ushort)0, data);
+                        }
                     }
 
                     IODD_Parser.IODD1_0_1.IOLinkCommNetworkProfileT commProfile = ioDevice.CommNetworkProfile as IODD_Parser.IODD1_0_1.IOLinkCommNetworkProfileT;
@@ -1597,7 +1599,8 @@ namespace AP_Tool.ObjectModels
 
                     // Vendor Text
                     if (ioDevice.ProfileBody.DeviceIdentity.VendorText != null && ioDevice.ProfileBody.DeviceIdentity.VendorText.textId != null
-                        && ioDevice.ProfileBody.DeviceIdentity.VendorText.textId != "")
+                        && ioDevice.ProfileBody.DeviceIdentity.VendorText.textId != ""
+                        && ioDevice.ExternalTextCollection.PrimaryLanguage.Items.Any(e => e.id == ioDevice.ProfileBody.DeviceIdentity.VendorText.textId))
                     {
                         ISDUAdd(0x0011, 0x0000, 0x0000, 0x8023, System.Text.Encoding.UTF8.GetBytes(ioDevice.ExternalTextCollection.PrimaryLanguage.Items.Where(e => e.id == ioDevice.ProfileBody.DeviceIdentity.VendorText.textId).FirstOrDefault().value));
                     }
@@ -1794,6 +1797,10 @@ namespace AP_Tool.ObjectModels
             }
             catch (Exception e)
             {
+                // A failed import is logged and its partly set values are not written.
+                ParentModel.CreateLogEntry(LogLevel.Error, $"Failed to import IODD: {e.Message}");
+                engx_client.Close();
+                return;
             }
 
             // write data to AP
