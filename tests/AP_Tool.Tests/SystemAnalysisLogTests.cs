@@ -4,7 +4,7 @@ namespace AP_Tool.Tests;
 
 /// <summary>
 /// The system-analysis log is written through MultiThreadBinaryWriter and closed by
-/// StopFileWriter at the end of the recording.
+/// StopFileWriter at the end of the recording; MultiThreadFileWriter is its text counterpart.
 /// </summary>
 public class SystemAnalysisLogTests
 {
@@ -22,6 +22,56 @@ public class SystemAnalysisLogTests
             writer.StopFileWriter();
 
             Assert.Equal(200000, new FileInfo(path).Length);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void TextWriterStopWritesEveryQueuedLineBeforeClosing()
+    {
+        string path = Path.GetTempFileName();
+        try
+        {
+            MultiThreadFileWriter writer = new MultiThreadFileWriter();
+            writer.StartFileWriter(1);
+            int handle = writer.AddFileStream(path);
+            for (int i = 0; i < 2000; i++)
+                writer.WriteLine(handle, $"{i}\n");
+            writer.StopFileWriter();
+
+            Assert.Equal(string.Concat(Enumerable.Range(0, 2000).Select(i => $"{i}\n")), File.ReadAllText(path));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void TextFileRemovedWhileWritingHoldsWholeLinesInOrder()
+    {
+        string path = Path.GetTempFileName();
+        try
+        {
+            string[] lines = Enumerable.Range(0, 2000).Select(i => $"{i}".PadRight(300, '.') + "\n").ToArray();
+            for (int round = 0; round < 50; round++)
+            {
+                MultiThreadFileWriter writer = new MultiThreadFileWriter();
+                // interval 30 flushes every line after the first 50
+                writer.StartFileWriter(30);
+                int handle = writer.AddFileStream(path);
+                foreach (string line in lines)
+                    writer.WriteLine(handle, line);
+                Thread.Sleep(1);
+                writer.RemoveFileStream(handle);
+                writer.StopFileWriter();
+
+                string text = File.ReadAllText(path);
+                Assert.Equal(string.Concat(lines.Take(text.Length / 301)), text);
+            }
         }
         finally
         {

@@ -14,7 +14,7 @@ namespace AP_Tool.Helper
     public class MultiThreadFileWriter
     {
         /// <summary>
-        /// Static, so the queue is shared by every instance of this class.
+        /// One queue per instance, so each background task writes only its own instance's lines.
         /// </summary>
         static BlockingCollection<Tuple<string, int>> _textToWrite = new BlockingCollection<Tuple<string, int>>();
 
@@ -23,6 +23,7 @@ namespace AP_Tool.Helper
 
         private CancellationToken _token;
         private CancellationTokenSource _source = new CancellationTokenSource();
+        private readonly object writeLock = new object();
 
         private FileHandles[] handles = new FileHandles[fileHandles];
 
@@ -53,9 +54,24 @@ namespace AP_Tool.Helper
             // Cancelling the token also ends a pending Take, so no extra wake-up is needed here.
             _source.Cancel();
 
-            for (Int32 i = 0; i < fileHandles; i++)
+            lock (writeLock)
             {
-                RemoveFileStream(i);
+                Tuple<string, int> pending;
+                while (_textToWrite.TryTake(out pending))
+                {
+                    try
+                    {
+                        if (handles[pending.Item2].is_free == false && handles[pending.Item2].wr != null)
+                            handles[pending.Item2].wr.Write(pending.Item1);
+                    }
+                    catch { }
+                }
+
+                for (Int32 i = 0; i < fileHandles; i++)
+                {
+                    // Queued lines are written above before the streams are closed.
+                    RemoveFileStream(i);
+                }
             }
         }
 
@@ -101,23 +117,26 @@ namespace AP_Tool.Helper
         /// </summary>
         public void RemoveFileStream(int handle)
         {
-            if (handles[handle].is_free == true)
-                return;
-
-            if (handles[handle].wr != null)
+            lock (writeLock)
             {
-                try
+                if (handles[handle].is_free == true)
+                    return;
+
+                if (handles[handle].wr != null)
                 {
-                    handles[handle].wr.Flush();
-                    handles[handle].wr.Close();
+                    try
+                    {
+                        handles[handle].wr.Flush();
+                        handles[handle].wr.Close();
+                    }
+                    catch { }
+                    handles[handle].is_free = true;
+                    handles[handle].wr = null;
                 }
-                catch { }
-                handles[handle].is_free = true;
-                handles[handle].wr = null;
             }
         }
 
-        private async void WriteToFiles()
+        private void WriteToFiles()
         {
             while (true)
             {
@@ -130,16 +149,19 @@ namespace AP_Tool.Helper
                     // catch absorbs before the loop checks the token and returns.
                     var textLine = _textToWrite.Take(_token);
 
-                    if (handles[textLine.Item2].is_free == false && handles[textLine.Item2].wr != null)
+                    lock (writeLock)
                     {
-                        await handles[textLine.Item2].wr.WriteAsync(textLine.Item1);
-
-                        // check if flush is needed
-                        handles[textLine.Item2].flush_count--;
-                        if (handles[textLine.Item2].flush_count <= 0)
+                        if (handles[textLine.Item2].is_free == false && handles[textLine.Item2].wr != null)
                         {
-                            handles[textLine.Item2].flush_count = flushCount;
-                            handles[textLine.Item2].wr.Flush();
+                            handles[textLine.Item2].wr.Write(textLine.Item1);
+
+                            // check if flush is needed
+                            handles[textLine.Item2].flush_count--;
+                            if (handles[textLine.Item2].flush_count <= 0)
+                            {
+                                handles[textLine.Item2].flush_count = flushCount;
+                                handles[textLine.Item2].wr.Flush();
+                            }
                         }
                     }
 
