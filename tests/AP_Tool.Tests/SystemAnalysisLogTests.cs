@@ -51,6 +51,34 @@ public class SystemAnalysisLogTests
     }
 
     [Fact]
+    public void TwoTextWritersEachWriteOnlyTheirOwnLines()
+    {
+        string first = Path.GetTempFileName(), second = Path.GetTempFileName();
+        try
+        {
+            MultiThreadFileWriter a = new MultiThreadFileWriter(), b = new MultiThreadFileWriter();
+            a.StartFileWriter(1);
+            b.StartFileWriter(1);
+            int ha = a.AddFileStream(first), hb = b.AddFileStream(second);
+            for (int i = 0; i < 2000; i++)
+            {
+                a.WriteLine(ha, "a\n");
+                b.WriteLine(hb, "b\n");
+            }
+            a.StopFileWriter();
+            b.StopFileWriter();
+
+            Assert.Equal(string.Concat(Enumerable.Repeat("a\n", 2000)), File.ReadAllText(first));
+            Assert.Equal(string.Concat(Enumerable.Repeat("b\n", 2000)), File.ReadAllText(second));
+        }
+        finally
+        {
+            File.Delete(first);
+            File.Delete(second);
+        }
+    }
+
+    [Fact]
     public void TextFileRemovedWhileWritingHoldsWholeLinesInOrder()
     {
         string path = Path.GetTempFileName();

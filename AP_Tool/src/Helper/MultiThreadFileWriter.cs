@@ -16,7 +16,7 @@ namespace AP_Tool.Helper
         /// <summary>
         /// One queue per instance, so each background task writes only its own instance's lines.
         /// </summary>
-        static BlockingCollection<Tuple<string, int>> _textToWrite = new BlockingCollection<Tuple<string, int>>();
+        BlockingCollection<Tuple<string, int>> _textToWrite = new BlockingCollection<Tuple<string, int>>();
 
         const Int32 fileHandles = 100;
         private Int32 flushCount = 50;
