@@ -81,4 +81,21 @@ public class IODDDatabaseTests : IDisposable
         Assert.Equal(600, items.Count);
         Assert.Equal("Device599-IODD1.1.xml", items[^1].FileName);
     }
+
+    [Fact]
+    public void VersionTwoFileIsWrittenForAnItemWithoutConnector()
+    {
+        // a 1.0.1 description has no connection symbol, so its item carries none
+        string db = Path.Combine(dir, "new.apiodd");
+        IODDItem old = new IODDItem(26, 70000, "Old-IODD1.0.1.xml", new DateTime(2019, 1, 2), "V1.0", "pic.png", "icon.png", "logo.png", null,
+            "Vendor_70000_V1.0", "Vendor", "Old", IODDVersion.IODD_1_0_1);
+
+        IODDDBFile.WriteNewFile(db, new List<IODDItem> { old }, 2);
+
+        IODDDBFile.ParseIODDDB(File.ReadAllBytes(db), out List<IODDItem> items, out byte version);
+        Assert.Equal(2, version);
+        IODDItem item = Assert.Single(items);
+        Assert.Equal((old.VendorId, old.DeviceId, old.ReleaseDate, old.Version, old.FileName, old.FolderName), (item.VendorId, item.DeviceId, item.ReleaseDate, item.Version, item.FileName, item.FolderName));
+        Assert.Equal((old.FileImageName, old.FileIconName, old.FileVendorLogo, ""), (item.FileImageName, item.FileIconName, item.FileVendorLogo, item.FileConnector));
+    }
 }

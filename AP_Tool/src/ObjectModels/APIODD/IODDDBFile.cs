@@ -56,8 +56,8 @@ namespace AP_Tool.ObjectModels.APIODD
                 fs.Write(
                 new byte[] { (byte)'A'
                 , (byte)'P', (byte)'I', (byte)'O', (byte)'D', (byte)'D', 2 }, 0, 7);
-                // Version 2 stores every field as a tagged TLV. Optional names are written here
-                // without a null check, unlike AppendToFile.
+                // Version 2 stores every field as a tagged TLV. A null optional name is written here
+                // as an empty field, which reads back as an empty name; AppendToFile leaves it out.
                 foreach (IODDItem item in items)
                 {
                     List<byte> item_bytes = new();
@@ -65,12 +65,12 @@ namespace AP_Tool.ObjectModels.APIODD
                     TLV device_id = new("DEVI", (ushort)BitConverter.GetBytes(item.DeviceId).Length, BitConverter.GetBytes(item.DeviceId));
                     TLV version_id = new("VERS", (ushort)Encoding.UTF8.GetBytes(item.Version).Length, Encoding.UTF8.GetBytes(item.Version));
                     TLV release_date_id = new("RELE", (ushort)Encoding.UTF8.GetBytes(item.ReleaseDate.ToString("yyyy-MM-dd")).Length, Encoding.UTF8.GetBytes(item.ReleaseDate.ToString("yyyy-MM-dd")));
-                    TLV folder_name_id = new("FOLD", (ushort)Encoding.UTF8.GetBytes(item.FolderName).Length, Encoding.UTF8.GetBytes(item.FolderName));
+                    TLV folder_name_id = new("FOLD", (ushort)Encoding.UTF8.GetBytes(item.FolderName ?? "").Length, Encoding.UTF8.GetBytes(item.FolderName ?? ""));
                     TLV file_name_id = new("FILE", (ushort)Encoding.UTF8.GetBytes(item.FileName).Length, Encoding.UTF8.GetBytes(item.FileName));
-                    TLV image_id = new("IMAG", (ushort)Encoding.UTF8.GetBytes(item.FileImageName).Length, Encoding.UTF8.GetBytes(item.FileImageName));
-                    TLV icon_id = new("ICON", (ushort)Encoding.UTF8.GetBytes(item.FileIconName).Length, Encoding.UTF8.GetBytes(item.FileIconName));
-                    TLV vendor_logo_id = new("LOGO", (ushort)Encoding.UTF8.GetBytes(item.FileVendorLogo).Length, Encoding.UTF8.GetBytes(item.FileVendorLogo));
-                    TLV connection_id = new("CONN", (ushort)Encoding.UTF8.GetBytes(item.FileConnector).Length, Encoding.UTF8.GetBytes(item.FileConnector));
+                    TLV image_id = new("IMAG", (ushort)Encoding.UTF8.GetBytes(item.FileImageName ?? "").Length, Encoding.UTF8.GetBytes(item.FileImageName ?? ""));
+                    TLV icon_id = new("ICON", (ushort)Encoding.UTF8.GetBytes(item.FileIconName ?? "").Length, Encoding.UTF8.GetBytes(item.FileIconName ?? ""));
+                    TLV vendor_logo_id = new("LOGO", (ushort)Encoding.UTF8.GetBytes(item.FileVendorLogo ?? "").Length, Encoding.UTF8.GetBytes(item.FileVendorLogo ?? ""));
+                    TLV connection_id = new("CONN", (ushort)Encoding.UTF8.GetBytes(item.FileConnector ?? "").Length, Encoding.UTF8.GetBytes(item.FileConnector ?? ""));
                     item_bytes.AddRange(vendor_id.ConvertToArray());
                     item_bytes.AddRange(device_id.ConvertToArray());
                     item_bytes.AddRange(version_id.ConvertToArray());
