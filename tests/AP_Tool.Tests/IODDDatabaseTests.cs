@@ -98,4 +98,19 @@ public class IODDDatabaseTests : IDisposable
         Assert.Equal((old.VendorId, old.DeviceId, old.ReleaseDate, old.Version, old.FileName, old.FolderName), (item.VendorId, item.DeviceId, item.ReleaseDate, item.Version, item.FileName, item.FolderName));
         Assert.Equal((old.FileImageName, old.FileIconName, old.FileVendorLogo, ""), (item.FileImageName, item.FileIconName, item.FileVendorLogo, item.FileConnector));
     }
+
+    [Fact]
+    public void VersionTwoItemWithoutFolderIsAppended()
+    {
+        string db = Path.Combine(dir, "append.apiodd");
+        IODDItem first = new IODDItem(26, 1, "First.xml", new DateTime(2019, 1, 2), "V1.0", "pic.png", "icon.png", "logo.png", "con.png", "First", null, null, IODDVersion.IODD_1_1);
+        IODDItem second = new IODDItem { VendorId = 26, DeviceId = 2, ReleaseDate = new DateTime(2020, 3, 4), Version = "V2.0", FileName = "Second.xml" };
+        IODDDBFile.WriteNewFile(db, new List<IODDItem> { first }, 2);
+
+        IODDDBFile.AppendToFile(db, new List<IODDItem> { second }, 2);
+
+        IODDDBFile.ParseIODDDB(File.ReadAllBytes(db), out List<IODDItem> items, out _);
+        Assert.Equal(new[] { "First.xml", "Second.xml" }, items.Select(i => i.FileName));
+        Assert.Equal(second, items[1]);
+    }
 }

@@ -140,8 +140,11 @@ namespace AP_Tool.ObjectModels.APIODD
                     TLV release_date_id = new("RELE", (ushort)Encoding.UTF8.GetBytes(item.ReleaseDate.ToString("yyyy-MM-dd")).Length, Encoding.UTF8.GetBytes(item.ReleaseDate.ToString("yyyy-MM-dd")));
                     item_bytes.AddRange(release_date_id.ConvertToArray());
 
-                    TLV folder_name_id = new("FOLD", (ushort)Encoding.UTF8.GetBytes(item.FolderName).Length, Encoding.UTF8.GetBytes(item.FolderName));
-                    item_bytes.AddRange(folder_name_id.ConvertToArray());
+                    if (item.FolderName != null)
+                    {
+                        TLV folder_name_id = new("FOLD", (ushort)Encoding.UTF8.GetBytes(item.FolderName).Length, Encoding.UTF8.GetBytes(item.FolderName));
+                        item_bytes.AddRange(folder_name_id.ConvertToArray());
+                    }
 
                     TLV file_name_id = new("FILE", (ushort)Encoding.UTF8.GetBytes(item.FileName).Length, Encoding.UTF8.GetBytes(item.FileName));
                     item_bytes.AddRange(file_name_id.ConvertToArray());
