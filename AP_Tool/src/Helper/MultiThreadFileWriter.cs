@@ -24,6 +24,7 @@ namespace AP_Tool.Helper
         private CancellationToken _token;
         private CancellationTokenSource _source = new CancellationTokenSource();
         private readonly object writeLock = new object();
+        private Task _writerTask;
 
         private FileHandles[] handles = new FileHandles[fileHandles];
 
@@ -45,7 +46,7 @@ namespace AP_Tool.Helper
             flushCount = (Int32)Math.Round(30 / LogInterval, MidpointRounding.AwayFromZero);
             _source = new CancellationTokenSource();
             _token = _source.Token;
-            Task.Run(WriteToFiles, _token);
+            _writerTask = Task.Run(WriteToFiles, _token);
 
         }
 
@@ -53,6 +54,9 @@ namespace AP_Tool.Helper
         {
             // Cancelling the token also ends a pending Take, so no extra wake-up is needed here.
             _source.Cancel();
+            // The background task first writes a line it has already taken, so the lines drained
+            // below follow it in order.
+            try { _writerTask?.Wait(); } catch (AggregateException) { }
 
             lock (writeLock)
             {
