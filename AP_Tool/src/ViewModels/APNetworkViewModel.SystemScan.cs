@@ -435,7 +435,9 @@ namespace AP_Tool.ViewModels
                                 if (i == 0) apindex = _apindexmaster;
                             }
 
-                            // Background task for each module (local variable are captured automatically)
+                            // Background task for each module (local variable are captured automatically).
+                            // It is started without the token, so a cancel cannot drop it before it
+                            // gives its slot back.
                             var t = Task.Run(() =>
                             {
                                 // Unsignaled until here
@@ -443,7 +445,7 @@ namespace AP_Tool.ViewModels
                                 copyListConcurrent.Add(module);
                                 concurrencySemaphore.Release();
                                 return 0;
-                            }, token);
+                            });
 
                             tasks_module_infos.Add(t);
                         }
