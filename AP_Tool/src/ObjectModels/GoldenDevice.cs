@@ -876,18 +876,18 @@ namespace AP_Tool.ObjectModels
             int retVal = GetOutputs(out outputs, out msg);
             if (retVal == 0)
             {
-                // More than 8 bytes are shown as rows of 8 values separated by spaces. Only
-                // complete rows are shown, so for 20 bytes the last 4 are left out.
+                // More than 8 bytes are shown as rows of 8 values separated by spaces. The last
+                // row holds the bytes that are left, so 20 bytes give rows of 8, 8 and 4.
                 if (outputs.Count() > 8)
                 {
-                    byte[] chunk = new byte[8];
+                    byte[] chunk;
                     string outputValuesText = "";
-                    for (int i = 0; i < outputs.Count() / 8; i++)
+                    for (int i = 0; i < (outputs.Count() + 7) / 8; i++)
                     {
-                        Array.Copy(outputs, i * 8, chunk, 0, 8);
+                        chunk = outputs.Skip(i * 8).Take(8).ToArray();
                         outputValuesText += String.Join(" ", chunk.Select(x => x.ToString()).ToArray());
                         // No line break is added after the last row.
-                        if (i != outputs.Count() / 8 - 1)
+                        if (i != (outputs.Count() + 7) / 8 - 1)
                         {
                             outputValuesText += "\n";
                         }

@@ -817,18 +817,15 @@ namespace AP_Tool.ObjectModels
             {
                 if (value.Count() > 8)
                 {
-                    byte[] valueFraction = new byte[8];
+                    byte[] valueFraction;
                     String s = "";
-                    // Only whole rows are shown, so with 12 bytes the last 4 are dropped from the
-                    // text.
-                    for (int i = 0; i < value.Count() / 8; i++)
+                    // The last row holds the bytes that are left, so 12 bytes give rows of 8 and 4.
+                    for (int i = 0; i < (value.Count() + 7) / 8; i++)
                     {
-                        Array.Copy(value, i * 8, valueFraction, 0, 8);
-                        // valueFraction is reused for each row, which is safe because Array.Copy
-                        // overwrites all 8 bytes every time.
+                        valueFraction = value.Skip(i * 8).Take(8).ToArray();
                         s += String.Join(" ", valueFraction.Select(x => x.ToString()).ToArray());
 
-                        if (i != (value.Count() / 8) - 1)
+                        if (i != (value.Count() + 7) / 8 - 1)
                             s += "\n";
                     }
 
